@@ -1,0 +1,13 @@
+/*
+ * Step kinds; Strike is the zero default.
+ */
+namespace Seldenor.Martial
+{
+    internal enum StepKind
+    {
+        Strike,
+        Move,
+        Finisher,
+        Guard
+    }
+}

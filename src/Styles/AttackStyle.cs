@@ -1,0 +1,12 @@
+/*
+ * Attack styles; Balanced, declared first, is the default value.
+ */
+namespace Seldenor.Styles
+{
+    internal enum AttackStyle
+    {
+        Balanced,
+        Wide,
+        Narrow
+    }
+}
