@@ -105,7 +105,7 @@ namespace Seldenor.Auras
 
                 // Values are always sent as percentages under SkillType.None, with the kind's sign
                 // applied.
-                sink(kind, Skills.SkillType.None, isPercent: true, entry.Value * Auras.SignFor(entry.Key));
+                sink(kind, Skills.SkillType.None, allSkills: true, entry.Value * Auras.SignFor(entry.Key));
             }
         }
 

@@ -41,7 +41,7 @@ namespace Seldenor.Combat
             // Kind is checked before the item is fetched because ShareFor and AddDamage both
             // branch on it.
             OffhandKind kind = Offhand.KindOf(player);
-            if (kind == OffhandKind.None) return false;
+            if (kind == OffhandKind.Empty) return false;
 
             var item = Offhand.ItemOf(player);
             if (item == null) return false;

@@ -17,7 +17,7 @@ namespace Seldenor.Commands
         {
             // Planned stays false until the item database has loaded, so every count below would
             // be meaningless before then.
-            if (!Fryer.Planned)
+            if (!Fryer.Planned_)
             {
                 Output.Print("The larder has not been read yet - that happens when the item database loads. Run this in a world rather than at the main menu.");
                 return;

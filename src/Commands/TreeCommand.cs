@@ -59,7 +59,7 @@ namespace Seldenor.Commands
                 }
                 else
                 {
-                    tag = gate == Core.PointMath.Gate.Open ? "[open]" : "[ -- ]";
+                    tag = gate == Core.PointMath.Gate.Ok ? "[open]" : "[ -- ]";
                 }
 
                 // A bought node keeps applying when the tree's level is under its requirement, and

@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using Seldenor.Config;
 using Seldenor.Effects;
-using Seldenor.Geometry;
 using Seldenor.Kitchen;
 using Seldenor.Progression;
 using Seldenor.Util;

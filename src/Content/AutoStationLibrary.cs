@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Seldenor.Config;
-using Seldenor.Geometry;
 using Seldenor.Kitchen;
 using Seldenor.Progression;
 using Seldenor.Util;

@@ -3,7 +3,6 @@
  * count, cook time and note. Stations match their inputs by From and add To.
  */
 using Seldenor.Effects;
-using Seldenor.Farming;
 using Seldenor.Kitchen;
 using Seldenor.Util;
 using UnityEngine;

@@ -130,7 +130,7 @@ namespace Seldenor.Content
 
             // When the forge returns null, the crop is left out of both Built and Refused, so the
             // next Build pass tries it again.
-            var item = PrefabForge.MakeItem(ingredient, crop.ItemName, instantiate: false);
+            var item = PrefabForge.MakeItem(ingredient, crop.ItemName, derived: false);
             if (item == null)
             {
                 return;
@@ -152,7 +152,7 @@ namespace Seldenor.Content
                     return;
                 }
 
-                seed = PrefabForge.MakeItem(seedDonor, crop.SeedName, instantiate: false);
+                seed = PrefabForge.MakeItem(seedDonor, crop.SeedName, derived: false);
                 if (seed == null)
                 {
                     return;
@@ -171,7 +171,7 @@ namespace Seldenor.Content
             }
 
             // The cultivated pickable always yields the crop item, never the seed.
-            var pickable = PrefabForge.Make(pickableDonor, crop.PickableName, instantiate: false);
+            var pickable = PrefabForge.Make(pickableDonor, crop.PickableName, derived: false);
             if (pickable == null)
             {
                 return;
@@ -199,7 +199,7 @@ namespace Seldenor.Content
 
             // The wild patch gives what its crop plants: the seed when there
             // is one, the crop itself when there is not.
-            var wild = PrefabForge.Make(pickableDonor, crop.WildName, instantiate: false);
+            var wild = PrefabForge.Make(pickableDonor, crop.WildName, derived: false);
             // The wild patch reuses the same pickable donor. A null here does not stop the crop:
             // it still counts as built, just without a wild patch.
             if (wild != null)

@@ -200,7 +200,8 @@ namespace Seldenor.Data
                     Key = key,
                     Name = Json.Str(raw, "name", key),
                     Blurb = Json.Str(raw, "blurb", ""),
-                    Kind = KindOf(Json.Str(raw, "kind", "skill"))
+                    Kind = KindOf(Json.Str(raw, "kind", "skill")),
+                    AlwaysShown = Json.Bool(raw, "alwaysShown", false)
                 };
 
                 object skillId = Json.Get(raw, "vanillaSkillId");

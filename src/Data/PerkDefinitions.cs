@@ -128,6 +128,7 @@ namespace Seldenor.Data
         internal string StyleFor = string.Empty;
         internal string ForkFor = string.Empty;
         internal string ForeignSkill = string.Empty;
+        internal bool AlwaysShown;
         internal List<PerkNode> Nodes = new List<PerkNode>();
 
         private Dictionary<string, PerkNode> _byId;

@@ -107,7 +107,7 @@ namespace Seldenor.Effects
                     if (spec.Skill != Skills.SkillType.None && spec.Skill != hit.m_skill) { continue; }
                     // The player condition is evaluated for the local player, not for whoever made
                     // the hit.
-                    if (spec.While != ConditionKind.None
+                    if (spec.While != ConditionKind.Always
                         && !Conditions.Holds(spec.While, spec.WhileValue, spec.WhileText, Player.m_localPlayer))
                     {
                         continue;

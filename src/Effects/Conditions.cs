@@ -101,7 +101,7 @@ namespace Seldenor.Effects
         /// </summary>
         internal static bool Holds(ConditionKind kind, float value, string text, Player player)
         {
-            if (kind == ConditionKind.None) { return true; }
+            if (kind == ConditionKind.Always) { return true; }
             // The temporary EffectSpec carries the text that HasStatusEffect reads, and its other
             // fields keep their defaults.
             var shim = new EffectSpec { Condition = kind, ConditionValue = value, ConditionText = text ?? string.Empty };
@@ -113,7 +113,7 @@ namespace Seldenor.Effects
             // Both conditions must hold, and the second reuses the same spec's text, radius and
             // scaling flag with its own value.
             if (!One(spec.Condition, spec.ConditionValue, spec, player)) { return false; }
-            return spec.Condition2 == ConditionKind.None
+            return spec.Condition2 == ConditionKind.Always
                 || One(spec.Condition2, spec.Condition2Value, spec, player);
         }
 
@@ -121,7 +121,7 @@ namespace Seldenor.Effects
         {
             // None passes before the null check, so an unconditional clause holds even without a
             // player.
-            if (kind == ConditionKind.None) { return true; }
+            if (kind == ConditionKind.Always) { return true; }
             if (player == null) { return false; }
 
             switch (kind)
@@ -137,7 +137,7 @@ namespace Seldenor.Effects
                 case ConditionKind.TwoHanded:       return Equipment.IsTwoHanded(player);
                 case ConditionKind.OneHanded:       return Equipment.IsOneHanded(player);
                 case ConditionKind.DualWielding:    return Offhand.IsDualWielding(player);
-                case ConditionKind.OffhandFull:     return Offhand.KindOf(player) != OffhandKind.None;
+                case ConditionKind.OffhandFull:     return Offhand.KindOf(player) != OffhandKind.Empty;
                 case ConditionKind.TrinketEquipped: return Equipment.HasTrinket(player);
 
                 // ---- vitals ----

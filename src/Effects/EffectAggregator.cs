@@ -115,7 +115,7 @@ namespace Seldenor.Effects
         /// <summary>
         /// The perk multiplier, but never below the given floor.
         /// </summary>
-        internal static float MulAtLeast(EffectKind kind, float floor)
+        internal static float MulAtLeast(EffectKind kind, float floor = 0f)
         {
             // Example: perks summing to -120 give Mul of -0.2; with a floor of 0.1 the result is
             // 0.1, and a Mul of 1.15 passes through unchanged.

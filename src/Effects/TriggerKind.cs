@@ -25,6 +25,7 @@ namespace Seldenor.Effects
         Brewed,
         Drank,
         Tamed,
-        Bred
+        Bred,
+        TargetStaggered
     }
 }

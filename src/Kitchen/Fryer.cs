@@ -99,7 +99,7 @@ namespace Seldenor.Kitchen
                 GameObject source = find(result.SourceName);
                 if (source == null) continue; // gone since the plan was made - never crash over a detail
 
-                GameObject prefab = PrefabForge.MakeItem(source, result.PrefabName, makeRecipe: true);
+                GameObject prefab = PrefabForge.MakeItem(source, result.PrefabName, derived: true);
                 if (prefab == null) continue;
 
                 ItemDrop item = prefab.GetComponent<ItemDrop>();

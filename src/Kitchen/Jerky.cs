@@ -178,7 +178,7 @@ namespace Seldenor.Kitchen
                 // A meat the lookup no longer finds is skipped without a log line.
                 if (source == null) continue;
 
-                GameObject prefab = PrefabForge.MakeItem(source, name, makeRecipe: true);
+                GameObject prefab = PrefabForge.MakeItem(source, name, derived: true);
                 if (prefab == null) continue;
 
                 ItemDrop item = prefab.GetComponent<ItemDrop>();

@@ -218,7 +218,7 @@ namespace Seldenor.Kitchen
                 // Every pie is a clone of the same base item; only its name and the three food
                 // values are changed below.
                 GameObject prefab = PrefabForge.MakeItem(
-                    baseItem, recipe.PrefabName, makeRecipe: true);
+                    baseItem, recipe.PrefabName, derived: true);
                 if (prefab == null) continue;
 
                 ItemDrop result = prefab.GetComponent<ItemDrop>();

@@ -9,7 +9,6 @@
 using System;
 using System.Collections.Generic;
 using Seldenor.Core;
-using Seldenor.Systems;
 using Seldenor.Util;
 using UnityEngine;
 

@@ -516,7 +516,7 @@ namespace Seldenor.UI
                 return NodeVisualState.Taken;
             }
 
-            return PointMath.CanBuy(state, node, out _) == PurchaseResult.Ok ? NodeVisualState.Available : NodeVisualState.Locked;
+            return PointMath.CanBuy(state, node, out _) == PointMath.Gate.Ok ? NodeVisualState.Available : NodeVisualState.Locked;
         }
 
         /// <summary>

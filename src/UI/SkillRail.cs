@@ -81,9 +81,9 @@ namespace Seldenor.UI
             _scroll.decelerationRate = Config.ModConfig.RailGlide?.Value ?? 0.16f;
 
             UiFactory.EdgeFade(UiFactory.Rect("fade_l", _root, new Vector2(0f, 0f), new Vector2(0f, 1f),
-                new Vector2(0f, 0f), new Vector2(FadeWidth, 0f)), Palette.Ground, left: true);
+                new Vector2(0f, 0f), new Vector2(FadeWidth, 0f)), Palette.Ground, opaqueAtLeft: true);
             UiFactory.EdgeFade(UiFactory.Rect("fade_r", _root, new Vector2(1f, 0f), new Vector2(1f, 1f),
-                new Vector2(-FadeWidth, 0f), new Vector2(0f, 0f)), Palette.Ground, left: false);
+                new Vector2(-FadeWidth, 0f), new Vector2(0f, 0f)), Palette.Ground, opaqueAtLeft: false);
         }
 
         private static TreeKind GroupOf(PerkTree tree)

@@ -1,0 +1,287 @@
+// The host's stand-in for the game itself: the start-up order, the local player, the frame loop and the typed game verbs.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using BepInEx;
+using Jotunn.Managers;
+using UnityEngine;
+
+namespace Host
+{
+    public static class Game
+    {
+        private const float FrameTime = 0.05f;
+        private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+
+        private static readonly Dictionary<Type, MethodInfo> s_updates = new Dictionary<Type, MethodInfo>();
+        private static int s_spawned;
+
+        private static string s_profile;
+        private static GameObject s_pluginObject;
+
+        public static Player LocalPlayer => Player.m_localPlayer;
+
+        /// <summary>The game's start: plug-in Awake, scene, object database, player, saved profile, UI.</summary>
+        public static void Start(string dataDir)
+        {
+            Paths.ConfigPath = Directory.CreateDirectory(Path.Combine(dataDir, "config")).FullName;
+            s_profile = Path.Combine(dataDir, "player.fch");
+
+            s_pluginObject = new GameObject("BepInEx_Manager");
+            s_pluginObject.AddComponent<Seldenor.Plugin>();
+
+            var items = Donors.Items();
+            var sceneObject = new GameObject("_NetScene");
+            sceneObject.SetActive(false);
+            var scene = sceneObject.AddComponent<ZNetScene>();
+            scene.m_prefabs.AddRange(Donors.Prefabs(items));
+            sceneObject.AddComponent<ZNetView>();
+            new GameObject("_ZNet").AddComponent<ZNet>();
+            sceneObject.SetActive(true);
+
+            var dbObject = new GameObject("_GameMain");
+            dbObject.SetActive(false);
+            var db = dbObject.AddComponent<ObjectDB>();
+            db.m_items.AddRange(items);
+            db.m_StatusEffects.AddRange(Donors.StatusEffects());
+            dbObject.SetActive(true);
+
+            var console = new GameObject("_Console").AddComponent<Console>();
+            Console.instance = console;
+
+            SpawnPlayer("Player", Vector3.zero, true);
+
+            // A new character is saved once, as the game does on creating it, and then loaded.
+            if (!File.Exists(s_profile))
+            {
+                Quit();
+            }
+            LocalPlayer.Load(new ZPackage(File.ReadAllBytes(s_profile)));
+
+            GUIManager.RaiseCustomGUIAvailable();
+        }
+
+        private static Player SpawnPlayer(string name, Vector3 position, bool local)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            go.transform.position = position;
+            go.AddComponent<ZNetView>();
+            go.AddComponent<Collider>();
+            var player = go.AddComponent<Player>();
+            player.m_name = name;
+            if (local)
+            {
+                Player.m_localPlayer = player;
+            }
+            go.SetActive(true);
+            return player;
+        }
+
+        /// <summary>Runs one typed line; false once the line was quit.</summary>
+        public static bool Run(string line)
+        {
+            string[] words = line.Trim().Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+            {
+                return true;
+            }
+            try
+            {
+                switch (words[0].ToLowerInvariant())
+                {
+                    case "quit":
+                        Quit();
+                        return false;
+                    case "press":
+                        Press(words);
+                        return true;
+                    case "wait":
+                        Wait(words.Length > 1 ? float.Parse(words[1], Inv) : 1f);
+                        return true;
+                    case "raiseskill":
+                        RaiseSkill(words);
+                        return true;
+                    case "spawn":
+                        Spawn(words);
+                        return true;
+                    case "hit":
+                        Hit(words.Length > 1 ? words[1] : null);
+                        return true;
+                }
+                Console.instance.TryRunCommand(line);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is ArgumentException)
+            {
+                System.Console.WriteLine("Bad line: " + ex.Message);
+            }
+            return true;
+        }
+
+        /// <summary>Saves the profile and ends the session.</summary>
+        public static void Quit()
+        {
+            var pkg = new ZPackage();
+            LocalPlayer.Save(pkg);
+            File.WriteAllBytes(s_profile, pkg.GetArray());
+            System.Console.WriteLine("Saved " + s_profile);
+        }
+
+        private static void Press(string[] words)
+        {
+            if (words.Length < 2)
+            {
+                System.Console.WriteLine("Usage: press <KeyCode>");
+                return;
+            }
+            var key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
+            Input.Press(key);
+            Frame();
+        }
+
+        /// <summary>Runs frames for the given seconds of game time.</summary>
+        public static void Wait(float seconds)
+        {
+            int frames = Math.Max(1, (int)Math.Round(seconds / FrameTime));
+            for (int i = 0; i < frames; i++)
+            {
+                Frame();
+            }
+        }
+
+        /// <summary>One frame: time, every live behaviour's Update (the local player's first), status effects.</summary>
+        private static void Frame()
+        {
+            Time.Step(FrameTime);
+            LocalPlayer.Update();
+            foreach (var mb in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
+            {
+                if (mb == LocalPlayer)
+                {
+                    continue;
+                }
+                if (!s_updates.TryGetValue(mb.GetType(), out MethodInfo update))
+                {
+                    update = mb.GetType().GetMethod("Update", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+                    s_updates[mb.GetType()] = update;
+                }
+                update?.Invoke(mb, null);
+            }
+            foreach (var c in Character.GetAllCharacters().ToArray())
+            {
+                c.GetSEMan().Update(FrameTime);
+            }
+            Input.EndFrame();
+        }
+
+        private static void RaiseSkill(string[] words)
+        {
+            if (words.Length < 3)
+            {
+                System.Console.WriteLine("Usage: raiseskill <skill> <amount>");
+                return;
+            }
+            if (!TryParseSkill(words[1], out Skills.SkillType skill))
+            {
+                System.Console.WriteLine("No skill named '" + words[1] + "'.");
+                return;
+            }
+            float amount = float.Parse(words[2], Inv);
+            LocalPlayer.RaiseSkill(skill, amount);
+            System.Console.WriteLine(skill + " is now " + LocalPlayer.GetSkills().GetSkillLevel(skill).ToString("0.##", Inv));
+        }
+
+        private static bool TryParseSkill(string text, out Skills.SkillType skill)
+        {
+            if (Enum.TryParse(text, true, out skill) && Enum.IsDefined(typeof(Skills.SkillType), skill))
+            {
+                return true;
+            }
+            // A custom skill goes by its identifier (its type is the identifier's hash) or by its number.
+            var custom = (Skills.SkillType)(int.TryParse(text, out int number) ? number : Math.Abs(text.GetStableHashCode()));
+            if (LocalPlayer.GetSkills().m_skills.Exists(d => d.m_skill == custom))
+            {
+                skill = custom;
+                return true;
+            }
+            return false;
+        }
+
+        private static void Spawn(string[] words)
+        {
+            if (words.Length < 2)
+            {
+                System.Console.WriteLine("Usage: spawn <prefab> [count]");
+                return;
+            }
+            string name = words[1];
+            int count = words.Length > 2 ? int.Parse(words[2], Inv) : 1;
+            if (Creatures.IsCreature(name))
+            {
+                for (int i = 0; i < count; i++)
+                {
+                    Vector3 at = LocalPlayer.transform.position + new Vector3(2f + 3f * s_spawned++, 0f, 0f);
+                    GameObject go = name == "Player"
+                        ? SpawnPlayer("Player" + (s_spawned + 1), at, false).gameObject
+                        : Creatures.Spawn(name, at);
+                    System.Console.WriteLine("Spawned " + go.name + " at " + at.x.ToString("0.#", Inv) + " m");
+                }
+                return;
+            }
+            GameObject prefab = ZNetScene.instance.GetPrefab(name);
+            if (prefab == null)
+            {
+                System.Console.WriteLine("No prefab named '" + name + "'.");
+                return;
+            }
+            if (prefab.GetComponent<ItemDrop>() != null)
+            {
+                LocalPlayer.GetInventory().AddItem(prefab, count);
+                System.Console.WriteLine("Added " + count + " x " + name + " to the inventory.");
+                return;
+            }
+            var piece = prefab.GetComponent<Piece>();
+            if (piece != null)
+            {
+                Vector3 at = LocalPlayer.transform.position + new Vector3(0f, 0f, 2f);
+                if (LocalPlayer.PlacePiece(piece, at, Quaternion.identity, false))
+                {
+                    System.Console.WriteLine("Placed " + name + ".");
+                }
+                return;
+            }
+            System.Console.WriteLine("'" + name + "' is neither a creature, an item nor a piece.");
+        }
+
+        /// <summary>The player strikes the nearest living creature (of that name) with the weapon in hand.</summary>
+        private static void Hit(string target)
+        {
+            Character nearest = null;
+            float best = float.MaxValue;
+            foreach (var c in Character.GetAllCharacters())
+            {
+                if (c == LocalPlayer || c.IsDead() || (target != null && !c.name.StartsWith(target, StringComparison.OrdinalIgnoreCase)))
+                {
+                    continue;
+                }
+                float d = Vector3.Distance(c.transform.position, LocalPlayer.transform.position);
+                if (d < best)
+                {
+                    best = d;
+                    nearest = c;
+                }
+            }
+            if (nearest == null)
+            {
+                System.Console.WriteLine("Nothing to hit.");
+                return;
+            }
+            float before = nearest.GetHealth();
+            LocalPlayer.StartAttack(nearest);
+            System.Console.WriteLine("Hit " + nearest.name + " for " + (before - nearest.GetHealth()).ToString("0.##", Inv)
+                + ": health " + nearest.GetHealth().ToString("0.##", Inv) + "/" + nearest.GetMaxHealth().ToString("0.##", Inv));
+        }
+    }
+}

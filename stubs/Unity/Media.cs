@@ -1,0 +1,202 @@
+// Stand-in for UnityEngine's media and rendering types (audio, textures, sprites, materials, fonts, canvas, camera): plain holders.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed class AudioClip : Object
+    {
+        public int samples { get; private set; }
+        public int channels { get; private set; }
+        public int frequency { get; private set; }
+        internal float[] _data;
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            var clip = new AudioClip { samples = lengthSamples, channels = channels, frequency = frequency };
+            clip.name = name;
+            clip._data = new float[lengthSamples * channels];
+            return clip;
+        }
+
+        public bool SetData(float[] data, int offsetSamples)
+        {
+            int start = offsetSamples * channels;
+            for (int i = 0; i < data.Length && start + i < _data.Length; i++)
+            {
+                _data[start + i] = data[i];
+            }
+            return true;
+        }
+    }
+
+    public sealed class AudioSource : Behaviour
+    {
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
+        {
+        }
+    }
+
+    public class Font : Object
+    {
+    }
+
+    public class Material : Object
+    {
+        private readonly Dictionary<string, Color> _colors = new Dictionary<string, Color>();
+
+        public Material(Material source)
+        {
+            if (source is not null)
+            {
+                name = source.name;
+                foreach (KeyValuePair<string, Color> kv in source._colors)
+                {
+                    _colors[kv.Key] = kv.Value;
+                }
+            }
+        }
+
+        /// <summary>True for a colour property set on this material or the one it was copied from.</summary>
+        public bool HasProperty(string name)
+        {
+            return _colors.ContainsKey(name);
+        }
+
+        public void SetColor(string name, Color value)
+        {
+            _colors[name] = value;
+        }
+    }
+
+    public class Renderer : Component
+    {
+        public Material[] sharedMaterials { get; set; } = new Material[0];
+    }
+
+    public enum FilterMode
+    {
+        Point,
+        Bilinear,
+        Trilinear,
+    }
+
+    public enum TextureWrapMode
+    {
+        Repeat,
+        Clamp,
+    }
+
+    public enum TextureFormat
+    {
+        RGBA32 = 4,
+    }
+
+    public class Texture : Object
+    {
+        public FilterMode filterMode { get; set; }
+        public TextureWrapMode wrapMode { get; set; }
+    }
+
+    public sealed class Texture2D : Texture
+    {
+        public int width { get; private set; }
+        public int height { get; private set; }
+        private readonly Color[] _pixels;
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        {
+            this.width = width;
+            this.height = height;
+            _pixels = new Color[width * height];
+        }
+
+        public void SetPixel(int x, int y, Color color)
+        {
+            _pixels[y * width + x] = color;
+        }
+
+        public void SetPixels(Color[] colors)
+        {
+            colors.CopyTo(_pixels, 0);
+        }
+
+        public void Apply()
+        {
+        }
+    }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
+        {
+            return new Sprite { texture = texture, rect = rect };
+        }
+    }
+
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay,
+        ScreenSpaceCamera,
+        WorldSpace,
+    }
+
+    public sealed class Camera : Behaviour
+    {
+    }
+
+    public sealed class Canvas : Behaviour
+    {
+        public Camera worldCamera { get; set; }
+        public RenderMode renderMode { get; set; }
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        public bool blocksRaycasts { get; set; } = true;
+    }
+
+    public static class RectTransformUtility
+    {
+        /// <summary>No pointer exists in the stand-in, so no point is ever inside.</summary>
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+        {
+            return false;
+        }
+    }
+
+    public enum FontStyle
+    {
+        Normal,
+        Bold,
+        Italic,
+        BoldAndItalic,
+    }
+
+    public enum TextAnchor
+    {
+        UpperLeft,
+        UpperCenter,
+        UpperRight,
+        MiddleLeft,
+        MiddleCenter,
+        MiddleRight,
+        LowerLeft,
+        LowerCenter,
+        LowerRight,
+    }
+
+    public enum HorizontalWrapMode
+    {
+        Wrap,
+        Overflow,
+    }
+
+    public enum VerticalWrapMode
+    {
+        Truncate,
+        Overflow,
+    }
+}
