@@ -79,7 +79,8 @@ namespace Seldenor.Combat
                     float bonus = Bonus();
                     if (bonus <= 0f) return;
                     // Example: a bonus of 15 searches out to 35 metres.
-                    __result = CraftingStation.FindClosestStationInRange(name, point, VanillaBuildRange + bonus);
+                    // The prefix on FindClosestStationInRange adds the bonus to this range.
+                    __result = CraftingStation.FindClosestStationInRange(name, point, VanillaBuildRange);
                 }
                 catch (Exception ex)
                 {

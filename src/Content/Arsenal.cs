@@ -260,7 +260,7 @@ namespace Seldenor.Content
                 Key = "chainmail_apron", Display = "Chainmail Apron",
                 Blurb = "Mail where the splashes land. Open at the back, like all aprons.",
                 Source = "ArmorBronzeChest",
-                Station = "piece_forge", CostItems = new[] { "Bronze", "LeatherScraps" }, CostAmounts = new[] { 5, 4 },
+                Station = "forge", CostItems = new[] { "Bronze", "LeatherScraps" }, CostAmounts = new[] { 5, 4 },
                 Armour = 8
             },
             new ArsenalDef
@@ -268,7 +268,7 @@ namespace Seldenor.Content
                 Key = "chainmail_spaghetti", Display = "Chainmail Spaghetti",
                 Blurb = "Nobody has explained how these are made. Nobody wants to know.",
                 Source = "ArmorBronzeLegs",
-                Station = "piece_forge", CostItems = new[] { "Bronze", "LeatherScraps" }, CostAmounts = new[] { 5, 4 },
+                Station = "forge", CostItems = new[] { "Bronze", "LeatherScraps" }, CostAmounts = new[] { 5, 4 },
                 Armour = 8
             },
             new ArsenalDef

@@ -4,8 +4,9 @@
  * it a Container and an AutoStation driver, and records the result. The container's height is
  * settled before the driver reads it, so the top half holds inputs and the bottom half outputs. A
  * driver's chains come from the definition's own list, then a derived list, then conversions
- * copied from a named cooking, fermenting or smelting station. Built, Refused and AdoptedChains
- * are static and persist across builds until ResetForTests clears them. StationTiers supplies
+ * copied from a named cooking, fermenting or smelting station, re-derived on every pass. Built and
+ * Refused are static and persist across builds until ResetForTests clears them; AdoptedChains is
+ * recounted on each pass. StationTiers supplies
  * output stacks and descriptions, and Tinting gives cloned prefabs their own recoloured material
  * copies and a new scale.
  */
@@ -25,7 +26,7 @@ namespace Seldenor.Content
     internal static class Stations
     {
         /// <summary>
-        /// Names of stations that finished building; a repeat Build skips any name already here.
+        /// Names of stations that finished building; a repeat Build only re-derives their chains.
         /// </summary>
         static readonly List<string> Built = new List<string>();
         /// <summary>
@@ -53,6 +54,8 @@ namespace Seldenor.Content
         {
             // An unbound entry counts as disabled, so nothing builds.
             if (ModConfig.StationsEnabled == null || !ModConfig.StationsEnabled.Value) return;
+            // Every pass re-adopts, so the count is this pass's total.
+            AdoptedChains = 0;
 
             // One piece per definition per StationTier value, each named by NameFor(tier).
             foreach (AutoStationDef def in AutoStationLibrary.All)
@@ -72,8 +75,15 @@ namespace Seldenor.Content
         static void BuildOne(AutoStationDef def, StationTier tier, Func<string, GameObject> find)
         {
             string name = def.NameFor(tier);
-            // Makes Build idempotent: pieces that already succeeded are not cloned again.
-            if (Built.Contains(name)) return;
+            // Makes Build idempotent: pieces that already succeeded are not cloned again, but their
+            // chains are re-derived on each pass, as SmokeHook.RefreshChains does, since the fryer
+            // plan and the brews can come after the first pass.
+            if (Built.Contains(name))
+            {
+                GameObject have = PrefabForge.Find(name);
+                if (have != null) DressDriver(have, def, tier, have.GetComponent<Container>(), find);
+                return;
+            }
 
             GameObject source = find(def.Source);
             if (source == null) { Refuse(name, "no prefab '" + def.Source + "'"); return; }

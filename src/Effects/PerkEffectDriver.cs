@@ -125,6 +125,7 @@ internal static class PerkEffectDriver
         Util.Equipment.Invalidate();
         Combat.Offhand.Invalidate();
         Progression.GuardianPowers.Reset();
+        Martial.AbilityInput.Reset();
     }
 
     private static void OnAllocationChanged()
@@ -135,12 +136,16 @@ internal static class PerkEffectDriver
         // before buffs are cleared and the numbers rebuilt.
         PerkHandlerRegistry.Sync(state);
 
-        // A respec must not leave an old perk's buffs running.
-        foreach (KeyValuePair<string, int> entry in state.Allocated)
+        // A respec must not leave an old perk's buffs running: SetRank drops rank-0 entries, so
+        // every node now at rank 0 is cleared.
+        foreach (PerkTree tree in PerkDatabase.Trees.Values)
         {
-            if (entry.Value <= 0)
+            foreach (PerkNode node in tree.Nodes)
             {
-                TimedBuffs.ClearNode(entry.Key);
+                if (state.GetRank(node.Id) <= 0)
+                {
+                    TimedBuffs.ClearNode(node.Id);
+                }
             }
         }
 

@@ -73,7 +73,7 @@ namespace Seldenor.Emotes
 
             foreach (Player remote in all)
             {
-                if (remote == null) continue;
+                if (remote == null || remote == local) continue;
 
                 ZDO zdo = ZdoOf(remote);
                 if (zdo == null) continue;

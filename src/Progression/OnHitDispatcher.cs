@@ -88,6 +88,9 @@ namespace Seldenor.Progression
 
             StyleDirector.Apply(__instance, hit);
             AttackStringDriver.Apply(attacker, hit, combo);
+            // Third Cut (kn6): a percent bonus on the finisher of each string.
+            float finisher = AttackStringDriver.BonusForNode("kn6", combo);
+            if (finisher > 0f) hit.m_damage.Modify(1f + finisher / 100f);
 
             // The total returned by HitModifierDriver is what StrikeRiders.Outgoing uses, so the
             // riders come after all modifiers.

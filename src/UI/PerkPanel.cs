@@ -20,6 +20,7 @@ namespace Seldenor.UI
         private static RectTransform _rootRect;
 
         private static SkillRail _rail;
+        private static TreeSubRail _subRail;
         private static PerkTreeView _treeView;
         private static PerkDetailPane _detail;
         private static Text _ledger;
@@ -60,6 +61,7 @@ namespace Seldenor.UI
             _root = null;
             _rootRect = null;
             _rail = null;
+            _subRail = null;
             _treeView = null;
             _detail = null;
             _current = null;
@@ -170,8 +172,15 @@ namespace Seldenor.UI
             _rail = new SkillRail(railHost);
             _rail.TreeSelected += ShowTree;
 
+            // The family bar: the trees related to the selected one, between the rail and the tree area.
+            var subHost = UiFactory.Rect("subrailhost", _rootRect,
+                new Vector2(0f, 1f), new Vector2(1f, 1f),
+                new Vector2(0f, -HeaderHeight - 58f - TreeSubRail.SubRailHeight), new Vector2(0f, -HeaderHeight - 58f));
+            _subRail = new TreeSubRail(subHost);
+            _subRail.TreeSelected += tree => { if (!_rail.TrySelect(tree.Key)) ShowTree(tree); };
+
             var body = UiFactory.Rect("body", _rootRect, Vector2.zero, Vector2.one,
-                new Vector2(0f, 0f), new Vector2(0f, -HeaderHeight - 58f));
+                new Vector2(0f, 0f), new Vector2(0f, -HeaderHeight - 58f - TreeSubRail.SubRailHeight));
 
             // Empty state, shown in place of the graph when nothing has been levelled yet.
             _empty = UiFactory.Label("empty", body,
@@ -249,6 +258,7 @@ namespace Seldenor.UI
         private static void ShowTree(PerkTree tree)
         {
             _current = tree;
+            _subRail.Show(tree);
             _treeView.Show(tree);
             _detail.Show(tree != null ? tree.Node(_treeView.Selected) : null);
             RefreshAll();

@@ -39,7 +39,7 @@ namespace Host
             go.SetActive(false);
             go.transform.position = at;
             go.AddComponent<ZNetView>();
-            go.AddComponent<Collider>();
+            go.AddComponent<Collider>().center = Vector3.up; // the body, around its centre point
             var character = go.AddComponent<Humanoid>();
             character.m_name = name;
             character.m_health = kind.Health;

@@ -76,6 +76,7 @@ namespace Host
         private static GameObject Piece(string name, string station)
         {
             var go = Make(name);
+            go.AddComponent<ZNetView>();
             var piece = go.AddComponent<Piece>();
             piece.m_name = name;
             if (station != null)
@@ -215,6 +216,12 @@ namespace Host
                 se.m_ttl = 10f;
                 list.Add(se);
             }
+            // A guardian power, as a boss stone grants it.
+            var power = ScriptableObject.CreateInstance<StatusEffect>();
+            power.name = "GP_Eikthyr";
+            power.m_name = "$se_eikthyr";
+            power.m_ttl = 300f;
+            list.Add(power);
             return list;
         }
     }

@@ -47,11 +47,17 @@ namespace Host
             db.m_items.AddRange(items);
             db.m_StatusEffects.AddRange(Donors.StatusEffects());
             dbObject.SetActive(true);
+            // The game registers its items again once the database has woken (and read what is food).
+            db.UpdateRegisters();
 
             var console = new GameObject("_Console").AddComponent<Console>();
             Console.instance = console;
+            new GameObject("_Hud").AddComponent<MessageHud>();
+            Chat.instance = new GameObject("_Chat").AddComponent<Chat>();
 
             SpawnPlayer("Player", Vector3.zero, true);
+            // The character has chosen its power at the first boss stone (F uses it).
+            LocalPlayer.m_guardianPower = db.GetStatusEffect("GP_Eikthyr".GetStableHashCode());
 
             // A new character is saved once, as the game does on creating it, and then loaded.
             if (!File.Exists(s_profile))
@@ -69,7 +75,7 @@ namespace Host
             go.SetActive(false);
             go.transform.position = position;
             go.AddComponent<ZNetView>();
-            go.AddComponent<Collider>();
+            go.AddComponent<Collider>().center = Vector3.up; // the body, around its centre point
             var player = go.AddComponent<Player>();
             player.m_name = name;
             if (local)
@@ -110,6 +116,12 @@ namespace Host
                     case "hit":
                         Hit(words.Length > 1 ? words[1] : null);
                         return true;
+                    case "equip":
+                        Equip(words);
+                        return true;
+                    case "chat":
+                        Say(line.Trim().Substring(words[0].Length).Trim());
+                        return true;
                 }
                 Console.instance.TryRunCommand(line);
             }
@@ -120,6 +132,28 @@ namespace Host
             return true;
         }
 
+        /// <summary>Uses an inventory item as the game's inventory screen does: equips it, or unequips it when worn.</summary>
+        private static void Equip(string[] words)
+        {
+            var item = words.Length < 2 ? null : LocalPlayer.GetInventory().GetAllItems().Find(i => i.m_dropPrefab != null
+                && string.Equals(i.m_dropPrefab.name, words[1], StringComparison.OrdinalIgnoreCase));
+            if (item == null)
+            {
+                System.Console.WriteLine(words.Length < 2 ? "Usage: equip <item>" : "No '" + words[1] + "' in the inventory.");
+                return;
+            }
+            if (item.m_equipped)
+            {
+                LocalPlayer.UnequipItem(item);
+            }
+            else
+            {
+                LocalPlayer.EquipItem(item);
+            }
+            var worn = LocalPlayer.GetInventory().GetAllItems().FindAll(i => i.m_equipped).ConvertAll(i => i.m_dropPrefab.name);
+            System.Console.WriteLine("Equipped: " + (worn.Count == 0 ? "nothing" : string.Join(", ", worn)));
+        }
+
         /// <summary>Saves the profile and ends the session.</summary>
         public static void Quit()
         {
@@ -127,6 +161,17 @@ namespace Host
             LocalPlayer.Save(pkg);
             File.WriteAllBytes(s_profile, pkg.GetArray());
             System.Console.WriteLine("Saved " + s_profile);
+        }
+
+        /// <summary>A line typed in the chat box: "/..." runs there as a command, anything else is said aloud.</summary>
+        private static void Say(string text)
+        {
+            if (text.StartsWith("/"))
+            {
+                Chat.instance.TryRunCommand(text.Substring(1));
+                return;
+            }
+            Chat.instance.AddString(LocalPlayer.GetPlayerName() + ": " + text);
         }
 
         private static void Press(string[] words)
@@ -222,11 +267,11 @@ namespace Host
             {
                 for (int i = 0; i < count; i++)
                 {
-                    Vector3 at = LocalPlayer.transform.position + new Vector3(2f + 3f * s_spawned++, 0f, 0f);
+                    Vector3 at = LocalPlayer.transform.position + LocalPlayer.transform.forward * (2f + 3f * s_spawned++);
                     GameObject go = name == "Player"
                         ? SpawnPlayer("Player" + (s_spawned + 1), at, false).gameObject
                         : Creatures.Spawn(name, at);
-                    System.Console.WriteLine("Spawned " + go.name + " at " + at.x.ToString("0.#", Inv) + " m");
+                    System.Console.WriteLine("Spawned " + go.name + " " + Vector3.Distance(at, LocalPlayer.transform.position).ToString("0.#", Inv) + " m away");
                 }
                 return;
             }

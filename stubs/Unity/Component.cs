@@ -57,9 +57,11 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>A physics shape; Physics.SphereCastAll tests it as a sphere of this radius.</summary>
+    /// <summary>A physics shape; Physics.SphereCastAll tests it as a sphere of this radius around its centre.</summary>
     public class Collider : Component
     {
         public float radius = 0.5f;
+        /// <summary>The sphere's centre, relative to the object's position.</summary>
+        public Vector3 center;
     }
 }

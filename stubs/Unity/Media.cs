@@ -33,6 +33,9 @@ namespace UnityEngine
     {
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
         {
+            // No speaker here: the console hears it instead.
+            System.Console.WriteLine("Sound " + clip.name + " (" + ((float)clip.samples / clip.frequency).ToString("0.##", System.Globalization.CultureInfo.InvariantCulture)
+                + " s) at " + position + " volume " + volume.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture));
         }
     }
 

@@ -154,7 +154,7 @@ namespace UnityEngine
             var hits = new List<RaycastHit>();
             foreach (Collider c in Object.FindObjectsOfType<Collider>())
             {
-                Vector3 p = c.transform.position;
+                Vector3 p = c.transform.position + c.center;
                 float along = Mathf.Clamp(Vector3.Dot(p - origin, dir), 0f, maxDistance);
                 Vector3 closest = origin + dir * along;
                 if (Vector3.Distance(p, closest) <= radius + c.radius)

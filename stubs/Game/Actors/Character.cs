@@ -296,6 +296,13 @@ public class Character : MonoBehaviour
         ApplyDamage(hit, true, true, HitData.DamageModifier.Normal);
         if (attacker != null && before > m_currentHealth)
         {
+            // A struck monster turns on whoever struck it.
+            MonsterAI ai = GetComponent<MonsterAI>();
+            if (ai != null && ai.GetTargetCreature() == null && BaseAI.IsEnemy(this, attacker))
+            {
+                ai.SetTarget(attacker);
+                ai.SetAlerted(true);
+            }
             if (hit.m_healthReturn > 0f)
             {
                 attacker.Heal(hit.m_healthReturn, false);

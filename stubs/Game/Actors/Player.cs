@@ -121,7 +121,7 @@ public class Player : Humanoid
         return true;
     }
 
-    // The per-frame update: guard timer, power cooldown, regeneration and torch wear.
+    // The per-frame update: guard timer, power cooldown and key, regeneration and torch wear.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Update()
     {
@@ -137,6 +137,11 @@ public class Player : Humanoid
         if (m_guardianPowerCooldown > 0f)
         {
             m_guardianPowerCooldown = Mathf.Max(0f, m_guardianPowerCooldown - dt);
+        }
+        // The power key.
+        if (Input.GetKeyDown(KeyCode.F))
+        {
+            ActivateGuardianPower();
         }
         if (m_guardianSE != null && !m_seman.GetStatusEffects().Contains(m_guardianSE))
         {

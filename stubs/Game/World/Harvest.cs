@@ -36,11 +36,18 @@ public class Plant : MonoBehaviour
 public class TreeBase : MonoBehaviour
 {
     public float m_health = 100f;
+    public DropTable m_dropWhenDestroyed = new DropTable();
 
+    // Felled when its health runs out: its drops go to whoever felled it.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Damage(HitData hit)
     {
+        bool standing = m_health > 0f;
         m_health -= hit.m_damage.m_chop;
+        if (standing && m_health <= 0f)
+        {
+            HarvestDrops.Give(name, m_dropWhenDestroyed.GetDropList(), hit.GetAttacker());
+        }
     }
 }
 
@@ -58,15 +65,44 @@ public class TreeLog : MonoBehaviour
 public class MineRock5 : MonoBehaviour
 {
     public float m_health = 100f;
+    public DropTable m_dropItems = new DropTable();
 
+    // Broken up when its health runs out: its ore goes to whoever mined it.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Damage(HitData hit)
     {
+        bool whole = m_health > 0f;
         m_health -= hit.m_damage.m_pickaxe;
+        if (whole && m_health <= 0f)
+        {
+            HarvestDrops.Give(name, m_dropItems.GetDropList(), hit.GetAttacker());
+        }
     }
 
     private bool AllDestroyed()
     {
         return m_health <= 0f;
+    }
+}
+
+// The drops of a felled tree or a mined rock, straight into the harvester's pack.
+internal static class HarvestDrops
+{
+    internal static void Give(string source, System.Collections.Generic.List<GameObject> drops, Character harvester)
+    {
+        var counts = new System.Collections.Generic.Dictionary<GameObject, int>();
+        foreach (GameObject item in drops)
+        {
+            counts.TryGetValue(item, out int n);
+            counts[item] = n + 1;
+        }
+        foreach (var drop in counts)
+        {
+            System.Console.WriteLine(source + " dropped " + drop.Value + " x " + drop.Key.name);
+            if (harvester is Humanoid humanoid)
+            {
+                humanoid.GetInventory().AddItem(drop.Key, drop.Value);
+            }
+        }
     }
 }

@@ -34,9 +34,21 @@ public class Terminal : MonoBehaviour
             }
             return;
         }
+        if (!skipAllowedCheck && !isAllowedCommand(new ConsoleCommand(words[0])))
+        {
+            AddString("Command " + words[0] + " is not allowed here");
+            return;
+        }
         string[] args = new string[words.Length - 1];
         Array.Copy(words, 1, args, 0, args.Length);
         command.Run(args);
+    }
+
+    // The console allows every command; the chat box narrows this.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected virtual bool isAllowedCommand(ConsoleCommand cmd)
+    {
+        return true;
     }
 
     public void AddString(string text)
@@ -71,7 +83,7 @@ public class Chat : Terminal
 
     // The chat box runs no console command by itself.
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private bool isAllowedCommand(Terminal.ConsoleCommand cmd)
+    protected override bool isAllowedCommand(Terminal.ConsoleCommand cmd)
     {
         return false;
     }

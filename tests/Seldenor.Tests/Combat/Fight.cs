@@ -1,0 +1,115 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+namespace Seldenor.Tests.Combat
+{
+    /// <summary>Shared set-up for the combat tests: perks bought through the console, hands, hits.</summary>
+    internal static class Fight
+    {
+        /// <summary>
+        /// A clean slate for figures: every tree cleared (so only what the test buys counts, and no
+        /// earlier perk's buff runs on), the guard down, full health.
+        /// </summary>
+        internal static void Clean()
+        {
+            TheGame.Run(Seldenor.Data.PerkDatabase.Trees.Keys.Select(k => "nsg.clear " + k).ToArray());
+            TheGame.Player.SetBlocking(false);
+            TheGame.Player.SetHealth(TheGame.Player.GetMaxHealth());
+        }
+
+        /// <summary>Clears the tree, gives it a high-water mark and buys the ids (repeat an id for rank 2).</summary>
+        internal static string Take(string tree, int level, params string[] ids)
+        {
+            TheGame.Run("nsg.clear " + tree, "nsg.sethw " + tree + " " + level);
+            string printed = "";
+            foreach (string id in ids) printed += Buy(id);
+            Assert.DoesNotContain("Blocked", printed);
+            Assert.DoesNotContain("No perk", printed);
+            return printed;
+        }
+
+        /// <summary>Buys one rank, after the first prerequisite when none is held.</summary>
+        private static string Buy(string id)
+        {
+            var node = Seldenor.Data.PerkDatabase.Node(id);
+            Assert.NotNull(node);
+            string printed = "";
+            if (node.Requires.Count > 0 && node.Requires.All(r => Seldenor.Core.PerkState.Current.GetRank(r) <= 0))
+                printed += Buy(node.Requires[0]);
+            return printed + TheGame.Run("nsg.buy " + id);
+        }
+
+        /// <summary>Puts everything in the hands away.</summary>
+        internal static void EmptyHands()
+        {
+            Player p = TheGame.Player;
+            foreach (var it in p.GetInventory().GetAllItems().ToList())
+                if (it.m_equipped) p.UnequipItem(it, false);
+        }
+
+        /// <summary>The item from the inventory (spawned when missing), equipped if asked.</summary>
+        internal static ItemDrop.ItemData Give(string name, bool equip = true)
+        {
+            Func<ItemDrop.ItemData, bool> named = i => i.m_shared.m_name == name || i.m_dropPrefab?.name == name;
+            var item = TheGame.Player.GetInventory().GetAllItems().LastOrDefault(named);
+            if (item == null)
+            {
+                TheGame.Run("spawn " + name);
+                item = TheGame.Player.GetInventory().GetAllItems().Last(named);
+            }
+            if (equip) Assert.True(TheGame.Player.EquipItem(item));
+            return item;
+        }
+
+        /// <summary>Waits out the attack string, sets the weapon skill and hits; returns the damage printed.</summary>
+        internal static float Hit(string target, Skills.SkillType skill, float level = 0f)
+        {
+            TheGame.Run("wait 2");
+            return Strike(target, skill, level);
+        }
+
+        /// <summary>Sets the weapon skill and hits at once (the string goes on); returns the damage printed.</summary>
+        internal static float Strike(string target, Skills.SkillType skill, float level = 0f)
+        {
+            TheGame.Player.GetSkills().SetSkillLevel(skill, level);
+            return Damage(TheGame.Run("hit " + target));
+        }
+
+        internal static float Damage(string printed)
+        {
+            Match m = Regex.Match(printed, @"Hit \S+ for ([-0-9.]+):");
+            Assert.True(m.Success, printed);
+            return float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>Stands the player 2 m from the target, looking at it along z; returns a restore action.</summary>
+        internal static Action FaceFrom(Character target, float metres = 2f)
+        {
+            Transform t = TheGame.Player.transform;
+            Vector3 pos = t.position;
+            Quaternion rot = t.rotation;
+            t.position = target.transform.position - new Vector3(0f, 0f, metres);
+            t.rotation = Quaternion.identity;
+            return () => { t.position = pos; t.rotation = rot; };
+        }
+
+        /// <summary>The creature of that name spawned last.</summary>
+        internal static Character Spawned(string name)
+        {
+            TheGame.Run("spawn " + name);
+            return Character.GetAllCharacters().Last(c => c.name == name);
+        }
+
+        internal static Character Nearest(string name)
+        {
+            return Character.GetAllCharacters()
+                .Where(c => c != TheGame.Player && !c.IsDead() && c.name.StartsWith(name, StringComparison.OrdinalIgnoreCase))
+                .OrderBy(c => (c.transform.position - TheGame.Player.transform.position).magnitude)
+                .First();
+        }
+    }
+}

@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Generic;
+using Seldenor.Config;
+using Seldenor.Core;
+using Seldenor.Data;
+using Xunit;
+
+namespace Seldenor.Tests.Core
+{
+    public class PerkRulesTests : IDisposable
+    {
+        private const string Key = "zz_core_rules_test";
+
+        private readonly PerkTree _tree;
+        private readonly PerkNode _root;
+        private readonly PerkNode _mid;
+        private readonly PerkNode _leaf;
+        private readonly PerkNode _forkA;
+        private readonly PerkNode _forkB;
+        private readonly bool _freeRespec;
+
+        public PerkRulesTests()
+        {
+            TheGame.Run();
+            _tree = new PerkTree { Key = Key, Name = "Test Tree", Kind = TreeKind.Skill, SkillType = Skills.SkillType.Fishing };
+            _root = Add("root", "Root", 2, 0);
+            _mid = Add("mid", "Mid", 1, 50, "root");
+            _leaf = Add("leaf", "Leaf", 1, 0, "mid");
+            _forkA = Add("fork_a", "Fork A", 1, 0, "root");
+            _forkB = Add("fork_b", "Fork B", 1, 0, "root");
+            _forkA.ExclusiveGroup = "fork";
+            _forkB.ExclusiveGroup = "fork";
+            PerkDatabase.AddTree(_tree);
+            _freeRespec = ModConfig.FreeRespec.Value;
+            ModConfig.FreeRespec.Value = true;
+        }
+
+        public void Dispose()
+        {
+            PerkDatabase.Trees.Remove(Key);
+            ModConfig.FreeRespec.Value = _freeRespec;
+        }
+
+        private PerkNode Add(string id, string name, int maxRank, int level, params string[] requires)
+        {
+            var node = new PerkNode
+            {
+                Id = Key + "_" + id,
+                Name = name,
+                MaxRank = maxRank,
+                RequiresLevel = level,
+                TreeKey = Key,
+                Requires = new List<string>(),
+                Ranks = new List<string> { "r1", "r2" },
+            };
+            foreach (string parent in requires) node.Requires.Add(Key + "_" + parent);
+            _tree.Nodes.Add(node);
+            return node;
+        }
+
+        private PerkState StateAt(float level)
+        {
+            var state = new PerkState();
+            state.HighWater[Key] = level;
+            return state;
+        }
+
+        [Fact]
+        public void BuyingFollowsTheGatesInOrder()
+        {
+            int events = 0;
+            Action counter = () => events++;
+            PerkEvents.AllocationChanged += counter;
+            try
+            {
+                PerkState broke = StateAt(0f);
+                Assert.Equal(PointMath.Gate.NoPointsAvailable, PointMath.CanBuy(broke, _root, out string why));
+                Assert.StartsWith("No perk points.", why);
+
+                PerkState state = StateAt(49f);
+                int earned = PointMath.Earned(state);
+                Assert.Equal(49 / PerkDatabase.PointInterval, earned);
+                Assert.Equal(PointMath.Gate.LevelTooLow, PointMath.CanBuy(state, _mid, out why));
+                Assert.Equal("Mid needs Test Tree at 50; you are at 49.", why);
+
+                state.RaiseHighWater(Key, 50f);
+                Assert.Equal(PointMath.Gate.MissingPrerequisite, PointMath.CanBuy(state, _mid, out why));
+                Assert.Equal("Mid needs at least one rank in Root.", why);
+
+                Assert.True(PointMath.TryBuy(state, _root, out string message));
+                Assert.StartsWith("Root rank 1: r1", message);
+                Assert.True(PointMath.TryBuy(state, _root, out _));
+                Assert.False(PointMath.TryBuy(state, _root, out message));
+                Assert.Equal("Root is already at maximum rank.", message);
+                Assert.Equal(2, state.GetRank(_root.Id));
+
+                Assert.True(PointMath.TryBuy(state, _mid, out _));
+                Assert.True(PointMath.TryBuy(state, _forkA, out _));
+                Assert.Equal(PointMath.Gate.ExclusiveLocked, PointMath.CanBuy(state, _forkB, out why));
+                Assert.StartsWith("Fork A is taken.", why);
+
+                Assert.Equal(4, PointMath.Spent(state));
+                Assert.Equal(PointMath.Earned(state) - 4, PointMath.Available(state));
+                Assert.Equal(4, events);
+            }
+            finally
+            {
+                PerkEvents.AllocationChanged -= counter;
+            }
+        }
+
+        [Fact]
+        public void RefundingTheLastRankCascadesToDependents()
+        {
+            PerkState state = StateAt(100f);
+            foreach (PerkNode node in new[] { _root, _root, _mid, _leaf, _forkA })
+            {
+                Assert.True(PointMath.TryBuy(state, node, out string bought), bought);
+            }
+            int available = PointMath.Available(state);
+
+            Assert.True(Respec.TryRefund(state, _root, out string message));
+            Assert.Equal("Refunded one rank of Root.", message);
+            Assert.Equal(1, state.GetRank(_mid.Id));
+
+            Assert.True(Respec.TryRefund(state, _root, out message));
+            Assert.Equal("Refunded one rank of Root, plus 3 downstream ranks that depended on it.", message);
+            Assert.Empty(state.Allocated);
+            Assert.Equal(available + 5, PointMath.Available(state));
+
+            Assert.False(Respec.TryRefund(state, _root, out message));
+            Assert.Equal("Root has no ranks to refund.", message);
+        }
+
+        [Fact]
+        public void ClearTreeRefundsOnlyThatTree()
+        {
+            PerkState state = StateAt(100f);
+            PointMath.TryBuy(state, _root, out _);
+            PointMath.TryBuy(state, _root, out _);
+            PointMath.TryBuy(state, _forkB, out _);
+            state.SetRank("some_other_tree_node", 1);
+
+            Assert.Equal(3, Respec.ClearTree(state, _tree));
+
+            Assert.Equal(0, PointMath.SpentIn(state, _tree));
+            Assert.Equal(1, state.GetRank("some_other_tree_node"));
+        }
+
+        [Fact]
+        public void RefundsSpendRespecPointsUnlessRespecIsFree()
+        {
+            ModConfig.FreeRespec.Value = false;
+            PerkState state = StateAt(100f);
+            PointMath.TryBuy(state, _root, out _);
+            PointMath.TryBuy(state, _mid, out _);
+
+            Assert.False(Respec.TryRefund(state, _root, out string message));
+            Assert.Equal("No respec points. Craft an Unwoven Thread.", message);
+            Assert.Equal(1, state.GetRank(_root.Id));
+
+            Respec.GrantPoints(state, 0);
+            Respec.GrantPoints(state, -3);
+            Assert.Equal(0, state.RespecPoints);
+            Respec.GrantPoints(state, 2);
+            Assert.Equal(2, state.RespecPoints);
+
+            // A cascade costs one point, however many ranks it takes with it.
+            Assert.True(Respec.TryRefund(state, _root, out _));
+            Assert.Equal(1, state.RespecPoints);
+            Assert.Equal(0, state.GetRank(_mid.Id));
+
+            ModConfig.FreeRespec.Value = true;
+            PointMath.TryBuy(state, _root, out _);
+            Assert.True(Respec.TryRefund(state, _root, out _));
+            Assert.Equal(1, state.RespecPoints);
+        }
+
+        [Fact]
+        public void PrestigeNeedsLiveLevelHundredAndResetsTheTree()
+        {
+            Skills skills = TheGame.Player.GetSkills();
+            float before = skills.GetSkillLevel(Skills.SkillType.Fishing);
+            try
+            {
+                PerkState state = StateAt(100f);
+                PointMath.TryBuy(state, _root, out _);
+                int earned = PointMath.Earned(state);
+
+                skills.SetSkillLevel(Skills.SkillType.Fishing, 99f);
+                Assert.False(Prestige.CanPrestige(state, _tree, out string why));
+                Assert.Equal("Test Tree must be at level 100 to prestige; it is at 99.", why);
+
+                skills.SetSkillLevel(Skills.SkillType.Fishing, 100f);
+                Assert.True(Prestige.TryPrestige(state, _tree, out string message), message);
+
+                Assert.Equal(1, state.GetPrestige(Key));
+                Assert.Equal(0, state.GetRank(_root.Id));
+                Assert.Equal(0f, skills.GetSkillLevel(Skills.SkillType.Fishing));
+                Assert.Equal(earned + ModConfig.PrestigePoints.Value, PointMath.Earned(state));
+            }
+            finally
+            {
+                skills.SetSkillLevel(Skills.SkillType.Fishing, before);
+            }
+        }
+    }
+}

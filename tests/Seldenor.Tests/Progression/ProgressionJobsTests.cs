@@ -1,0 +1,213 @@
+using System;
+using System.Linq;
+using Seldenor.Config;
+using Seldenor.Core;
+using Seldenor.Data;
+using Seldenor.Effects;
+using Seldenor.Progression;
+using Seldenor.Util;
+using Xunit;
+
+namespace Seldenor.Tests.Progression
+{
+    /// <summary>Jobs 32 to 39, one test each, through the plug-in as the host starts it.</summary>
+    public class ProgressionJobsTests
+    {
+        [Fact]
+        public void Job32_LevelUpRaisesTheHighWaterMarkAndGrantsPoints()
+        {
+            Perks.Clean();
+            PerkState state = PerkState.Current;
+            TheGame.Player.GetSkills().SetSkillLevel(Skills.SkillType.Swords, 20f);
+            TheGame.Run("nsg.sethw swords 20");
+            float combined = PointMath.CombinedLevels(state);
+            int interval = PerkDatabase.PointInterval;
+
+            string printed = TheGame.Run("raiseskill Swords 2000");
+
+            float level = Perks.Skill(Skills.SkillType.Swords).m_level;
+            Assert.True(level >= 30f, printed);
+            Assert.Equal(level, state.GetHighWater("swords"));
+            int gained = (int)Math.Floor((combined - 20f + level) / interval) - (int)Math.Floor(combined / interval);
+            Assert.True(gained >= 1);
+            // One centre message per level-up that earned points, each naming what it earned.
+            var shown = System.Text.RegularExpressions.Regex.Matches(printed, @"\[Center\] (\d+) perk points? - spend anywhere");
+            Assert.NotEmpty(shown);
+            Assert.Equal(gained, shown.Sum(m => int.Parse(m.Groups[1].Value)));
+        }
+
+        [Fact]
+        public void Job33_EverySkillWithoutAnAuthoredTreeGetsAGeneratedOne()
+        {
+            TheGame.Run();
+            foreach (Skills.SkillDef def in TheGame.Player.GetSkills().m_skills)
+            {
+                Assert.NotNull(PerkDatabase.Tree(SkillKeys.Key(def.m_skill)));
+            }
+            PerkTree fishing = PerkDatabase.Tree("fishing");
+            Assert.Equal(TreeKind.Stub, fishing.Kind);
+            Assert.Equal(Skills.SkillType.Fishing, fishing.SkillType);
+            Assert.Contains("Generated a stub tree for 'Fishing' (fishing).", TheGame.StartOutput);
+
+            string printed = TheGame.Run("nsg.tree fishing");
+            foreach (PerkNode node in fishing.Nodes) Assert.Contains(node.Name, printed);
+        }
+
+        [Fact]
+        public void Job34_CustomSkillsAreRegisteredAndUnarmoredRisesFromAHitTaken()
+        {
+            Perks.Clean();
+            foreach (string id in new[] { CustomSkills.ArmorId, CustomSkills.UnarmoredId, CustomSkills.BrawlerId, CustomSkills.TorchId,
+                CustomSkills.ShieldId, CustomSkills.DualWieldId, CustomSkills.IdolUsageId, CustomSkills.BrewingId, CustomSkills.HusbandryId,
+                CustomSkills.AutomationistId, CustomSkills.DeepFryId, CustomSkills.SmokemasterId, CustomSkills.OneHandId,
+                CustomSkills.TwoHandedId, CustomSkills.SwordAndBoardId })
+            {
+                Assert.Contains(TheGame.Player.GetSkills().m_skills, d => d.m_skill == CustomSkills.TypeOf(id));
+            }
+            TheGame.Player.GetSkills().SetSkillLevel(CustomSkills.Unarmored, 0f);
+            TheGame.Run("spawn Boar");
+            var hit = new HitData();
+            hit.m_damage.m_blunt = 16f;
+            hit.SetAttacker(Character.GetAllCharacters().Last(c => c.name == "Boar"));
+
+            TheGame.Player.Damage(hit);
+
+            Assert.Equal(SkillCurves.UnarmoredGain(hit.GetTotalDamage(), 0f), Perks.Skill(CustomSkills.Unarmored).m_accumulator, 4);
+            TheGame.Player.SetHealth(TheGame.Player.GetMaxHealth());
+        }
+
+        [Fact]
+        public void Job35_ABoughtRegenPerkRaisesHealthRegenByItsValue()
+        {
+            Perks.Clean();
+            Player p = TheGame.Player;
+            p.SetHealth(10f);
+            float before = p.GetHealth();
+            TheGame.Run("wait 1");
+            float plain = p.GetHealth() - before;
+
+            Perks.Buy("ck2");
+            before = p.GetHealth();
+            TheGame.Run("wait 1");
+
+            float value = Perks.Value("ck2", EffectKind.HealthRegenPct);
+            Assert.True(value > 0f);
+            Assert.Equal(plain * (1f + value / 100f), p.GetHealth() - before, 3);
+            p.SetHealth(p.GetMaxHealth());
+        }
+
+        [Fact]
+        public void Job36_AKillPaysOutThePerkThatListensForIt()
+        {
+            Perks.Clean();
+            Perks.Buy("kn1");
+            EffectSpec onKill = PerkDatabase.Node("kn1").Effects.First(e => e.Trigger == TriggerKind.Kill);
+            Player p = TheGame.Player;
+            var sword = p.GetInventory().GetAllItems().LastOrDefault(i => i.m_shared.m_name == "SwordBronze");
+            if (sword == null)
+            {
+                TheGame.Run("spawn SwordBronze");
+                sword = p.GetInventory().GetAllItems().Last(i => i.m_shared.m_name == "SwordBronze");
+            }
+            Assert.True(p.EquipItem(sword));
+            p.SetHealth(20f);
+
+            TheGame.Run("spawn Boar");
+            Character.GetAllCharacters().Last(c => c.name == "Boar").transform.position = p.transform.position;
+            string printed = TheGame.Run("hit Boar");
+
+            Assert.Contains("Boar died", printed);
+            Assert.Equal(TriggerPayload.HealthPct, onKill.Payload);
+            Assert.Equal(20f + p.GetMaxHealth() * onKill.ValueAt(1) / 100f, p.GetHealth(), 3);
+            p.SetHealth(p.GetMaxHealth());
+        }
+
+        [Fact]
+        public void Job37_ATreeFelledWithGoodTimberGivesExtraLogs()
+        {
+            Perks.Clean();
+            Perks.Buy("lt11");
+            Perks.Buy("lt11");
+            float chance = Perks.Value("lt11", EffectKind.YieldTreePct, 2);
+            Assert.Equal(chance, EffectAggregator.Pct(EffectKind.YieldTreePct));
+            var tree = new UnityEngine.GameObject("Beech").AddComponent<TreeBase>();
+            tree.m_health = 10f;
+            var wood = ObjectDB.instance.GetItemPrefab("Wood");
+            tree.m_dropWhenDestroyed.m_drops.Add(new DropTable.DropData { m_item = wood, m_stackMin = 200, m_stackMax = 200 });
+            int granted = Yields.GrantedThisSession;
+            int had = TheGame.Player.GetInventory().CountItems("Wood");
+            var hit = new HitData();
+            hit.m_damage.m_chop = 50f;
+            hit.SetAttacker(TheGame.Player);
+
+            string printed = Capture(() => tree.Damage(hit));
+
+            int extra = Yields.GrantedThisSession - granted;
+            Assert.Contains($"Beech dropped {200 + extra} x Wood", printed);
+            Assert.Equal(had + 200 + extra, TheGame.Player.GetInventory().CountItems("Wood"));
+            // 200 logs at a 20% chance each: about 40 extra, and never a handful.
+            Assert.InRange(extra, 200 * chance / 100f / 4f, 200 * chance / 100f * 2f);
+            TheGame.Player.GetInventory().RemoveItem("Wood", 200 + extra);
+        }
+
+        [Fact]
+        public void Job38_PrestigeResetsTheSkillAndLeavesAPermanentBonus()
+        {
+            Perks.Clean();
+            PerkState state = PerkState.Current;
+            PerkTree tree = PerkDatabase.Tree("fishing");
+            Perks.Buy(tree.Nodes[0].Id);
+            TheGame.Player.GetSkills().SetSkillLevel(Skills.SkillType.Fishing, 100f);
+            int count = state.GetPrestige("fishing");
+            int earned = PointMath.Earned(state);
+            try
+            {
+                string printed = TheGame.Run("nsg.prestige fishing", "wait 0.3");
+
+                Assert.Contains($"{tree.Name} prestiged to {count + 1}. 1 rank refunded", printed);
+                Assert.Equal(0, state.GetRank(tree.Nodes[0].Id));
+                Assert.Equal(0f, Perks.Skill(Skills.SkillType.Fishing).m_level);
+                Assert.Equal(ModConfig.PrestigeEffectiveLevels.Value * (count + 1),
+                    TheGame.Player.GetSkills().GetSkillLevel(Skills.SkillType.Fishing));
+                Assert.Equal(earned + ModConfig.PrestigePoints.Value, PointMath.Earned(state));
+            }
+            finally
+            {
+                state.Prestige.Remove("fishing");
+            }
+        }
+
+        [Fact]
+        public void Job39_AFingerprintUnlikeTheServersIsAnnounced()
+        {
+            TheGame.Run();
+            string mine = DatabaseGuard.Mine;
+            Assert.False(string.IsNullOrEmpty(mine));
+            // The server's database holds only the first of our trees.
+            string theirs = DatabaseFingerprint.Of(PerkDatabase.Trees.Values.Take(1));
+            try
+            {
+                ModConfig.DatabaseFingerprint.Value = theirs;
+                string printed = TheGame.Run("wait 0.5");
+
+                Assert.Contains("The server has " + DatabaseGuard.Describe(theirs) + "; you have " + DatabaseGuard.Describe(mine), printed);
+                Assert.Contains("[Center] Seldenor: your perk database differs from the server's.", printed);
+                Assert.DoesNotContain("differs", TheGame.Run("wait 0.5"));
+            }
+            finally
+            {
+                ModConfig.DatabaseFingerprint.Value = mine;
+            }
+        }
+
+        internal static string Capture(Action action)
+        {
+            var writer = new System.IO.StringWriter();
+            System.IO.TextWriter old = System.Console.Out;
+            System.Console.SetOut(writer);
+            try { action(); }
+            finally { System.Console.SetOut(old); }
+            return writer.ToString();
+        }
+    }
+}

@@ -1,0 +1,319 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using Seldenor.Config;
+using Seldenor.Core;
+using Seldenor.Data;
+using Seldenor.UI;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Seldenor.Tests.Start
+{
+    /// <summary>The perk console commands (jobs 3 to 13), typed as a user types them.</summary>
+    public class CommandTests
+    {
+        private static PerkState State => PerkState.Current;
+
+        private static string F(float value) => value.ToString(CultureInfo.InvariantCulture);
+
+        /// <summary>Raises the mark of the foreign Sailing tree (used by no other test) until n points are open.</summary>
+        private static void EnsurePoints(int n)
+        {
+            int missing = n - PointMath.Available(State);
+            if (missing > 0) TheGame.Run("nsg.sethw sailing " + F(State.GetHighWater("sailing") + 10 * missing));
+        }
+
+        /// <summary>The skill's own level, without what status effects add to the read (the prestige bonus among them).</summary>
+        private static float RawLevel(Skills.SkillType type) =>
+            TheGame.Player.GetSkills().GetSkillList().Find(k => k.m_info.m_skill == type).m_level;
+
+        private static string Headline(PerkState s) =>
+            $"--- Seldenor Skill Growth --- {PointMath.CombinedLevels(s):0} combined skill levels / {PerkDatabase.PointInterval} = "
+            + $"{PointMath.Earned(s)} points, {PointMath.Spent(s)} spent, <{PointMath.Available(s)} to spend anywhere>, "
+            + $"{s.RespecPoints} respec point(s). {PointMath.ToNextPoint(s):0} levels to the next point.";
+
+        // Job 3
+        [Fact]
+        public void StatusShowsThePoolAndWherePointsWent()
+        {
+            TheGame.Run("nsg.clear knives", "nsg.sethw knives 20");
+            EnsurePoints(1);
+            string output = TheGame.Run("nsg.buy kn1", "nsg.status");
+
+            Assert.Contains(Headline(State), output);
+            Assert.Contains("[Skill]", output);
+            Assert.Matches(@"Knives\s+1 spent", output);
+        }
+
+        // Job 4
+        [Fact]
+        public void TreesListsEveryTreeWithItsSize()
+        {
+            string output = TheGame.Run("nsg.trees");
+
+            foreach (PerkTree tree in PerkDatabase.Trees.Values)
+                Assert.Contains(string.Format("{0,-14} {1,-7} {2,2} nodes / {3,2} ranks  ", tree.Key, tree.Kind, tree.Nodes.Count, tree.TotalRanks), output);
+            PerkTree homestead = PerkDatabase.Tree("homestead");
+            Assert.Contains("Homestead  members: " + string.Join(",", homestead.Members), output);
+            Assert.Matches(@"sailing\s+Skill\s+\d+ nodes / +\d+ ranks  hidden: mod not installed", output);
+        }
+
+        // The visibility column follows the rail: a mark or a taken perk shows a tree.
+        [Fact]
+        public void TreesSayWhyATreeIsHiddenOrShown()
+        {
+            bool hide = ModConfig.HideUnlearnedSkills.Value;
+            ModConfig.HideUnlearnedSkills.Value = true;
+            try
+            {
+                Assert.Matches(@"\nbows\s+Skill .*hidden: needs bows", TheGame.Run("nsg.clear bows", "nsg.sethw bows 0", "nsg.trees"));
+                EnsurePoints(1);
+                Assert.Matches(@"\nbows\s+Skill .*  shown +Bows", TheGame.Run("nsg.buy bw1", "nsg.trees"));
+                Assert.Matches(@"\nbows\s+Skill .*  shown +Bows", TheGame.Run("nsg.clear bows", "nsg.sethw bows 5", "nsg.trees"));
+                Assert.Matches(@"unarmed\s+Skill .*shown \(always\)", TheGame.Run("nsg.trees"));
+            }
+            finally
+            {
+                ModConfig.HideUnlearnedSkills.Value = hide;
+            }
+        }
+
+        // Job 5
+        [Fact]
+        public void TreeShowsEveryNodeWithItsState()
+        {
+            TheGame.Run("nsg.clear clubs", "nsg.sethw clubs 15");
+            EnsurePoints(3);
+            string output = TheGame.Run("nsg.buy cl1", "nsg.tree clubs");
+
+            Assert.Contains($"--- Clubs --- level 15, 1 spent here, {PointMath.Available(State)} available from the shared pool", output);
+            Assert.Matches(@" \[ 1  \] cl1 +lv  0  .*\(1/3\)", output);
+            Assert.Matches(@" \[open\] cl2 +lv 10  .*\(0/2\)", output);
+            Assert.Matches(@" \[ -- \] cl5 +lv 25  .*\(0/2\)", output);
+        }
+
+        // Tags: maxed, held ranks below a lowered level, and nodes shut by the level.
+        [Fact]
+        public void TreeMarksMaxedAndHeldBelowRequirement()
+        {
+            TheGame.Run("nsg.clear clubs", "nsg.sethw clubs 15");
+            EnsurePoints(4);
+            string output = TheGame.Run("nsg.buy cl1", "nsg.buy cl1", "nsg.buy cl1", "nsg.buy cl2",
+                                        "nsg.sethw clubs 5", "nsg.tree clubs");
+
+            Assert.Contains("--- Clubs --- level 5, 4 spent here", output);
+            Assert.Matches(@" \[MAX\] cl1 .*\(3/3\)\r?\n", output);
+            Assert.Matches(@" \[ 1  \] cl2 .*\(1/2\)  \(held below requirement, still applying\)", output);
+            Assert.Matches(@" \[ -- \] cl3 .*\(0/2\)\r?\n", output);
+        }
+
+        // Job 6
+        [Fact]
+        public void BuySpendsOnePointOnOneRank()
+        {
+            TheGame.Run("nsg.clear spears", "nsg.sethw spears 10");
+            EnsurePoints(1);
+            int open = PointMath.Available(State);
+            PerkNode sp1 = PerkDatabase.Node("sp1");
+
+            string output = TheGame.Run("nsg.buy sp1");
+
+            Assert.Contains($"{sp1.Name} rank 1: {sp1.RankText(1)}", output);
+            Assert.Equal(1, State.GetRank("sp1"));
+            Assert.Equal(open - 1, PointMath.Available(State));
+        }
+
+        // Job 7
+        [Fact]
+        public void RefundTakesOneRankAndCascadesDownstream()
+        {
+            TheGame.Run("nsg.clear spears", "nsg.sethw spears 10", "nsg.rp 2");
+            EnsurePoints(3);
+            TheGame.Run("nsg.buy sp1", "nsg.buy sp1", "nsg.buy sp2");
+            int respec = State.RespecPoints;
+            int cost = ModConfig.FreeRespec.Value ? 0 : 1;
+            string sp1 = PerkDatabase.Node("sp1").Name;
+
+            Assert.Contains($"Refunded one rank of {sp1}.", TheGame.Run("nsg.refund sp1"));
+            Assert.Equal(1, State.GetRank("sp1"));
+            Assert.Contains($"Refunded one rank of {sp1}, plus 1 downstream rank that depended on it.", TheGame.Run("nsg.refund sp1"));
+            Assert.Equal(0, State.GetRank("sp2"));
+            Assert.Equal(respec - 2 * cost, State.RespecPoints);
+            Assert.Contains($"Blocked: {sp1} has no ranks to refund.", TheGame.Run("nsg.refund sp1"));
+        }
+
+        // Job 8
+        [Fact]
+        public void ClearRefundsAWholeTreeForFree()
+        {
+            TheGame.Run("nsg.clear polearms", "nsg.sethw polearms 10");
+            EnsurePoints(3);
+            TheGame.Run("nsg.buy pa1", "nsg.buy pa1", "nsg.buy pa2");
+            int respec = State.RespecPoints;
+
+            Assert.Contains("Cleared 3 rank(s) from Polearms.", TheGame.Run("nsg.clear polearms"));
+            Assert.Equal(0, PointMath.SpentIn(State, PerkDatabase.Tree("polearms")));
+            Assert.Equal(respec, State.RespecPoints);
+            Assert.Contains("Cleared 0 rank(s) from Polearms.", TheGame.Run("nsg.clear polearms"));
+        }
+
+        // Job 9
+        [Fact]
+        public void PrestigeAtLevelHundredResetsTheSkillForPoints()
+        {
+            TheGame.Run("nsg.clear crossbows", "nsg.sethw crossbows 10", "raiseskill Crossbows 1000000");
+            EnsurePoints(1);
+            TheGame.Run("nsg.buy cb1");
+            Assert.Equal(100f, RawLevel(Skills.SkillType.Crossbows));
+            int count = State.GetPrestige("crossbows");
+            int earned = PointMath.Earned(State);
+
+            string output = TheGame.Run("nsg.prestige crossbows");
+
+            Assert.Contains($"Crossbows prestiged to {count + 1}. 1 rank refunded, +{ModConfig.PrestigePoints.Value} points to the pool", output);
+            Assert.Equal(count + 1, State.GetPrestige("crossbows"));
+            Assert.Equal(0, State.GetRank("cb1"));
+            Assert.Equal(0f, RawLevel(Skills.SkillType.Crossbows));
+            Assert.Equal(earned + ModConfig.PrestigePoints.Value, PointMath.Earned(State));
+        }
+
+        // Prestige refusals: below level 100, a sector, the cap.
+        [Fact]
+        public void PrestigeIsRefusedBelowHundredForSectorsAndAtTheCap()
+        {
+            float bows = TheGame.Player.GetSkills().GetSkillLevel(Skills.SkillType.Bows);
+            if (bows < 100f)
+                Assert.Contains($"Blocked: Bows must be at level 100 to prestige; it is at {bows:0}.", TheGame.Run("nsg.prestige bows"));
+            Assert.Contains("Blocked: Sectors cannot be prestiged directly", TheGame.Run("nsg.prestige homestead"));
+
+            int cap = ModConfig.PrestigeCap.Value;
+            ModConfig.PrestigeCap.Value = State.GetPrestige("bows");
+            try
+            {
+                Assert.Contains($"Blocked: Bows is at the prestige cap ({ModConfig.PrestigeCap.Value}).", TheGame.Run("nsg.prestige bows"));
+            }
+            finally
+            {
+                ModConfig.PrestigeCap.Value = cap;
+            }
+        }
+
+        // Job 10
+        [Fact]
+        public void RpGrantsRespecPointsAndPrintsTheTotal()
+        {
+            int before = State.RespecPoints;
+            Assert.Contains($"Respec points: {before + 3}", TheGame.Run("nsg.rp 3"));
+            Assert.Equal(before + 3, State.RespecPoints);
+        }
+
+        // Without a number (or with one that does not parse) the per-item amount is granted; nothing below one.
+        [Fact]
+        public void RpFallsBackToThePerItemAmountAndIgnoresNonPositive()
+        {
+            int each = ModConfig.RespecPointsPerItem.Value;
+            int before = State.RespecPoints;
+            Assert.Contains($"Respec points: {before + each}", TheGame.Run("nsg.rp"));
+            Assert.Contains($"Respec points: {before + 2 * each}", TheGame.Run("nsg.rp lots"));
+            Assert.Contains($"Respec points: {before + 2 * each}", TheGame.Run("nsg.rp -4"));
+            Assert.Equal(before + 2 * each, State.RespecPoints);
+        }
+
+        // Job 11
+        [Fact]
+        public void SethwSetsTheMarkAndRecomputesThePool()
+        {
+            string output = TheGame.Run("nsg.sethw Knives 40");
+
+            Assert.Equal(40f, State.GetHighWater("knives"));
+            Assert.Contains($"Knives high-water 40 -> {PointMath.Earned(State)} points ({PointMath.Available(State)} open).", output);
+
+            // It overwrites, so it lowers a mark too; a key with no tree is stored without points.
+            TheGame.Run("nsg.sethw knives 12.5");
+            Assert.Equal(12.5f, State.GetHighWater("knives"));
+            Assert.Contains("High-water for 'nosuchskill' set to 7. No tree by that key, so no points.", TheGame.Run("nsg.sethw NoSuchSkill 7"));
+            Assert.Equal(7f, State.GetHighWater("nosuchskill"));
+        }
+
+        // Job 12
+        [Fact]
+        public void ReloadRereadsPerksJsonFromTheConfigFolder()
+        {
+            string path = Path.Combine(Plugin.ConfigDirectory, "perks.json");
+            string original = File.ReadAllText(path);
+            var generated = new List<PerkTree>();
+            foreach (PerkTree tree in PerkDatabase.Trees.Values)
+                if (tree.Kind == TreeKind.Stub) generated.Add(tree);
+            try
+            {
+                File.WriteAllText(path, original.Replace("\"name\": \"Clubs\"", "\"name\": \"Cudgels\""));
+                string output = TheGame.Run("nsg.reload", "nsg.tree clubs");
+                int authored = Util.Json.Obj(Util.Json.Get(Util.Json.Parse(original), "trees")).Count;
+                Assert.Contains($"Reloaded: {authored} trees.", output);
+                Assert.Contains("--- Cudgels ---", output);
+
+                File.WriteAllText(path, "{ \"trees\": ");
+                Assert.Contains("Reload failed - see the BepInEx log.", TheGame.Run("nsg.reload"));
+                Assert.False(PerkDatabase.Loaded);
+            }
+            finally
+            {
+                File.WriteAllText(path, original);
+                TheGame.Run("nsg.reload");
+                // Generated trees come from Skills.Awake, not the file: put them back for the other tests.
+                foreach (PerkTree tree in generated)
+                    if (PerkDatabase.Tree(tree.Key) == null) PerkDatabase.AddTree(tree);
+            }
+            Assert.True(PerkDatabase.Loaded);
+            Assert.Equal("Clubs", PerkDatabase.Tree("clubs").Name);
+        }
+
+        // Job 13
+        [Fact]
+        public void PanelCommandOpensAndClosesThePanel()
+        {
+            if (PerkPanel.IsOpen) TheGame.Run("nsg.panel");
+
+            TheGame.Run("nsg.panel");
+            Assert.True(PerkPanel.IsOpen);
+            Text ledger = null;
+            foreach (Text text in Jotunn.Managers.GUIManager.CustomGUIFront.GetComponentsInChildren<Text>(true))
+                if (text.gameObject.name == "ledger") ledger = text;
+            Assert.NotNull(ledger);
+            int earned = PointMath.Earned(State), spent = PointMath.Spent(State);
+            Assert.StartsWith($"{earned} earned    {spent} spent    <color=#E9B45F>{earned - spent} to spend anywhere</color>", ledger.text);
+            Assert.Contains($"{State.RespecPoints} RP", ledger.text);
+
+            TheGame.Run("nsg.panel");
+            Assert.False(PerkPanel.IsOpen);
+        }
+
+        // Every command that takes an argument prints its usage without one and a not-found line for a wrong one.
+        [Fact]
+        public void CommandsAnswerMissingAndUnknownArguments()
+        {
+            string output = TheGame.Run("nsg.tree", "nsg.buy", "nsg.refund", "nsg.clear", "nsg.prestige", "nsg.sethw", "nsg.sethw knives");
+            Assert.Contains("nsg.tree <key> - every node in a tree with its current state.", output);
+            Assert.Contains("nsg.buy <perkId> - spend a point on one rank.", output);
+            Assert.Contains("nsg.refund <perkId> - refund one rank, cascading anything downstream.", output);
+            Assert.Contains("nsg.clear <treeKey> - refund a whole tree for free.", output);
+            Assert.Contains("nsg.prestige <treeKey> - at level 100, reset the live skill for permanent bonuses.", output);
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(output, "\nnsg.sethw <skillKey> <level> - set a high-water mark for testing.").Count);
+
+            output = TheGame.Run("nsg.tree zzz", "nsg.buy zz1", "nsg.refund zz2", "nsg.clear zz3", "nsg.prestige zz4", "nsg.sethw knives lots");
+            Assert.Contains("No tree 'zzz'. Try nsg.trees.", output);
+            Assert.Contains("No perk 'zz1'.", output);
+            Assert.Contains("No perk 'zz2'.", output);
+            Assert.Contains("No tree 'zz3'.", output);
+            Assert.Contains("No tree 'zz4'.", output);
+            Assert.Contains("'lots' is not a number.", output);
+
+            // A perk whose parent is not held is refused with the reason.
+            TheGame.Run("nsg.clear knives", "nsg.sethw knives 30");
+            EnsurePoints(1);
+            Assert.Contains("Blocked: " + PerkDatabase.Node("kn2").Name + " needs at least one rank in " + PerkDatabase.Node("kn1").Name + ".",
+                            TheGame.Run("nsg.buy kn2"));
+        }
+    }
+}
