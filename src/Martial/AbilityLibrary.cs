@@ -69,7 +69,7 @@ namespace Seldenor.Martial
         /// The arguments after animations are positional: damage, stamina, lunge, window, then the
         /// optional stagger 1, range 2.4, radius 0 and fear 0.
         /// </summary>
-        private static Kata Beat(this Kata kata, string name, StepKind kind,
+        internal static Kata Beat(this Kata kata, string name, StepKind kind,
             string[] animations, float damage, float stamina, float lunge, float window,
             float stagger = 1f, float range = 2.4f,
             float radius = 0f, float fear = 0f)

@@ -22,31 +22,6 @@ namespace Seldenor.Martial
             return kata;
         }
 
-        /// <summary>
-        /// Same positional order as AbilityLibrary: damage, stamina, lunge, window, then the
-        /// optional stagger 1, range 2.4, radius 0 and fear 0.
-        /// </summary>
-        private static Kata Beat(this Kata kata, string name, StepKind kind,
-            string[] animations, float damage, float stamina, float lunge, float window,
-            float stagger = 1f, float range = 2.4f, float radius = 0f, float fear = 0f)
-        {
-            kata.Steps.Add(new KataStep
-            {
-                Name = name,
-                Kind = kind,
-                Animations = animations,
-                Damage = damage,
-                Stamina = stamina,
-                Lunge = lunge,
-                Window = window,
-                Stagger = stagger,
-                Range = range,
-                Radius = radius,
-                Fear = fear
-            });
-            return kata;
-        }
-
         static KataLibrary()
         {
             Add("openhand", "Open Hand", Grip.Empty, "Nothing in your hands, so nothing slows them.")

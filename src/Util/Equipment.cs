@@ -6,23 +6,20 @@ namespace Seldenor.Util
 {
     /// <summary>
     /// What a player has equipped, read from the m_equipped items of its
-    /// inventory. The read is kept for a short while per player;
-    /// <see cref="Invalidate"/> drops it after an equip change.
+    /// inventory. The read is kept for the rest of the frame per player;
+    /// <see cref="Invalidate"/> drops it after an equip change within the frame.
     /// </summary>
     internal static class Equipment
     {
-        /// <summary>How long one read of the inventory is reused, in seconds.</summary>
-        private const float CacheSeconds = 0.25f;
-
         private static Player _player;
-        private static float _takenAt = -1f;
+        private static int _takenAt = -1;
         private static readonly List<ItemDrop.ItemData> Equipped = new List<ItemDrop.ItemData>();
 
         /// <summary>Forgets the cached read, so the next ask reads the inventory again.</summary>
         internal static void Invalidate()
         {
             _player = null;
-            _takenAt = -1f;
+            _takenAt = -1;
             Equipped.Clear();
         }
 
@@ -125,11 +122,11 @@ namespace Seldenor.Util
                 || type == ItemDrop.ItemData.ItemType.Torch;
         }
 
-        /// <summary>The player's equipped items (with shared data), from the cache while it is fresh.</summary>
+        /// <summary>The player's equipped items (with shared data), from the cache within the frame.</summary>
         private static List<ItemDrop.ItemData> Read(Player player)
         {
-            float now = Time.time;
-            if (ReferenceEquals(player, _player) && _takenAt >= 0f && now - _takenAt < CacheSeconds) return Equipped;
+            int now = Time.frameCount;
+            if (ReferenceEquals(player, _player) && _takenAt == now) return Equipped;
 
             Equipped.Clear();
             _player = player;

@@ -53,6 +53,7 @@ namespace Host
             var console = new GameObject("_Console").AddComponent<Console>();
             Console.instance = console;
             new GameObject("_Hud").AddComponent<MessageHud>();
+            new GameObject("_InventoryGui").AddComponent<InventoryGui>();
             Chat.instance = new GameObject("_Chat").AddComponent<Chat>();
 
             SpawnPlayer("Player", Vector3.zero, true);
@@ -119,6 +120,26 @@ namespace Host
                     case "equip":
                         Equip(words);
                         return true;
+                    case "put":
+                        Put(words);
+                        return true;
+                    case "inventory":
+                        ToggleInventory();
+                        return true;
+                    case "point":
+                        Point(words);
+                        return true;
+                    case "mouse":
+                        Input.MoveMouse(ReadPoint(words));
+                        Frame();
+                        return true;
+                    case "wheel":
+                        Input.Scroll(float.Parse(words.Length > 1 ? words[1] : "", Inv));
+                        Frame();
+                        return true;
+                    case "drag":
+                        Drag(ReadPoint(words));
+                        return true;
                     case "chat":
                         Say(line.Trim().Substring(words[0].Length).Trim());
                         return true;
@@ -154,6 +175,75 @@ namespace Host
             System.Console.WriteLine("Equipped: " + (worn.Count == 0 ? "nothing" : string.Join(", ", worn)));
         }
 
+        /// <summary>Opens the inventory screen, or closes it when open (the game's Tab).</summary>
+        private static void ToggleInventory()
+        {
+            if (InventoryGui.IsVisible())
+            {
+                InventoryGui.instance.Hide();
+                System.Console.WriteLine("Inventory closed.");
+                return;
+            }
+            InventoryGui.instance.Show(null);
+            System.Console.WriteLine("Inventory open.");
+        }
+
+        /// <summary>Moves the pointer over an item's slot in the open inventory; one frame runs, in which the grid sees it.</summary>
+        private static void Point(string[] words)
+        {
+            if (!InventoryGui.IsVisible())
+            {
+                System.Console.WriteLine("The inventory is not open.");
+                return;
+            }
+            var item = words.Length < 2 ? null : LocalPlayer.GetInventory().GetAllItems().Find(i => i.m_dropPrefab != null
+                && string.Equals(i.m_dropPrefab.name, words[1], StringComparison.OrdinalIgnoreCase));
+            if (item == null)
+            {
+                System.Console.WriteLine(words.Length < 2 ? "Usage: point <item>" : "No '" + words[1] + "' in the inventory.");
+                return;
+            }
+            InventoryGui.instance.m_playerGrid.m_pointedSlot = item.m_gridPos;
+            Frame();
+            System.Console.WriteLine("Pointing at " + item.m_dropPrefab.name + " " + item.m_gridPos + ".");
+        }
+
+        /// <summary>Moves items from the inventory into the nearest placed container, as dragging them into an open chest does, and shows what it holds.</summary>
+        private static void Put(string[] words)
+        {
+            Container nearest = null;
+            foreach (var c in UnityEngine.Object.FindObjectsOfType<Container>())
+            {
+                if (nearest == null || Vector3.Distance(c.transform.position, LocalPlayer.transform.position)
+                    < Vector3.Distance(nearest.transform.position, LocalPlayer.transform.position))
+                {
+                    nearest = c;
+                }
+            }
+            if (nearest == null)
+            {
+                System.Console.WriteLine("No container placed nearby.");
+                return;
+            }
+            var from = LocalPlayer.GetInventory();
+            var to = nearest.GetInventory();
+            if (words.Length > 1)
+            {
+                int count = words.Length > 2 ? int.Parse(words[2], Inv) : 1;
+                var item = from.GetAllItems().Find(i => i.m_dropPrefab != null
+                    && string.Equals(i.m_dropPrefab.name, words[1], StringComparison.OrdinalIgnoreCase));
+                if (item == null || from.CountItems(item.m_shared.m_name) < count)
+                {
+                    System.Console.WriteLine("Not " + count + " x '" + words[1] + "' in the inventory.");
+                    return;
+                }
+                from.RemoveItem(item.m_shared.m_name, count);
+                to.AddItem(item.m_dropPrefab, count);
+            }
+            var held = to.GetAllItems().ConvertAll(i => i.m_stack + " x " + (i.m_dropPrefab != null ? i.m_dropPrefab.name : i.m_shared.m_name));
+            System.Console.WriteLine(nearest.name + " holds: " + (held.Count == 0 ? "nothing" : string.Join(", ", held)));
+        }
+
         /// <summary>Saves the profile and ends the session.</summary>
         public static void Quit()
         {
@@ -172,6 +262,30 @@ namespace Host
                 return;
             }
             Chat.instance.AddString(LocalPlayer.GetPlayerName() + ": " + text);
+        }
+
+        private static Vector2 ReadPoint(string[] words)
+        {
+            if (words.Length < 3)
+            {
+                throw new FormatException("Usage: " + words[0] + " <x> <y> (screen pixels from the lower left)");
+            }
+            return new Vector2(float.Parse(words[1], Inv), float.Parse(words[2], Inv));
+        }
+
+        /// <summary>Button 0 goes down at the pointer, the pointer moves to the point over four held frames, the button comes up there.</summary>
+        private static void Drag(Vector2 to)
+        {
+            Vector2 from = Input.mousePosition;
+            Input.SetMouseButton0(true);
+            Frame();
+            for (int i = 1; i <= 4; i++)
+            {
+                Input.MoveMouse(Vector2.Lerp(from, to, i / 4f));
+                Frame();
+            }
+            Input.SetMouseButton0(false);
+            Frame();
         }
 
         private static void Press(string[] words)

@@ -163,10 +163,52 @@ namespace UnityEngine
 
     public static class RectTransformUtility
     {
-        /// <summary>No pointer exists in the stand-in, so no point is ever inside.</summary>
+        /// <summary>
+        /// Whether the screen point (pixels from the lower left) falls in the rectangle as drawn on an overlay
+        /// canvas: its anchors, offsets and pivot inside each parent's rectangle, up to a root filling the
+        /// screen, with every level's scale and rotation. The camera is not used.
+        /// </summary>
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
         {
-            return false;
+            if (rect is null || !TryToLocal(rect, screenPoint, out Vector2 p))
+            {
+                return false;
+            }
+            Rect r = rect.rect;
+            return p.x >= r.x && p.x <= r.x + r.width && p.y >= r.y && p.y <= r.y + r.height;
+        }
+
+        /// <summary>The screen point in the rectangle's own space (its pivot at 0), taken down from the root.</summary>
+        private static bool TryToLocal(RectTransform rt, Vector2 screen, out Vector2 local)
+        {
+            local = Vector2.zero;
+            Vector2 inParent;
+            Vector2 pivotAt;
+            if (rt.parent is RectTransform parent)
+            {
+                if (!TryToLocal(parent, screen, out inParent))
+                {
+                    return false;
+                }
+                // The pivot sits at its point between the anchors in the parent's rectangle, moved by anchoredPosition.
+                Rect pr = parent.rect;
+                Vector2 anchor = rt.anchorMin + Vector2.Scale(rt.anchorMax - rt.anchorMin, rt.pivot);
+                pivotAt = new Vector2(pr.x + pr.width * anchor.x, pr.y + pr.height * anchor.y) + rt.anchoredPosition;
+            }
+            else
+            {
+                // A root fills the screen.
+                inParent = screen;
+                pivotAt = Vector2.Scale(rt.pivot, new Vector2(Screen.width, Screen.height));
+            }
+            Vector3 d = Quaternion.Inverse(rt.localRotation) * (Vector3)(inParent - pivotAt);
+            Vector3 scale = rt.localScale;
+            if (Mathf.Abs(scale.x) < 1e-6f || Mathf.Abs(scale.y) < 1e-6f)
+            {
+                return false;
+            }
+            local = new Vector2(d.x / scale.x, d.y / scale.y);
+            return true;
         }
     }
 

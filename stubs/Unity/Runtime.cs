@@ -31,10 +31,41 @@ namespace UnityEngine
             s_pressed.Add(key);
         }
 
-        /// <summary>Host hook: releases every key pressed this frame.</summary>
+        private static Vector3 s_mouse;
+        private static bool s_button0, s_button0Down, s_button0Up;
+        private static float s_wheel;
+
+        /// <summary>Host hook: the pointer moves to this screen point (pixels from the lower left) and stays there.</summary>
+        public static void MoveMouse(Vector2 screenPoint)
+        {
+            s_mouse = screenPoint;
+        }
+
+        /// <summary>Host hook: mouse button 0 goes down (down this frame, then held) or up (up this frame).</summary>
+        public static void SetMouseButton0(bool held)
+        {
+            if (held == s_button0)
+            {
+                return;
+            }
+            s_button0 = held;
+            s_button0Down = held;
+            s_button0Up = !held;
+        }
+
+        /// <summary>Host hook: the wheel turns by delta during this frame.</summary>
+        public static void Scroll(float delta)
+        {
+            s_wheel = delta;
+        }
+
+        /// <summary>Host hook: releases every key pressed this frame; button edges and the wheel last one frame.</summary>
         public static void EndFrame()
         {
             s_pressed.Clear();
+            s_button0Down = false;
+            s_button0Up = false;
+            s_wheel = 0f;
         }
 
         public static bool GetKeyDown(KeyCode key)
@@ -49,27 +80,27 @@ namespace UnityEngine
 
         public static Vector3 mousePosition
         {
-            get { return Vector3.zero; }
+            get { return s_mouse; }
         }
 
         public static bool GetMouseButton(int button)
         {
-            return false;
+            return button == 0 && s_button0;
         }
 
         public static bool GetMouseButtonDown(int button)
         {
-            return false;
+            return button == 0 && s_button0Down;
         }
 
         public static bool GetMouseButtonUp(int button)
         {
-            return false;
+            return button == 0 && s_button0Up;
         }
 
         public static float GetAxis(string axisName)
         {
-            return 0f;
+            return axisName == "Mouse ScrollWheel" ? s_wheel : 0f;
         }
     }
 

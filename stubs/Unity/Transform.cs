@@ -109,9 +109,11 @@ namespace UnityEngine
         {
             get
             {
-                Vector2 parentSize = _parent is RectTransform p
-                    ? new Vector2(p.rect.width, p.rect.height)
-                    : new Vector2(Screen.width, Screen.height);
+                if (!(_parent is RectTransform p))
+                {
+                    return new Rect(-pivot.x * Screen.width, -pivot.y * Screen.height, Screen.width, Screen.height);
+                }
+                Vector2 parentSize = new Vector2(p.rect.width, p.rect.height);
                 float w = parentSize.x * (anchorMax.x - anchorMin.x) + sizeDelta.x;
                 float h = parentSize.y * (anchorMax.y - anchorMin.y) + sizeDelta.y;
                 return new Rect(-pivot.x * w, -pivot.y * h, w, h);

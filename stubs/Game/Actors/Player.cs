@@ -215,7 +215,9 @@ public class Player : Humanoid
         {
             return false;
         }
-        Object.Instantiate(piece.gameObject, pos, rot);
+        GameObject placed = Object.Instantiate(piece.gameObject, pos, rot);
+        // The builder is remembered on the piece, as the game's placement does.
+        placed.GetComponent<ZNetView>()?.GetZDO().Set("creator", GetPlayerID());
         ConsumeResources(piece.m_resources, 0);
         return true;
     }

@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Seldenor.Tests.Combat
 {
+    [CleanGame]
     public class AuraTests
     {
         [Fact]

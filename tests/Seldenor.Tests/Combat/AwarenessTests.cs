@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Seldenor.Tests.Combat
 {
+    [CleanGame]
     public class AwarenessTests
     {
         [Fact]
@@ -14,6 +15,8 @@ namespace Seldenor.Tests.Combat
             Fight.Clean();
             Character far = Fight.Spawned("Wolf");
             Character near = Fight.Spawned("Wolf");
+            // 10 m apart along z (spawns come 3 m apart), so that each is the nearest wolf when struck from 2 m.
+            near.transform.position = far.transform.position + new Vector3(0f, 0f, 10f);
             Transform t = TheGame.Player.transform;
             Vector3 home = t.position;
             try

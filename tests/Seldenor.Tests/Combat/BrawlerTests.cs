@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Seldenor.Tests.Combat
 {
+    [CleanGame]
     public class BrawlerTests
     {
         /// <summary>Presses J until the readied item is the one named; fails after a full round.</summary>

@@ -32,7 +32,7 @@ namespace Seldenor.Tests.Combat
             return printed;
         }
 
-        /// <summary>Buys one rank, after the first prerequisite when none is held.</summary>
+        /// <summary>Buys one rank, after the first prerequisite when none is held; points come from spare marks when short.</summary>
         private static string Buy(string id)
         {
             var node = Seldenor.Data.PerkDatabase.Node(id);
@@ -40,6 +40,11 @@ namespace Seldenor.Tests.Combat
             string printed = "";
             if (node.Requires.Count > 0 && node.Requires.All(r => Seldenor.Core.PerkState.Current.GetRank(r) <= 0))
                 printed += Buy(node.Requires[0]);
+            foreach (string spare in new[] { "fishing", "farming", "crafting", "ride", "swim", "run" })
+            {
+                if (Seldenor.Core.PointMath.Available(Seldenor.Core.PerkState.Current) > 0) break;
+                TheGame.Run("nsg.sethw " + spare + " 100");
+            }
             return printed + TheGame.Run("nsg.buy " + id);
         }
 

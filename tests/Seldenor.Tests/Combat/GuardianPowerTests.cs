@@ -4,6 +4,7 @@ using Xunit;
 
 namespace Seldenor.Tests.Combat
 {
+    [CleanGame]
     public class GuardianPowerTests
     {
         private static StatusEffect Use()

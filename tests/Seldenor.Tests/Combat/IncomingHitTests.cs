@@ -2,6 +2,7 @@ using Xunit;
 
 namespace Seldenor.Tests.Combat
 {
+    [CleanGame]
     public class IncomingHitTests
     {
         /// <summary>The creature's blow on the player (the game's part), returned after it landed.</summary>

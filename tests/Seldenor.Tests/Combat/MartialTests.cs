@@ -3,6 +3,7 @@ using Xunit;
 
 namespace Seldenor.Tests.Combat
 {
+    [CleanGame]
     public class MartialTests
     {
         [Fact]

@@ -2,6 +2,7 @@ using Xunit;
 
 namespace Seldenor.Tests.Combat
 {
+    [CleanGame]
     public class OutgoingHitTests
     {
         [Fact]

@@ -19,6 +19,7 @@ using Xunit;
 namespace Seldenor.Tests.Commands
 {
     /// <summary>Jobs 14 to 31: the console commands, typed as a user would, checked against the state they report.</summary>
+    [CleanGame]
     public class CommandJobsTests
     {
         private static int Count(string text, string part)

@@ -11,6 +11,7 @@ using Xunit;
 namespace Seldenor.Tests.Content
 {
     /// <summary>The content built at start (jobs 49-56), as the game's database and scene hold it.</summary>
+    [CleanGame]
     public class ContentTests
     {
         private static ObjectDB Db => ObjectDB.instance;

@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Seldenor.Tests.Core
 {
+    [CleanGame]
     public class SafetyTests
     {
         [Fact]

@@ -8,6 +8,7 @@ using Xunit;
 namespace Seldenor.Tests.NewCode
 {
     /// <summary>Reading the player's gear (Equipment), the grip made of it (Grips) and the grip skills it trains.</summary>
+    [CleanGame]
     public class GearTests
     {
         private static Player P => TheGame.Player;

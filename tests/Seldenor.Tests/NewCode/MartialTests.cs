@@ -6,6 +6,7 @@ using Xunit;
 namespace Seldenor.Tests.NewCode
 {
     /// <summary>KataRunner stepping a kata, and the animation names AnimationVocabulary resolves.</summary>
+    [CleanGame]
     public class MartialTests
     {
         private static Kata MakeKata(string id, int beats, float stamina = 0f)

@@ -53,6 +53,8 @@ namespace Seldenor.Tests.NewCode
         {
             string printed = Capture(() => PerkDatabase.Load(Plugin.ConfigDirectory));
             Assert.True(PerkDatabase.Loaded, printed);
+            // Generated trees come from Skills.Awake, not the file: put them back for the other tests.
+            TheGame.RestoreGeneratedTrees();
         }
 
         [Fact]

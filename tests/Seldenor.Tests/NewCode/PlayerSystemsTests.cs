@@ -11,6 +11,7 @@ using Xunit;
 namespace Seldenor.Tests.NewCode
 {
     /// <summary>Favourite trees and shedding pursuers (Awareness).</summary>
+    [CleanGame]
     public class PlayerSystemsTests
     {
         [Fact]

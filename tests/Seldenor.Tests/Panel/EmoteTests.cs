@@ -9,6 +9,7 @@ using Xunit;
 
 namespace Seldenor.Tests.Panel
 {
+    [CleanGame]
     public class EmoteTests
     {
         private static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;

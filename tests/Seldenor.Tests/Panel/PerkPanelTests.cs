@@ -10,6 +10,7 @@ using static Seldenor.Tests.Panel.PanelScreen;
 
 namespace Seldenor.Tests.Panel
 {
+    [CleanGame]
     public class PerkPanelTests
     {
         private static PerkState State => PerkState.Current;

@@ -11,6 +11,7 @@ using Xunit;
 namespace Seldenor.Tests.Progression
 {
     /// <summary>Jobs 32 to 39, one test each, through the plug-in as the host starts it.</summary>
+    [CleanGame]
     public class ProgressionJobsTests
     {
         [Fact]

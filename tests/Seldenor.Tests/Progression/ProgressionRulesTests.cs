@@ -12,6 +12,7 @@ using Xunit;
 namespace Seldenor.Tests.Progression
 {
     /// <summary>The rules jobs 32 to 39 rest on: marks, skill curves, conditions, triggers, respec, caps.</summary>
+    [CleanGame]
     public class ProgressionRulesTests
     {
         /// <summary>All experience a skill holds: every level's requirement below it, plus the accumulator.</summary>

@@ -11,6 +11,7 @@ using Xunit;
 namespace Seldenor.Tests.Start
 {
     /// <summary>The perk console commands (jobs 3 to 13), typed as a user types them.</summary>
+    [CleanGame]
     public class CommandTests
     {
         private static PerkState State => PerkState.Current;
