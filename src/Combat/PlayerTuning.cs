@@ -83,8 +83,6 @@ namespace Seldenor.Combat
             // Example: a forward force of 2 with +25% becomes 2.5.
             player.m_jumpForceForward = Scale(baseline.JumpForceForward,
                 EffectAggregator.Pct(EffectKind.JumpForwardPct));
-            player.m_jumpStaminaUsage = Scale(baseline.JumpStamina,
-                EffectAggregator.Pct(EffectKind.StaminaJumpPct));
 
             // Relief takes away from how much a tired jump is held back.
             float relief = EffectAggregator.Pct(EffectKind.JumpWeightReliefPct);
