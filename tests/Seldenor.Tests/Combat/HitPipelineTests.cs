@@ -1,0 +1,119 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Seldenor.Tests.Combat
+{
+    /// <summary>Job 40: the per-perk handlers, splash, hit-modifier conditions and afflictions.</summary>
+    [CleanGame]
+    public class HitPipelineTests
+    {
+        [Fact]
+        public void ShockwaveAndSweepPassAShareOfTheBlowToFoesNearTheTarget()
+        {
+            Fight.Clean();
+            Fight.EmptyHands();
+            Character troll = Fight.Spawned("Troll");
+            Character near = Fight.Spawned("Wolf");
+            Character far = Fight.Spawned("Wolf");
+            near.transform.position = troll.transform.position + new Vector3(1.5f, 0f, 0f);
+            far.transform.position = troll.transform.position + new Vector3(4f, 0f, 0f);
+            var restore = Fight.FaceFrom(troll);
+            try
+            {
+                Fight.Give("Club");
+                Fight.Take("clubs", 100, "cl5", "cl5"); // Shockwave rank 2: 40% within 2 m
+                float dealt = Fight.Hit("Troll", Skills.SkillType.Clubs);
+                Assert.Equal(near.GetMaxHealth() - dealt * 0.4f, near.GetHealth(), 2);
+                Assert.Equal(far.GetMaxHealth(), far.GetHealth(), 2);
+                TheGame.Run("nsg.clear clubs");
+
+                near.SetHealth(near.GetMaxHealth());
+                far.transform.position = troll.transform.position + new Vector3(-2.5f, 0f, 0f);
+                Fight.Give("AtgeirBronze");
+                Fight.Take("polearms", 20, "pa2", "pa2"); // Sweep rank 2: 35% within 3 m
+                dealt = Fight.Hit("Troll", Skills.SkillType.Polearms);
+                Assert.Equal(near.GetMaxHealth() - dealt * 0.35f, near.GetHealth(), 2);
+                Assert.Equal(far.GetMaxHealth() - dealt * 0.35f, far.GetHealth(), 2);
+                far.SetHealth(far.GetMaxHealth());
+                far.transform.position = troll.transform.position + new Vector3(-3.5f, 0f, 0f);
+                Fight.Hit("Troll", Skills.SkillType.Polearms);
+                Assert.Equal(far.GetMaxHealth(), far.GetHealth(), 2);
+            }
+            finally
+            {
+                restore();
+                Fight.EmptyHands();
+                TheGame.Run("nsg.clear clubs", "nsg.clear polearms");
+            }
+        }
+
+        [Fact]
+        public void HitConditionsWeighTheTargetAtTheMomentOfTheHit()
+        {
+            Fight.Clean();
+            Fight.EmptyHands();
+            Character troll = Fight.Spawned("Troll");
+            var restore = Fight.FaceFrom(troll);
+            try
+            {
+                // Cleave (th3 rank 2): up to +20% by the missing health, graded.
+                Fight.Give("SwordBronze");
+                float plain = Fight.Hit("Troll", Skills.SkillType.Swords);
+                Fight.Take("twohanded", 20, "th3", "th3");
+                troll.SetHealth(troll.GetMaxHealth() * 0.25f);
+                Assert.Equal(plain * (1f + 0.20f * 0.75f), Fight.Hit("Troll", Skills.SkillType.Swords), 2);
+                TheGame.Run("nsg.clear twohanded");
+
+                // Crack (cl2 rank 2): +20% on a staggered target, whatever the weapon.
+                Fight.Take("clubs", 20, "cl2", "cl2");
+                troll.SetHealth(troll.GetMaxHealth());
+                Assert.Equal(plain, Fight.Hit("Troll", Skills.SkillType.Swords), 2);
+                var shove = new HitData();
+                shove.m_damage.m_blunt = troll.GetMaxHealth() * 0.4f;
+                troll.Damage(shove);
+                Assert.True(troll.IsStaggering());
+                Assert.Equal(plain * 1.2f, Fight.Strike("Troll", Skills.SkillType.Swords), 2);
+                TheGame.Run("nsg.clear clubs");
+
+                // Boar Hunter (sp3 rank 2): +20% spear damage above 75% health.
+                Fight.Give("SpearBronze");
+                troll.SetHealth(troll.GetMaxHealth() * 0.7f);
+                float spear = Fight.Hit("Troll", Skills.SkillType.Spears);
+                Fight.Take("spears", 20, "sp3", "sp3");
+                Assert.Equal(spear, Fight.Hit("Troll", Skills.SkillType.Spears), 2);
+                troll.SetHealth(troll.GetMaxHealth());
+                Assert.Equal(spear * 1.2f, Fight.Hit("Troll", Skills.SkillType.Spears), 2);
+                TheGame.Run("nsg.clear spears");
+
+                // Far Mark (bw3 rank 2): +20% bow damage beyond 20 m.
+                Fight.Give("Bow");
+                Fight.Take("bows", 20, "bw3", "bw3");
+                float close = Fight.Hit("Troll", Skills.SkillType.Bows);
+                restore();
+                restore = Fight.FaceFrom(troll, 25f);
+                Assert.Equal(close * 1.2f, Fight.Hit("Troll", Skills.SkillType.Bows), 2);
+                TheGame.Run("nsg.clear bows");
+
+                // Steady Aim (cb2 rank 2): +10% crossbow damage on a boss, through Character.Damage.
+                Fight.Take("crossbows", 20, "cb2", "cb2");
+                Character boss = Fight.Spawned("Eikthyr");
+                foreach (Character target in new[] { troll, boss })
+                {
+                    target.SetHealth(target.GetMaxHealth());
+                    var bolt = new HitData { m_skill = Skills.SkillType.Crossbows };
+                    bolt.m_damage.m_pierce = 50f;
+                    bolt.SetAttacker(TheGame.Player);
+                    target.Damage(bolt);
+                    Assert.Equal(target.GetMaxHealth() - (target == boss ? 55f : 50f), target.GetHealth(), 2);
+                }
+            }
+            finally
+            {
+                restore();
+                Fight.EmptyHands();
+                TheGame.Run("nsg.clear twohanded", "nsg.clear clubs", "nsg.clear spears", "nsg.clear bows", "nsg.clear crossbows");
+            }
+        }
+    }
+}
