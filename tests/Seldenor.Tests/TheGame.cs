@@ -194,7 +194,7 @@ namespace Seldenor.Tests
             get { Start(); return Player.m_localPlayer; }
         }
 
-        private static string Capture(Action action)
+        internal static string Capture(Action action)
         {
             var writer = new StringWriter();
             TextWriter oldOut = System.Console.Out, oldErr = System.Console.Error;

@@ -33,25 +33,9 @@ namespace Seldenor.Tests.NewCode
             return dir;
         }
 
-        /// <summary>Everything printed (console and log) while the action runs.</summary>
-        private static string Capture(Action action)
-        {
-            var writer = new StringWriter();
-            TextWriter oldOut = System.Console.Out, oldErr = System.Console.Error;
-            System.Console.SetOut(writer);
-            System.Console.SetError(writer);
-            try { action(); }
-            finally
-            {
-                System.Console.SetOut(oldOut);
-                System.Console.SetError(oldErr);
-            }
-            return writer.ToString();
-        }
-
         private static void ReloadReal()
         {
-            string printed = Capture(() => PerkDatabase.Load(Plugin.ConfigDirectory));
+            string printed = TheGame.Capture(() => PerkDatabase.Load(Plugin.ConfigDirectory));
             Assert.True(PerkDatabase.Loaded, printed);
             // Generated trees come from Skills.Awake, not the file: put them back for the other tests.
             TheGame.RestoreGeneratedTrees();
@@ -66,7 +50,7 @@ namespace Seldenor.Tests.NewCode
             string dir = TempDir();
             try
             {
-                string printed = Capture(() => PerkDatabase.Load(dir));
+                string printed = TheGame.Capture(() => PerkDatabase.Load(dir));
                 Assert.True(PerkDatabase.Loaded, printed);
                 Assert.True(File.Exists(Path.Combine(dir, PerkDatabase.FileName)), printed);
                 Assert.Contains("Wrote the default perk database", printed);
@@ -125,7 +109,7 @@ namespace Seldenor.Tests.NewCode
             try
             {
                 File.WriteAllText(Path.Combine(dir, PerkDatabase.FileName), text);
-                string printed = Capture(() => PerkDatabase.Load(dir));
+                string printed = TheGame.Capture(() => PerkDatabase.Load(dir));
                 Assert.False(PerkDatabase.Loaded);
                 Assert.Empty(PerkDatabase.Trees);
                 Assert.Null(PerkDatabase.Node("sw2"));
@@ -148,7 +132,7 @@ namespace Seldenor.Tests.NewCode
             {
                 File.WriteAllText(Path.Combine(dir, PerkDatabase.FileName),
                     "{ \"trees\": { \"zz_shown\": { \"alwaysShown\": true, \"nodes\": [] }, \"zz_plain\": { \"nodes\": [] } } }");
-                string printed = Capture(() => PerkDatabase.Load(dir));
+                string printed = TheGame.Capture(() => PerkDatabase.Load(dir));
                 Assert.True(PerkDatabase.Loaded, printed);
                 Assert.True(PerkDatabase.Tree("zz_shown").AlwaysShown);
                 Assert.False(PerkDatabase.Tree("zz_plain").AlwaysShown);
