@@ -115,5 +115,94 @@ namespace Seldenor.Tests.Combat
                 TheGame.Run("nsg.clear twohanded", "nsg.clear clubs", "nsg.clear spears", "nsg.clear bows", "nsg.clear crossbows");
             }
         }
+
+        [Fact]
+        public void VenomNineCutsAndThreeCountChangeTheirHits()
+        {
+            Fight.Clean();
+            Fight.EmptyHands();
+            Character troll = Fight.Spawned("Troll");
+            var restore = Fight.FaceFrom(troll);
+            const double printed = 0.02; // the host prints damage to two decimals
+            try
+            {
+                // Venom Work rank 2: the knife hit poisons for 20 more.
+                Fight.Give("KnifeCopper");
+                Fight.Take("knives", 100, "kn5", "kn5");
+                float before = troll.GetHealth();
+                float dealt = Fight.Hit("Troll", Skills.SkillType.Knives);
+                TheGame.Run("wait 15");
+                Assert.Equal(before - dealt - 20f, troll.GetHealth(), printed);
+                TheGame.Run("nsg.clear knives");
+
+                // Nine Cuts: the ninth sword hit deals 2.5x and collects the bleed of 4 (Blood Groove rank 1).
+                troll.SetHealth(troll.GetMaxHealth());
+                Fight.Give("SwordBronze");
+                Fight.Take("swords", 100, "sw12");
+                TheGame.Player.AddStamina(TheGame.Player.GetMaxStamina());
+                float first = Fight.Hit("Troll", Skills.SkillType.Swords);
+                for (int i = 2; i <= 8; i++) Assert.Equal(first, Fight.Strike("Troll", Skills.SkillType.Swords), printed);
+                TheGame.Player.AddStamina(TheGame.Player.GetMaxStamina());
+                Assert.Equal(first * 2.5f + 4f, Fight.Strike("Troll", Skills.SkillType.Swords), printed);
+                Assert.Equal(first, Fight.Strike("Troll", Skills.SkillType.Swords), printed);
+                TheGame.Run("nsg.clear swords");
+
+                // Three Count rank 2: every third punch in a string hits 25% harder.
+                troll.SetHealth(troll.GetMaxHealth());
+                Fight.EmptyHands();
+                Fight.Take("unarmed", 20, "uw2", "uw2");
+                TheGame.Player.AddStamina(TheGame.Player.GetMaxStamina());
+                float punch = Fight.Hit("Troll", Skills.SkillType.Unarmed);
+                Assert.Equal(punch, Fight.Strike("Troll", Skills.SkillType.Unarmed), printed);
+                Assert.Equal(punch * 1.25f, Fight.Strike("Troll", Skills.SkillType.Unarmed), printed);
+                Assert.Equal(punch, Fight.Strike("Troll", Skills.SkillType.Unarmed), printed);
+            }
+            finally
+            {
+                restore();
+                Fight.EmptyHands();
+                TheGame.Run("nsg.clear knives", "nsg.clear swords", "nsg.clear unarmed");
+            }
+        }
+
+        [Fact]
+        public void ColdSteelChillsOnlyWoundedTargetsByItsChance()
+        {
+            Fight.Clean();
+            Fight.EmptyHands();
+            Character troll = Fight.Spawned("Troll");
+            var restore = Fight.FaceFrom(troll);
+            int frost = "Frost".GetStableHashCode();
+            ItemDrop.ItemData knife = null;
+            int Chilled(float health, int hits)
+            {
+                int n = 0;
+                for (int i = 0; i < hits; i++)
+                {
+                    troll.SetHealth(troll.GetMaxHealth() * health);
+                    TheGame.Player.AddStamina(TheGame.Player.GetMaxStamina()); // a swing costs stamina
+                    knife.m_durability = knife.GetMaxDurability();              // and wears the knife
+                    Fight.Strike("Troll", Skills.SkillType.Knives);
+                    if (troll.GetSEMan().HaveStatusEffect(frost)) n++;
+                    troll.GetSEMan().RemoveStatusEffect(frost, true);
+                }
+                return n;
+            }
+            try
+            {
+                knife = Fight.Give("KnifeCopper");
+                Fight.Take("knives", 20, "kn2", "kn2"); // 20% below half health
+                Random.InitState(42);
+                Assert.Equal(0, Chilled(0.8f, 100));
+                int chilled = Chilled(0.4f, 200);
+                Assert.InRange(chilled, 20, 60); // about 40 of 200
+            }
+            finally
+            {
+                restore();
+                Fight.EmptyHands();
+                TheGame.Run("nsg.clear knives");
+            }
+        }
     }
 }
