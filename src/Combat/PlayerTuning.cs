@@ -35,7 +35,6 @@ namespace Seldenor.Combat
             internal float StaminaRegenDelay;
             internal float JumpForce;
             internal float JumpForceForward;
-            internal float JumpStamina;
             internal float JumpTiredFactor;
         }
 
@@ -57,7 +56,6 @@ namespace Seldenor.Combat
                 StaminaRegenDelay = player.m_staminaRegenDelay,
                 JumpForce = player.m_jumpForce,
                 JumpForceForward = player.m_jumpForceForward,
-                JumpStamina = player.m_jumpStaminaUsage,
                 JumpTiredFactor = player.m_jumpForceTiredFactor
             };
             Baselines[id] = baseline;
