@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using Seldenor.Content;
+using Seldenor.Kitchen;
 using Seldenor.Safety;
 using UnityEngine;
 using Xunit;
@@ -51,6 +53,20 @@ namespace Seldenor.Tests.Core
                 WorldSafety.Verify(name => true, name => name.GetStableHashCode());
             }
             Assert.False(SafeMode.Active);
+        }
+
+        // Job 57: one start writes the seal file with every derived item it made (fried foods, jerky).
+        [Fact]
+        public void Job57_OneStartSealsTheDerivedItemsItMade()
+        {
+            TheGame.Run();
+            string file = Path.Combine(TheGame.DataDir, "config", "Seldenor", "brasarex.seldenor.prefabs.txt");
+
+            string[] lines = File.ReadAllLines(file);
+            var derived = Fryer.Results.Select(r => r.PrefabName).Concat(Jerky.All.Select(Jerky.NameFor)).ToList();
+            Assert.Equal(Fryer.Count + Jerky.Count, derived.Count(n => PrefabForge.Has(n)));
+            foreach (string name in derived) Assert.Contains(name + " " + name.GetStableHashCode(), lines);
+            Assert.Empty(DerivedSeal.Missing);
         }
 
         [Fact]

@@ -51,6 +51,8 @@ namespace Seldenor.Tests.Start
                 RunHost(dir, "nsg.sethw swords 60", "nsg.buy sw1", "nsg.buy sw1", "nsg.rp 3",
                         "nsg.style swords wide", "quit");
                 string second = RunHost(dir, "nsg.status", "nsg.tree swords", "nsg.style", "quit");
+                // The derived seal written by the first start finds everything made again.
+                Assert.DoesNotContain("not being made now", second);
 
                 // 60 levels / 10 = 6 points, 2 spent in Edge Work.
                 Assert.Contains("--- Swords --- level 60, 2 spent here, 4 available from the shared pool", second);
