@@ -2,8 +2,8 @@
  * Hooks three Valheim methods with Harmony to put forged content into the game. Before
  * ZNetScene.Awake, registered builders run against a name index of the scene's prefabs, and every
  * forged prefab is appended. Before ObjectDB.UpdateRegisters, the builders run again against the
- * item database, and forged items and recipes are appended. After each Player.Awake, the derived
- * seal settles and forged pieces are added to their tools' build menus. Builders therefore run more than once and must tolerate
+ * item database, and forged items and recipes are appended. After each Player.Awake, forged pieces
+ * are added to their tools' build menus. Builders therefore run more than once and must tolerate
  * repeat calls. Exceptions in the two registration prefixes trip SafeMode and are logged, and the
  * original methods still run.
  */
@@ -117,6 +117,10 @@ namespace Seldenor.Content
                     {
                         Log.Info("Registered " + added + " prefab(s) with ZNetScene.");
                     }
+
+                    // Runs after the scene list holds its forged prefabs. It sits inside the try,
+                    // so a throw here also trips SafeMode.
+                    DerivedSeal.Settle(PrefabForge.Names);
                 }
                 catch (Exception ex)
                 {
@@ -202,10 +206,6 @@ namespace Seldenor.Content
             [HarmonyPostfix]
             private static void Postfix()
             {
-                // A player wakes after the scene and the item database have both been built, so
-                // forging has finished: derived items are made in the later database passes.
-                DerivedSeal.Settle(PrefabForge.Names);
-
                 // Without an ObjectDB instance, this Awake adds no pieces.
                 var db = ObjectDB.instance;
                 if (db == null)

@@ -23,7 +23,7 @@ namespace Host
 
         public static Player LocalPlayer => Player.m_localPlayer;
 
-        /// <summary>The game's start: plug-in Awake, scene, object database, player, saved profile, UI.</summary>
+        /// <summary>The game's start: plug-in Awake, the main menu's object database, then the world's scene, object database, player, saved profile, UI.</summary>
         public static void Start(string dataDir)
         {
             Paths.ConfigPath = Directory.CreateDirectory(Path.Combine(dataDir, "config")).FullName;
@@ -32,7 +32,13 @@ namespace Host
             s_pluginObject = new GameObject("BepInEx_Manager");
             s_pluginObject.AddComponent<Seldenor.Plugin>();
 
+            // The main menu: its object database wakes and registers its items, with no scene yet.
             var items = Donors.Items();
+            var menu = NewObjectDB(items);
+            menu.UpdateRegisters();
+            UnityEngine.Object.Destroy(menu.gameObject);
+
+            // The world: scene, object database, player.
             var sceneObject = new GameObject("_NetScene");
             sceneObject.SetActive(false);
             var scene = sceneObject.AddComponent<ZNetScene>();
@@ -41,12 +47,7 @@ namespace Host
             new GameObject("_ZNet").AddComponent<ZNet>();
             sceneObject.SetActive(true);
 
-            var dbObject = new GameObject("_GameMain");
-            dbObject.SetActive(false);
-            var db = dbObject.AddComponent<ObjectDB>();
-            db.m_items.AddRange(items);
-            db.m_StatusEffects.AddRange(Donors.StatusEffects());
-            dbObject.SetActive(true);
+            var db = NewObjectDB(items);
             // The game registers its items again once the database has woken (and read what is food).
             db.UpdateRegisters();
 
@@ -68,6 +69,18 @@ namespace Host
             LocalPlayer.Load(new ZPackage(File.ReadAllBytes(s_profile)));
 
             GUIManager.RaiseCustomGUIAvailable();
+        }
+
+        /// <summary>The game's object database (its _GameMain object) with the donor items and status effects, woken.</summary>
+        private static ObjectDB NewObjectDB(List<GameObject> items)
+        {
+            var dbObject = new GameObject("_GameMain");
+            dbObject.SetActive(false);
+            var db = dbObject.AddComponent<ObjectDB>();
+            db.m_items.AddRange(items);
+            db.m_StatusEffects.AddRange(Donors.StatusEffects());
+            dbObject.SetActive(true);
+            return db;
         }
 
         private static Player SpawnPlayer(string name, Vector3 position, bool local)

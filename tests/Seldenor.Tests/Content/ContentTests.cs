@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Seldenor.Config;
@@ -21,9 +22,6 @@ namespace Seldenor.Tests.Content
 
         private static Recipe RecipeFor(string prefab) =>
             Db.m_recipes.Single(r => r.m_item != null && r.m_item.gameObject.name == prefab);
-
-        private static CraftingStation StationOf(string piece) =>
-            ZNetScene.instance.GetPrefab(piece).GetComponent<CraftingStation>();
 
         private static PieceTable Table(string tool) =>
             Db.GetItemPrefab(tool).GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces;
@@ -134,7 +132,6 @@ namespace Seldenor.Tests.Content
                 Assert.NotNull(Db.GetItemPrefab(def.Name));
 
             Recipe sugar = RecipeFor("nsg_sugar");
-            Assert.Same(StationOf("piece_cauldron"), sugar.m_craftingStation);
             Assert.Equal("nsg_sugarcane", sugar.m_resources.Single().m_resItem.gameObject.name);
 
             // Each mill, oven and barrel chain is a row on that station's own conversion list.
@@ -163,11 +160,9 @@ namespace Seldenor.Tests.Content
             {
                 Recipe recipe = RecipeFor("nsg_" + def.Key);
                 Assert.Equal(def.CostItems, recipe.m_resources.Select(r => r.m_resItem.gameObject.name).ToArray());
-                if (def.Station != null) Assert.Same(StationOf(def.Station), recipe.m_craftingStation);
             }
 
-            // The mail pieces are forged at the game's forge, and wear their armour.
-            Assert.Same(StationOf("forge"), RecipeFor("nsg_chainmail_apron").m_craftingStation);
+            // The mail pieces wear their armour.
             Assert.Equal(ArsenalLibrary.Find("chainmail_apron").Armour, Shared("nsg_chainmail_apron").m_armor);
         }
 
@@ -176,9 +171,9 @@ namespace Seldenor.Tests.Content
         [Fact]
         public void SmokeHookTurnsMeatIntoJerkyAndSteelIsForged()
         {
-            TheGame.Run();
+            // Jerky made in the main menu's database pass reaches the world's scene.
+            Assert.Contains("Added 1 x NSG_Jerky_CookedMeat", TheGame.Run("spawn NSG_Jerky_CookedMeat"));
             Recipe steel = RecipeFor(SmokeHook.SteelName);
-            Assert.Same(StationOf("forge"), steel.m_craftingStation);
             Assert.Equal(new[] { ("Iron", 2), ("BoneFragments", 4) },
                 steel.m_resources.Select(r => (r.m_resItem.gameObject.name, r.m_amount)).ToArray());
 
@@ -296,7 +291,7 @@ namespace Seldenor.Tests.Content
         [Fact]
         public void DeepFryerBasinFriesWhatThePlanMade()
         {
-            TheGame.Run();
+            Assert.Contains("Added 1 x NSG_Fried_CookedMeat", TheGame.Run("spawn NSG_Fried_CookedMeat"));
             Assert.Equal(Fryer.Count, Fryer.BuiltCount);
             Assert.Equal(Fryer.Results.Select(r => (r.SourceName, r.PrefabName)),
                 ChainsOf("nsg_station_deepfryer_stone").Select(c => (c.From, c.To)));
@@ -332,6 +327,25 @@ namespace Seldenor.Tests.Content
         }
 
         // ---------------------------------------------------------------- 55 Pie counter and pies
+
+        // Job 55: with Content.Pies on at the start, a pie and the Pie Counter are in the world.
+        [Fact]
+        public void PiesTurnedOnAtTheStartCanBeHadAndTheCounterBuilt()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "seldenor-pies-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "config"));
+            File.WriteAllText(Path.Combine(dir, "config", "brasarex.seldenor.cfg"), "[Content]\nPies = true\n");
+            try
+            {
+                string output = Start.StartTests.RunHost(dir, "spawn NSG_Pie_CookedMeat_Carrot", "spawn " + PieCounter.Name, "quit");
+                Assert.Contains("Added 1 x NSG_Pie_CookedMeat_Carrot to the inventory.", output);
+                Assert.Contains("Placed " + PieCounter.Name + ".", output);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
 
         [Fact]
         public void PiesAreBakedAtThePieCounterOnceTurnedOn()

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
-using System.Linq;
 using Seldenor.Content;
-using Seldenor.Kitchen;
 using Seldenor.Safety;
 using UnityEngine;
 using Xunit;
@@ -55,18 +53,41 @@ namespace Seldenor.Tests.Core
             Assert.False(SafeMode.Active);
         }
 
-        // Job 57: one start writes the seal file with every derived item it made (fried foods, jerky).
+        // Job 57: a start seals the derived items the scene received (fried foods, jerky, pies once on);
+        // a later start that no longer makes some names them, and nothing trips safe mode.
         [Fact]
-        public void Job57_OneStartSealsTheDerivedItemsItMade()
+        public void Job57_StartsSealTheDerivedItemsAndNameTheOnesNoLongerMade()
         {
-            TheGame.Run();
-            string file = Path.Combine(TheGame.DataDir, "config", "Seldenor", "brasarex.seldenor.prefabs.txt");
+            string dir = Path.Combine(Path.GetTempPath(), "seldenor-seal-" + Guid.NewGuid().ToString("N"));
+            string cfg = Path.Combine(dir, "config", "brasarex.seldenor.cfg");
+            string seal = Path.Combine(dir, "config", "Seldenor", "brasarex.seldenor.prefabs.txt");
+            try
+            {
+                string first = Start.StartTests.RunHost(dir, "quit");
+                string[] lines = File.ReadAllLines(seal);
+                foreach (string name in new[] { "NSG_Fried_CookedMeat", "NSG_Jerky_CookedMeat" })
+                    Assert.Contains(name + " " + name.GetStableHashCode(), lines);
+                Assert.DoesNotContain(lines, l => l.StartsWith("NSG_Pie_"));
 
-            string[] lines = File.ReadAllLines(file);
-            var derived = Fryer.Results.Select(r => r.PrefabName).Concat(Jerky.All.Select(Jerky.NameFor)).ToList();
-            Assert.Equal(Fryer.Count + Jerky.Count, derived.Count(n => PrefabForge.Has(n)));
-            foreach (string name in derived) Assert.Contains(name + " " + name.GetStableHashCode(), lines);
-            Assert.Empty(DerivedSeal.Missing);
+                File.WriteAllText(cfg, File.ReadAllText(cfg).Replace("Pies = false", "Pies = true"));
+                string pies = Start.StartTests.RunHost(dir, "quit");
+                Assert.Contains("NSG_Pie_CookedMeat_Carrot " + "NSG_Pie_CookedMeat_Carrot".GetStableHashCode(), File.ReadAllLines(seal));
+
+                File.WriteAllText(cfg, File.ReadAllText(cfg).Replace("Pies = true", "Pies = false"));
+                string off = Start.StartTests.RunHost(dir, "nsg.forge", "quit");
+                Assert.Matches(@"\d+ prefab\(s\) this install has made before are not being made now: .*NSG_Pie_CookedMeat_Carrot", off);
+                Assert.Contains("NOT being made now", off);
+                foreach (string output in new[] { first, pies, off })
+                {
+                    Assert.DoesNotContain("SAFE MODE", output);
+                    Assert.Contains($"World safety: {PrefabRegistry.Sealed.Count} prefab(s) verified", output);
+                }
+                Assert.DoesNotContain("not being made now", first + pies);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
         }
 
         [Fact]
