@@ -103,7 +103,7 @@ namespace Seldenor.Auras
                 var kind = Auras.EffectFor(entry.Key);
                 if (kind == EffectKind.Pending) { continue; }
 
-                // Values are always sent as percentages under SkillType.None, with the kind's sign
+                // Values are always sent for all skills under SkillType.None, with the kind's sign
                 // applied.
                 sink(kind, Skills.SkillType.None, allSkills: true, entry.Value * Auras.SignFor(entry.Key));
             }

@@ -77,9 +77,11 @@ namespace Seldenor.Combat
                 {
                     // Every other humanoid keeps the game's wear.
                     if (__instance == null || __instance != Player.m_localPlayer) return true;
-                    // The Long Haul (ax5) spares axes their wear.
+                    // The Long Haul (ax5) spares axes their chopping wear: the drain that follows a hit
+                    // on a tree or log in the same frame. An axe striking a creature wears as usual.
                     if (Seldenor.Effects.Handlers.LongHaulHandler.SparesAxeDurability
-                        && __0?.m_shared != null && __0.m_shared.m_skillType == Skills.SkillType.Axes) return false;
+                        && __0?.m_shared != null && __0.m_shared.m_skillType == Skills.SkillType.Axes
+                        && HarvestDamage.TakeChop()) return false;
 
                     float m = HeldMultiplier(__0);
                     if (Mathf.Approximately(m, 1f)) return true;

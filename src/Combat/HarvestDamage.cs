@@ -2,7 +2,8 @@
  * Prefixes on TreeBase.Damage, TreeLog.Damage and MineRock5.Damage scale the local player's hit
  * before the world object takes it. Each prefix hands the hit and an effect kind to Boost, which
  * reads the percentage for the hit's skill and multiplies only the chop and pickaxe components.
- * Any exception turns all three prefixes off for the session.
+ * Any exception turns all three prefixes off for the session. The tree and log prefixes also note
+ * the frame of the hit, so Durability can tell chopping wear (TakeChop).
  */
 using System;
 using HarmonyLib;
@@ -20,6 +21,22 @@ namespace Seldenor.Combat
     internal static class HarvestDamage
     {
         internal static bool Available { get; private set; } = true;
+
+        /// <summary>The frame of the local player's last hit on a tree or log, until its wear is taken.</summary>
+        private static int _choppedOnFrame = -1;
+
+        private static void NoteChop(HitData hit)
+        {
+            if (hit != null && hit.GetAttacker() == Player.m_localPlayer) _choppedOnFrame = UnityEngine.Time.frameCount;
+        }
+
+        /// <summary>True once after the local player hits a tree or log, in that frame: the wear that follows is chopping wear.</summary>
+        internal static bool TakeChop()
+        {
+            bool chopped = _choppedOnFrame == UnityEngine.Time.frameCount;
+            _choppedOnFrame = -1;
+            return chopped;
+        }
 
         private static void Disable(string reason)
         {
@@ -56,6 +73,7 @@ namespace Seldenor.Combat
             [HarmonyPrefix]
             private static void Prefix(HitData hit)
             {
+                NoteChop(hit);
                 if (!Available) return;
                 // Trees and logs share ChopDamagePct and veins use MineDamagePct, but Boost scales
                 // both components whichever kind it is given.
@@ -70,6 +88,7 @@ namespace Seldenor.Combat
             [HarmonyPrefix]
             private static void Prefix(HitData hit)
             {
+                NoteChop(hit);
                 if (!Available) return;
                 try { Boost(hit, EffectKind.ChopDamagePct); }
                 catch (Exception e) { Disable("TreeLog.Damage changed shape: " + e.Message); }

@@ -2,7 +2,7 @@
  * Patches Projectile.Setup for shots whose owner is the local player, using effect totals for the
  * shot's skill. Before Setup runs it scales the incoming velocity and the hit's damage. After
  * Setup it scales the projectile's gravity and may make it stop only on terrain. The session
- * counter records shots changed in the postfix step.
+ * counter records shots changed in either step.
  */
 using HarmonyLib;
 using Seldenor.Effects;
@@ -24,8 +24,10 @@ namespace Seldenor.Combat
         /// Velocity is passed by ref, so the scaled value is the one Setup receives.
         /// </summary>
         [HarmonyPrefix]
-        private static void Prefix(Character owner, ref Vector3 velocity, HitData hitData)
+        private static void Prefix(Character owner, ref Vector3 velocity, HitData hitData, out bool __state)
         {
+            // Whether this step changed the shot, for the postfix's count.
+            __state = false;
             if (!IsOurs(owner) || hitData == null) return;
             Skills.SkillType skill = hitData.m_skill;
 
@@ -36,6 +38,7 @@ namespace Seldenor.Combat
                 // 0, which stops the shot.
                 float factor = 1f + speed / 100f;
                 velocity = velocity * (factor < 0f ? 0f : factor);
+                __state = true;
             }
 
             float damage = EffectAggregator.Pct(EffectKind.ProjectileDamagePct, skill);
@@ -44,6 +47,7 @@ namespace Seldenor.Combat
                 float factor = 1f + damage / 100f;
                 // Every damage type on the hit is scaled by the same factor, held at 0 or above.
                 hitData.m_damage.Modify(factor < 0f ? 0f : factor);
+                __state = true;
             }
         }
 
@@ -51,11 +55,11 @@ namespace Seldenor.Combat
         /// Runs after Setup, so it changes the projectile object itself rather than the arguments.
         /// </summary>
         [HarmonyPostfix]
-        private static void Postfix(Projectile __instance, Character owner, HitData hitData)
+        private static void Postfix(Projectile __instance, Character owner, HitData hitData, bool __state)
         {
             if (__instance == null || !IsOurs(owner) || hitData == null) return;
             Skills.SkillType skill = hitData.m_skill;
-            bool shaped = false;
+            bool shaped = __state;
 
             // A shot with no gravity has no drop to change.
             float drop = EffectAggregator.Pct(EffectKind.ProjectileDropPct, skill);
@@ -76,7 +80,7 @@ namespace Seldenor.Combat
                 shaped = true;
             }
 
-            // Counts a shot once, even when both drop and pierce applied.
+            // Counts a shot once, even when several of speed, damage, drop and pierce applied.
             if (shaped) ShotsShapedThisSession++;
         }
     }

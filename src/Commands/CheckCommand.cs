@@ -115,7 +115,7 @@ namespace Seldenor.Commands
             Report("afflict", Effects.Afflictions.ClauseCount, Effects.Afflictions.LiveCount, Effects.Afflictions.AppliedThisSession, "land a knife hit with Venom Work");
             // The yields and flight rows mix units: ship counts delivered clauses naming the
             // kinds, while yours counts how many of the four kinds have a nonzero aggregate
-            // percentage, so yours never exceeds 4.
+            // percentage for some skill, so yours never exceeds 4.
             Report("yields", YieldClauses(), LiveYields(), Progression.Yields.GrantedThisSession, "mine a vein with Rich Seam");
             Report("flight", FlightClauses(), LiveFlight(), Combat.Projectiles.ShotsShapedThisSession, "loose an arrow with Long Shot");
 
@@ -264,16 +264,21 @@ namespace Seldenor.Commands
 
         /// <summary>
         /// Counts kinds, not clauses: a kind is in play when EffectAggregator.Pct returns nonzero
-        /// for it. A +10 and a -10 bonus that cancel to 0 therefore count as not in play.
+        /// for it, for all skills or for any one skill (every shipped flight clause names bows or
+        /// spears). A +10 and a -10 bonus that cancel to 0 therefore count as not in play.
         /// </summary>
         private static int KindsInPlay(Effects.EffectKind[] kinds)
         {
             int live = 0;
             for (int i = 0; i < kinds.Length; i++)
             {
-                if (Effects.EffectAggregator.Pct(kinds[i]) != 0f)
+                foreach (Skills.SkillType skill in System.Enum.GetValues(typeof(Skills.SkillType)))
                 {
-                    live++;
+                    if (Effects.EffectAggregator.Pct(kinds[i], skill) != 0f)
+                    {
+                        live++;
+                        break;
+                    }
                 }
             }
             return live;

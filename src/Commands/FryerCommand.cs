@@ -15,7 +15,7 @@ namespace Seldenor.Commands
 
         public override void Run(string[] args)
         {
-            // Planned stays false until the item database has loaded, so every count below would
+            // Planned_ stays false until the item database has loaded, so every count below would
             // be meaningless before then.
             if (!Fryer.Planned_)
             {

@@ -156,6 +156,10 @@ namespace Seldenor.Commands
         {
             // The outcome is read afterwards from PerkDatabase.Loaded.
             PerkDatabase.Load(Plugin.ConfigDirectory);
+            // As at a fresh start: the character's skills give back the generated trees and the
+            // record of other mods' skills, and the guard takes the reloaded fingerprint as ours.
+            Patches.SkillsAwakePatch.Postfix(Player.m_localPlayer?.GetSkills());
+            DatabaseGuard.Rearm();
             Output.Print(PerkDatabase.Loaded
                 ? $"Reloaded: {PerkDatabase.Trees.Count} trees."
                 : "Reload failed - see the BepInEx log.");

@@ -1,11 +1,11 @@
 /*
  * Automates a station on a timer: every ten seconds of real time, the owning client compares game
  * time with the last cycle time stored on the networked object. It then runs up to MaxCatchUp
- * cycles, each turning inputs from the top grid rows into outputs. All lasting state lives on the
- * ZDO (last cycle, owed skill, latched bonuses), so it survives changes of owner. Remember latches
- * the creator's bonuses before cycling, and Bank pays or defers skill afterwards. Tier,
- * SecondsPerCycle, InputRows, SkillId and Chains are configuration set by whoever adds the
- * component.
+ * cycles, each turning inputs from the top grid rows into outputs in the rows below, unless safe
+ * mode refuses. All lasting state lives on the ZDO (last cycle, owed skill, latched bonuses), so
+ * it survives changes of owner. Remember latches the creator's bonuses before cycling, and Bank
+ * pays or defers skill afterwards. Tier, SecondsPerCycle, InputRows, SkillId and Chains are
+ * configuration set by whoever adds the component.
  */
 using System;
 using System.Collections.Generic;
@@ -13,6 +13,7 @@ using Seldenor.Config;
 using Seldenor.Effects;
 using Seldenor.Kitchen;
 using Seldenor.Progression;
+using Seldenor.Safety;
 using Seldenor.Util;
 using UnityEngine;
 
@@ -108,6 +109,9 @@ namespace Seldenor.Content
             int wanted = (int)(elapsed / SecondsPerCycle);
             if (wanted > MaxCatchUp) wanted = MaxCatchUp;
 
+            // Safe mode converts nothing, and the time is not stamped either.
+            if (!SafeMode.Allow("run a station's conversions")) return;
+
             // Latched before cycling so that this batch already uses the current bonus.
             Remember(zdo);
 
@@ -151,13 +155,32 @@ namespace Seldenor.Content
                 if (prefab == null) continue;
 
                 int yield = OutputFor(zdo);
-                // Output is added before input is removed, so when the output cannot be added the
-                // input is left untouched.
-                if (!inv.AddItem(prefab, yield)) continue;
+                // Output is added, in the output rows, before input is removed, so when the output
+                // cannot be added the input is left untouched.
+                if (!AddToOutputRows(inv, prefab, yield)) continue;
                 inv.RemoveOneItem(input);
                 ran++;
             }
             return ran > 0;
+        }
+
+        /// <summary>
+        /// Puts the output below the input rows: in the first slot there that is free or holds a
+        /// stack of it with room for the whole amount.
+        /// </summary>
+        bool AddToOutputRows(Inventory inv, GameObject prefab, int amount)
+        {
+            var made = prefab.GetComponent<ItemDrop>().m_itemData.Clone();
+            made.m_dropPrefab = prefab;
+            made.m_stack = amount;
+            for (int y = InputRows; y < _container.m_height; y++)
+                for (int x = 0; x < _container.m_width; x++)
+                {
+                    var there = inv.GetItemAt(x, y);
+                    if (there == null || (there.m_shared.m_name == made.m_shared.m_name && there.m_stack + amount <= there.m_shared.m_maxStackSize))
+                        return inv.AddItem(made, amount, x, y);
+                }
+            return false;
         }
 
         /// <summary>

@@ -30,6 +30,12 @@ namespace Seldenor.Core
             Log.Info("Perk database fingerprint " + _mine + ".");
         }
 
+        /// <summary>After a reload: ours is the reloaded database's, and the server's value stays the server's.</summary>
+        internal static void Rearm()
+        {
+            _mine = PerkDatabase.Fingerprint;
+        }
+
         /// <summary>
         /// Compares the server's database with ours and reports a mismatch once.
         /// </summary>

@@ -119,7 +119,7 @@ namespace Seldenor.Effects
 
         private static bool One(ConditionKind kind, float value, EffectSpec spec, Player player)
         {
-            // None passes before the null check, so an unconditional clause holds even without a
+            // Always passes before the null check, so an unconditional clause holds even without a
             // player.
             if (kind == ConditionKind.Always) { return true; }
             if (player == null) { return false; }

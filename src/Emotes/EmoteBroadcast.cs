@@ -1,8 +1,8 @@
 /*
  * Carries a custom emote's sound between clients through each player's network data object.
  * Publish, on the local player only, writes a counter and the emote name under one key. Tick,
- * given the folder of sound files, reads that key on every player, remembers the last value per
- * player and calls Play when the value changes. Play looks up the emote, checks its range and
+ * given the folder of sound files, reads that key on every other player, remembers the last value
+ * per player and calls Play when the value changes. Play looks up the emote, checks its range and
  * plays the clip at the emoting player. The counter and the Heard dictionary are the only state,
  * and Reset clears both.
  */
@@ -60,8 +60,8 @@ namespace Seldenor.Emotes
         }
 
         /// <summary>
-        /// Watches every player's announcement and plays the clip where they are.
-        /// Costs nothing when nothing is being announced.
+        /// Watches every other player's announcement and plays the clip where they are.
+        /// Plays nothing while nothing new is announced.
         /// </summary>
         internal static void Tick(string soundDirectory)
         {
@@ -79,16 +79,14 @@ namespace Seldenor.Emotes
                 if (zdo == null) continue;
 
                 string payload = zdo.GetString(ZdoKey, string.Empty);
-                // A player who has announced nothing yet is passed over.
-                if (string.IsNullOrEmpty(payload)) continue;
 
                 // Players are keyed by their ID as a string.
                 string playerKey = remote.GetPlayerID().ToString();
                 string seen;
                 if (!Heard.TryGetValue(playerKey, out seen))
                 {
-                    // First reading of this player: record it without playing, so
-                    // an announcement made before they were seen is not replayed.
+                    // First reading of this player, empty or not: record it without playing, so
+                    // only an announcement made before they were seen is passed over.
                     Heard[playerKey] = payload;
                 }
                 else if (seen != payload)

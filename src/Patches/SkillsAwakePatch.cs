@@ -1,8 +1,9 @@
 /*
- * Runs after Skills.Awake has filled m_skills and walks every real skill. Each skill is noted with
- * ForeignSkills and collected for a one-time log. A skill is marked when PerkDatabase has no tree
- * for its key. Marked skills get a display name registered with SkillKeys and, if
- * GenerateStubTrees is on, a generated tree added to PerkDatabase.
+ * Runs after Skills.Awake has filled m_skills (and from nsg.reload, on the local player's skills)
+ * and walks every real skill. Each skill is noted with ForeignSkills and collected for a one-time
+ * log. A skill is marked when PerkDatabase has no tree for its key. Marked skills get a display
+ * name registered with SkillKeys and, if GenerateStubTrees is on, a generated tree added to
+ * PerkDatabase.
  */
 using System.Collections.Generic;
 using HarmonyLib;
@@ -30,7 +31,7 @@ namespace Seldenor.Patches
         private static bool _reported;
 
         [HarmonyPostfix, HarmonyPriority(Priority.Last)]
-        private static void Postfix(Skills __instance)
+        internal static void Postfix(Skills __instance)
         {
             if (__instance?.m_skills == null) return;
 

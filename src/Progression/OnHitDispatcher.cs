@@ -88,8 +88,8 @@ namespace Seldenor.Progression
 
             StyleDirector.Apply(__instance, hit);
             AttackStringDriver.Apply(attacker, hit, combo);
-            // Third Cut (kn6): a percent bonus on the finisher of each string.
-            float finisher = AttackStringDriver.BonusForNode("kn6", combo);
+            // Third Cut (kn6): a percent bonus on the finisher of each knife string.
+            float finisher = hit.m_skill == Skills.SkillType.Knives ? AttackStringDriver.BonusForNode("kn6", combo) : 0f;
             if (finisher > 0f) hit.m_damage.Modify(1f + finisher / 100f);
 
             // The total returned by HitModifierDriver is what StrikeRiders.Outgoing uses, so the

@@ -54,13 +54,6 @@ namespace Seldenor.Tests
             });
         }
 
-        /// <summary>After a test reloads perks.json: the trees generated at the start for skills without an authored one.</summary>
-        internal static void RestoreGeneratedTrees()
-        {
-            Start();
-            s_start.RestoreGeneratedTrees();
-        }
-
         /// <summary>What the tests may change, as the start left it.</summary>
         private sealed class Snapshot
         {
@@ -74,7 +67,6 @@ namespace Seldenor.Tests
             private readonly Dictionary<string, Seldenor.Styles.AttackStyle> _styles;
             private readonly int _respec;
             private readonly HashSet<GameObject> _world;
-            private readonly List<Seldenor.Data.PerkTree> _generated;
             private readonly List<(BepInEx.Configuration.ConfigEntryBase entry, PropertyInfo value, object was)> _config;
 
             internal Snapshot()
@@ -90,7 +82,6 @@ namespace Seldenor.Tests
                 _prestige = new Dictionary<string, int>(state.Prestige, StringComparer.OrdinalIgnoreCase);
                 _styles = new Dictionary<string, Seldenor.Styles.AttackStyle>(state.Styles, StringComparer.OrdinalIgnoreCase);
                 _respec = state.RespecPoints;
-                _generated = Seldenor.Data.PerkDatabase.Trees.Values.Where(t => t.Kind == Seldenor.Data.TreeKind.Stub).ToList();
                 _world = new HashSet<GameObject>(UnityEngine.Object.FindObjectsOfType<ZNetView>().Select(v => v.gameObject));
                 _config = ConfigEntries().Distinct().Select(e =>
                 {
@@ -131,7 +122,6 @@ namespace Seldenor.Tests
                 foreach (var (entry, value, was) in _config)
                     if (!Equals(value.GetValue(entry), was)) value.SetValue(entry, was);
 
-                RestoreGeneratedTrees();
                 var state = Seldenor.Core.PerkState.Current;
                 Refill(state.HighWater, _highWater);
                 Refill(state.Allocated, _allocated);
@@ -153,13 +143,6 @@ namespace Seldenor.Tests
                 p.m_guardianPowerCooldown = 0f;
                 Seldenor.Martial.AbilityInput.Reset();
                 RestoreBody();
-            }
-
-            /// <summary>The stub trees made at the start from the skills (a reload of perks.json drops them).</summary>
-            internal void RestoreGeneratedTrees()
-            {
-                foreach (Seldenor.Data.PerkTree tree in _generated)
-                    if (Seldenor.Data.PerkDatabase.Tree(tree.Key) == null) Seldenor.Data.PerkDatabase.AddTree(tree);
             }
 
             internal void RestoreBody()

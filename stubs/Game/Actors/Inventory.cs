@@ -91,6 +91,34 @@ public class Inventory
         return true;
     }
 
+    // Puts amount of the item into the slot: as a new stack when it is free, or onto the same item there when it has room for all of it.
+    public bool AddItem(ItemDrop.ItemData item, int amount, int x, int y)
+    {
+        amount = Mathf.Min(amount, item.m_stack);
+        if (x < 0 || y < 0 || x >= m_width || y >= m_height)
+        {
+            return false;
+        }
+        ItemDrop.ItemData there = GetItemAt(x, y);
+        if (there == null)
+        {
+            ItemDrop.ItemData placed = item.Clone();
+            placed.m_stack = amount;
+            placed.m_gridPos = new Vector2i(x, y);
+            m_inventory.Add(placed);
+            item.m_stack -= amount;
+            return true;
+        }
+        if (there.m_shared.m_name != item.m_shared.m_name || there.m_quality != item.m_quality
+            || there.m_stack + amount > Mathf.Max(1, there.m_shared.m_maxStackSize))
+        {
+            return false;
+        }
+        there.m_stack += amount;
+        item.m_stack -= amount;
+        return true;
+    }
+
     private bool FindEmptySlot(out Vector2i slot)
     {
         for (int y = 0; y < m_height; y++)

@@ -194,7 +194,7 @@ public class Skills : MonoBehaviour
         }
     }
 
-    // Sets a level outright (profile load and the host).
+    // Sets a level outright (called by tests).
     public void SetSkillLevel(SkillType skillType, float level)
     {
         Skill skill = GetSkill(skillType);

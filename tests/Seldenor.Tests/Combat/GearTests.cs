@@ -8,26 +8,18 @@ namespace Seldenor.Tests.Combat
     public class GearTests
     {
         [Fact]
-        public void TheLongHaulSparesTheAxeItsWearAndOtherWeaponsStillWear()
+        public void TheLongHaulSparesOnlyChoppingSoAnAxeStrikingACreatureWears()
         {
             TheGame.Run("nsg.clear axes", "spawn Troll");
             Fight.EmptyHands();
             var axe = Fight.Give("AxeStone");
-            float before = axe.m_durability;
-            Fight.Hit("Troll", Skills.SkillType.Axes);
-            Assert.Equal(before - 1f, axe.m_durability, 3); // a swing wears the axe by 1
-
             Fight.Take("axes", 100, "ax5");
             try
             {
-                before = axe.m_durability;
+                Assert.True(Seldenor.Effects.Handlers.LongHaulHandler.SparesAxeDurability);
+                float before = axe.m_durability;
                 Fight.Hit("Troll", Skills.SkillType.Axes);
-                Assert.Equal(before, axe.m_durability, 3);
-
-                var club = Fight.Give("Club");
-                before = club.m_durability;
-                Fight.Hit("Troll", Skills.SkillType.Clubs);
-                Assert.Equal(before - 1f, club.m_durability, 3);
+                Assert.Equal(before - 1f, axe.m_durability, 3); // a swing at a creature wears the axe by 1
             }
             finally
             {

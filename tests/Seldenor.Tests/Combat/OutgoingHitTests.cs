@@ -42,7 +42,7 @@ namespace Seldenor.Tests.Combat
         }
 
         [Fact]
-        public void ThirdCutAddsItsPercentToTheFinisherOnly()
+        public void ThirdCutAddsItsPercentToTheKnifeFinisherOnly()
         {
             Fight.Clean();
             TheGame.Run("nsg.clear knives", "spawn Troll");
@@ -58,6 +58,12 @@ namespace Seldenor.Tests.Combat
                 Assert.Equal(first, Fight.Hit("Troll", Skills.SkillType.Knives), 2);
                 Assert.Equal(first, Fight.Strike("Troll", Skills.SkillType.Knives), 2);
                 Assert.Equal(first * 1.20f, Fight.Strike("Troll", Skills.SkillType.Knives), 2);
+
+                // A knife perk: a sword's finisher stays plain.
+                Fight.Give("SwordBronze");
+                float sword = Fight.Hit("Troll", Skills.SkillType.Swords);
+                Fight.Strike("Troll", Skills.SkillType.Swords);
+                Assert.Equal(sword, Fight.Strike("Troll", Skills.SkillType.Swords), 2);
             }
             finally { TheGame.Run("nsg.clear knives"); }
         }

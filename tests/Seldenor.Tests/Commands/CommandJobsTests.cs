@@ -115,6 +115,19 @@ namespace Seldenor.Tests.Commands
             Assert.Contains($"  database   {PerkDatabase.Trees.Count} tree(s), {nodes} node(s), {clauses} effect clause(s)", output);
             Assert.Contains($"  emotes     done  {EmoteLibrary.All.Count,5}{"-",6}   {Emotes.Emotes.PerformedThisSession} performed this session", output);
             Assert.Contains($"  pies       {Pies.Count,3}  planned", output);
+
+            // The rows' hints name Long Shot and Venom Work: bought, each counts in its row, and its shot or hit fires it.
+            Tests.Combat.Fight.Clean();
+            Tests.Combat.Fight.Take("bows", 10, "bw1");
+            Tests.Combat.Fight.Take("knives", 100, "kn5"); // after Cold Steel, which chills only the wounded
+            output = TheGame.Run("nsg.check");
+            Assert.Matches(@"  flight     (quiet |FIRED) +\d+     1   ", output);
+            Assert.Matches(@"  afflict    (quiet |FIRED) +\d+     2   ", output);
+            int shots = Seldenor.Combat.Projectiles.ShotsShapedThisSession, applied = Afflictions.AppliedThisSession;
+            TheGame.Run("spawn Troll", "spawn KnifeCopper", "equip KnifeCopper", "hit", "spawn Bow", "equip Bow", "hit");
+            output = TheGame.Run("nsg.check");
+            Assert.Matches(@"  flight     FIRED +\d+     1   " + (shots + 1) + " so far", output);
+            Assert.Matches(@"  afflict    FIRED +\d+     2   " + (applied + 1) + " so far", output);
         }
 
         [Fact]

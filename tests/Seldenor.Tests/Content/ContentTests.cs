@@ -196,6 +196,12 @@ namespace Seldenor.Tests.Content
 
             Assert.Equal(1, Count(box, "CookedMeat"));
             Assert.Equal(StationTiers.OutputStack(StationTier.Stone), Count(box, jerky));
+
+            // Jerky hangs in the bottom row, so a fish put in afterwards takes the top row and is smoked too.
+            Assert.All(box.GetAllItems().Where(i => i.m_dropPrefab.name == jerky), i => Assert.Equal(1, i.m_gridPos.y));
+            TheGame.Run("spawn FishCooked", "put FishCooked", "wait " + (2 * hook.SecondsPerCycle + 30f).ToString(System.Globalization.CultureInfo.InvariantCulture));
+            Assert.Equal(0, Count(box, "FishCooked"));
+            Assert.Equal(StationTiers.OutputStack(StationTier.Stone), Count(box, Jerky.NameFor(Jerky.All.First(m => m.PrefabName == "FishCooked"))));
         }
 
         // ---------------------------------------------------------------- 53 Stations

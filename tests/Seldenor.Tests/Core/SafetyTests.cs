@@ -45,6 +45,13 @@ namespace Seldenor.Tests.Core
                 Assert.False(SafeMode.Allow("build a test"));
                 Assert.Null(PrefabForge.Make(new GameObject("nsg_test_donor"), "nsg_test_safety_clone", true));
                 Assert.DoesNotContain("nsg_test_safety_clone", PrefabForge.Names);
+
+                // A station placed now converts nothing.
+                float cycle = PrefabForge.Find("nsg_station_animalhovel_iron").GetComponent<AutoStation>().SecondsPerCycle;
+                string placed = TheGame.Run("spawn nsg_station_animalhovel_iron", "spawn Carrot 3", "put Carrot 3", "wait 15",
+                    "wait " + (cycle + 20f).ToString(System.Globalization.CultureInfo.InvariantCulture), "put");
+                Assert.EndsWith("holds: 3 x Carrot", placed.TrimEnd());
+                Assert.Contains("Safe mode: refusing to run a station's conversions.", placed);
             }
             finally
             {

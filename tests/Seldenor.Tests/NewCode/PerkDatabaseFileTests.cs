@@ -35,10 +35,8 @@ namespace Seldenor.Tests.NewCode
 
         private static void ReloadReal()
         {
-            string printed = TheGame.Capture(() => PerkDatabase.Load(Plugin.ConfigDirectory));
+            string printed = TheGame.Run("nsg.reload");
             Assert.True(PerkDatabase.Loaded, printed);
-            // Generated trees come from Skills.Awake, not the file: put them back for the other tests.
-            TheGame.RestoreGeneratedTrees();
         }
 
         [Fact]

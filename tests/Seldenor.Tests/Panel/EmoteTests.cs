@@ -66,7 +66,14 @@ namespace Seldenor.Tests.Panel
         [Fact]
         public void Another_players_announcement_is_heard_once_at_them_only_when_new_and_in_range()
         {
-            string spawned = TheGame.Run("spawn Player");
+            // What a player announced before we first saw them is history, not an event.
+            TheGame.Run("spawn Player");
+            Player early = Player.GetAllPlayers().Last();
+            early.GetComponent<ZNetView>().GetZDO().Set(EmoteBroadcast.ZdoKey, "1:rawr");
+            Assert.Equal(0, Count(TheGame.Run("wait 0.5"), "Sound rawr.wav"));
+
+            // Another is seen before announcing anything.
+            string spawned = TheGame.Run("spawn Player", "wait 0.5");
             Player other = Player.GetAllPlayers().Last();
             Assert.Contains("Spawned " + other.gameObject.name, spawned);
             Assert.NotSame(TheGame.Player, other);
@@ -75,11 +82,7 @@ namespace Seldenor.Tests.Panel
             {
                 other.transform.position = TheGame.Player.transform.position + new Vector3(5f, 0f, 0f);
 
-                // What they announced before we first saw them is history, not an event.
-                zdo.Set(EmoteBroadcast.ZdoKey, "1:rawr");
-                Assert.Equal(0, Count(TheGame.Run("wait 0.5"), "Sound rawr.wav"));
-
-                // Their machine announces again: heard once, at them.
+                // Their first roar: heard once, at them.
                 zdo.Set(EmoteBroadcast.ZdoKey, "2:rawr");
                 string heard = TheGame.Run("wait 1");
                 Assert.Equal(1, Count(heard, "Sound rawr.wav"));
@@ -99,6 +102,7 @@ namespace Seldenor.Tests.Panel
             finally
             {
                 UnityEngine.Object.Destroy(other.gameObject);
+                UnityEngine.Object.Destroy(early.gameObject);
             }
         }
     }

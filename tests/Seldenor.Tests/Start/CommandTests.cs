@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using Seldenor.Config;
@@ -243,16 +242,25 @@ namespace Seldenor.Tests.Start
         {
             string path = Path.Combine(Plugin.ConfigDirectory, "perks.json");
             string original = File.ReadAllText(path);
-            var generated = new List<PerkTree>();
+            int generated = 0;
             foreach (PerkTree tree in PerkDatabase.Trees.Values)
-                if (tree.Kind == TreeKind.Stub) generated.Add(tree);
+                if (tree.Kind == TreeKind.Stub) generated++;
+            TheGame.Run("nsg.sethw pickaxes 30"); // a generated tree's skill counts toward the pool
+            string status = TheGame.Run("nsg.status");
             try
             {
-                File.WriteAllText(path, original.Replace("\"name\": \"Clubs\"", "\"name\": \"Cudgels\""));
-                string output = TheGame.Run("nsg.reload", "nsg.tree clubs");
+                // A new name, and a level requirement the fingerprint covers.
+                File.WriteAllText(path, original.Replace("\"name\": \"Clubs\"", "\"name\": \"Cudgels\"")
+                    .Replace("\"id\": \"cl1\",", "\"id\": \"cl1\", \"requiresLevel\": 5,"));
+                string output = TheGame.Run("nsg.reload", "nsg.tree clubs", "nsg.status", "nsg.tree pickaxes", "nsg.fingerprint");
                 int authored = Util.Json.Obj(Util.Json.Get(Util.Json.Parse(original), "trees")).Count;
-                Assert.Contains($"Reloaded: {authored} trees.", output);
+                Assert.Contains($"Reloaded: {authored + generated} trees.", output);
                 Assert.Contains("--- Cudgels ---", output);
+                // As a fresh start has them: the generated trees, and the pool they count toward.
+                Assert.Contains(status, output);
+                Assert.Contains("--- Pickaxes ---", output);
+                // Ours is the reloaded file's; the server's value stays what it was.
+                Assert.Contains("These DISAGREE.", output);
 
                 File.WriteAllText(path, "{ \"trees\": ");
                 Assert.Contains("Reload failed - see the BepInEx log.", TheGame.Run("nsg.reload"));
@@ -262,10 +270,9 @@ namespace Seldenor.Tests.Start
             {
                 File.WriteAllText(path, original);
                 TheGame.Run("nsg.reload");
-                // Generated trees come from Skills.Awake, not the file: put them back for the other tests.
-                foreach (PerkTree tree in generated)
-                    if (PerkDatabase.Tree(tree.Key) == null) PerkDatabase.AddTree(tree);
             }
+            // The same file as the server's again: the guard's advice clears the mismatch.
+            Assert.Contains("These agree.", TheGame.Run("nsg.fingerprint"));
             Assert.True(PerkDatabase.Loaded);
             Assert.Equal("Clubs", PerkDatabase.Tree("clubs").Name);
         }
