@@ -1,4 +1,4 @@
-// The host's stand-in for the game's creature prefabs: a few monsters with health, AI and loot.
+// The host's stand-in for the game's creature prefabs: a few monsters with health, an attack, AI and loot.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -9,6 +9,7 @@ namespace Host
         private sealed class Kind
         {
             internal float Health;
+            internal float Attack;
             internal bool Boss;
             internal bool Tameable;
             internal string[] Drops;
@@ -16,14 +17,14 @@ namespace Host
 
         private static readonly Dictionary<string, Kind> Kinds = new Dictionary<string, Kind>(System.StringComparer.OrdinalIgnoreCase)
         {
-            { "Boar", new Kind { Health = 10f, Tameable = true, Drops = new[] { "RawMeat", "LeatherScraps" } } },
-            { "Neck", new Kind { Health = 5f, Drops = new[] { "FishRaw" } } },
-            { "Deer", new Kind { Health = 10f, Drops = new[] { "DeerHide", "RawMeat" } } },
-            { "Greyling", new Kind { Health = 40f, Drops = new[] { "Resin" } } },
-            { "Skeleton", new Kind { Health = 60f, Drops = new[] { "BoneFragments" } } },
-            { "Wolf", new Kind { Health = 80f, Tameable = true, Drops = new[] { "RawMeat" } } },
-            { "Troll", new Kind { Health = 600f, Drops = new[] { "Coal" } } },
-            { "Eikthyr", new Kind { Health = 500f, Boss = true, Drops = new[] { "DeerHide" } } },
+            { "Boar", new Kind { Health = 10f, Attack = 10f, Tameable = true, Drops = new[] { "RawMeat", "LeatherScraps" } } },
+            { "Neck", new Kind { Health = 5f, Attack = 6f, Drops = new[] { "FishRaw" } } },
+            { "Deer", new Kind { Health = 10f, Attack = 5f, Drops = new[] { "DeerHide", "RawMeat" } } },
+            { "Greyling", new Kind { Health = 40f, Attack = 12f, Drops = new[] { "Resin" } } },
+            { "Skeleton", new Kind { Health = 60f, Attack = 20f, Drops = new[] { "BoneFragments" } } },
+            { "Wolf", new Kind { Health = 80f, Attack = 25f, Tameable = true, Drops = new[] { "RawMeat" } } },
+            { "Troll", new Kind { Health = 600f, Attack = 60f, Drops = new[] { "Coal" } } },
+            { "Eikthyr", new Kind { Health = 500f, Attack = 40f, Boss = true, Drops = new[] { "DeerHide" } } },
             { "Player", null },
         };
 
@@ -55,6 +56,13 @@ namespace Host
                 go.AddComponent<Tameable>();
             }
             go.SetActive(true);
+            // The attack is an item the creature holds, as the game's monsters hold theirs.
+            var attack = new ItemDrop.ItemData();
+            attack.m_shared.m_name = name + "_attack";
+            attack.m_shared.m_itemType = ItemDrop.ItemData.ItemType.OneHandedWeapon;
+            attack.m_shared.m_damages.m_blunt = kind.Attack;
+            character.GetInventory().AddItem(attack);
+            character.EquipItem(attack);
             return go;
         }
     }

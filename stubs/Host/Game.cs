@@ -117,6 +117,32 @@ namespace Host
                     case "hit":
                         Hit(words.Length > 1 ? words[1] : null);
                         return true;
+                    case "secondary":
+                        Hit(words.Length > 1 ? words[1] : null, true);
+                        return true;
+                    case "struck":
+                        Struck(words.Length > 1 ? words[1] : null);
+                        return true;
+                    case "fall":
+                        Fall(float.Parse(words.Length > 1 ? words[1] : "", Inv));
+                        return true;
+                    case "block":
+                        LocalPlayer.SetBlocking(words.Length < 2 || words[1] != "off");
+                        System.Console.WriteLine(LocalPlayer.IsBlocking() ? "Guard raised." : "Guard lowered.");
+                        return true;
+                    case "sneak":
+                        LocalPlayer.SetCrouch(words.Length < 2 || words[1] != "off");
+                        System.Console.WriteLine(LocalPlayer.IsCrouching() ? "Crouching." : "Standing.");
+                        return true;
+                    case "jump":
+                        Jump();
+                        return true;
+                    case "dodge":
+                        Dodge();
+                        return true;
+                    case "me":
+                        ShowFigures();
+                        return true;
                     case "equip":
                         Equip(words);
                         return true;
@@ -383,7 +409,7 @@ namespace Host
                 {
                     Vector3 at = LocalPlayer.transform.position + LocalPlayer.transform.forward * (2f + 3f * s_spawned++);
                     GameObject go = name == "Player"
-                        ? SpawnPlayer("Player" + (s_spawned + 1), at, false).gameObject
+                        ? Dress(SpawnPlayer("Player" + (s_spawned + 1), at, false)).gameObject
                         : Creatures.Spawn(name, at);
                     System.Console.WriteLine("Spawned " + go.name + " " + Vector3.Distance(at, LocalPlayer.transform.position).ToString("0.#", Inv) + " m away");
                 }
@@ -414,8 +440,8 @@ namespace Host
             System.Console.WriteLine("'" + name + "' is neither a creature, an item nor a piece.");
         }
 
-        /// <summary>The player strikes the nearest living creature (of that name) with the weapon in hand.</summary>
-        private static void Hit(string target)
+        /// <summary>The player strikes the nearest living creature (of that name) with the weapon in hand (its secondary attack: a spear is thrown); a shot's flight is shown.</summary>
+        private static void Hit(string target, bool secondary = false)
         {
             Character nearest = null;
             float best = float.MaxValue;
@@ -438,9 +464,146 @@ namespace Host
                 return;
             }
             float before = nearest.GetHealth();
-            LocalPlayer.StartAttack(nearest);
+            var shots = new List<Projectile>(UnityEngine.Object.FindObjectsOfType<Projectile>());
+            if (!LocalPlayer.StartAttack(nearest, secondary))
+            {
+                return;
+            }
+            foreach (var shot in UnityEngine.Object.FindObjectsOfType<Projectile>())
+            {
+                if (!shots.Contains(shot))
+                {
+                    System.Console.WriteLine("Shot at " + shot.GetVelocity().magnitude.ToString("0.##", Inv) + " m/s, drop "
+                        + shot.m_gravity.ToString("0.##", Inv) + (shot.m_onlyStopOnTerrain ? ", piercing" : ""));
+                }
+            }
             System.Console.WriteLine("Hit " + nearest.name + " for " + (before - nearest.GetHealth()).ToString("0.##", Inv)
                 + ": health " + nearest.GetHealth().ToString("0.##", Inv) + "/" + nearest.GetMaxHealth().ToString("0.##", Inv));
+        }
+
+        /// <summary>Another player arrives in bronze armour (helmet, chest, legs).</summary>
+        private static Player Dress(Player player)
+        {
+            foreach (string piece in new[] { "HelmetBronze", "ArmorBronzeChest", "ArmorBronzeLegs" })
+            {
+                player.GetInventory().AddItem(ZNetScene.instance.GetPrefab(piece), 1);
+                player.EquipItem(player.GetInventory().GetAllItems().Find(i => i.m_dropPrefab.name == piece));
+            }
+            return player;
+        }
+
+        /// <summary>The nearest living character other than the local player (of that name), or null.</summary>
+        private static Character NearestCharacter(string target)
+        {
+            Character nearest = null;
+            foreach (var c in Character.GetAllCharacters())
+            {
+                if (c == LocalPlayer || c.IsDead() || (target != null && !c.name.StartsWith(target, StringComparison.OrdinalIgnoreCase)))
+                {
+                    continue;
+                }
+                if (nearest == null || Vector3.Distance(c.transform.position, LocalPlayer.transform.position)
+                    < Vector3.Distance(nearest.transform.position, LocalPlayer.transform.position))
+                {
+                    nearest = c;
+                }
+            }
+            return nearest;
+        }
+
+        private static string Health(Character c)
+        {
+            return "health " + c.GetHealth().ToString("0.##", Inv) + "/" + c.GetMaxHealth().ToString("0.##", Inv);
+        }
+
+        /// <summary>The nearest creature (of that name) strikes the player once with its attack, as the game's monster attack does.</summary>
+        private static void Struck(string target)
+        {
+            var attacker = NearestCharacter(target) as Humanoid;
+            if (LocalPlayer.IsDead())
+            {
+                System.Console.WriteLine("You are dead.");
+                return;
+            }
+            if (attacker == null)
+            {
+                System.Console.WriteLine("Nothing to strike you.");
+                return;
+            }
+            var weapon = attacker.GetCurrentWeapon();
+            var hit = new HitData
+            {
+                m_hitType = attacker is Player ? HitData.HitType.PlayerHit : HitData.HitType.EnemyHit,
+                m_damage = weapon.GetDamage(weapon.m_quality, 1f),
+                m_point = LocalPlayer.GetCenterPoint(),
+                m_dir = (LocalPlayer.transform.position - attacker.transform.position).normalized,
+                m_pushForce = 20f,
+            };
+            hit.SetAttacker(attacker);
+            float theirs = attacker.GetHealth();
+            LocalPlayer.Damage(hit);
+            // What landed: the blow after the perks, the guard and the armour.
+            System.Console.WriteLine(attacker.name + " struck you for " + hit.GetTotalDamage().ToString("0.##", Inv) + ": "
+                + Health(LocalPlayer) + ", pushed with force " + hit.m_pushForce.ToString("0.##", Inv));
+            if (attacker.GetHealth() < theirs)
+            {
+                System.Console.WriteLine(attacker.name + " took " + (theirs - attacker.GetHealth()).ToString("0.##", Inv) + " back: " + Health(attacker));
+            }
+        }
+
+        /// <summary>The player lands from a fall of that many metres.</summary>
+        private static void Fall(float metres)
+        {
+            float health = LocalPlayer.GetHealth();
+            LocalPlayer.Land(metres);
+            System.Console.WriteLine("Fell " + metres.ToString("0.##", Inv) + " m: took " + (health - LocalPlayer.GetHealth()).ToString("0.##", Inv) + ", " + Health(LocalPlayer));
+        }
+
+        private static void Jump()
+        {
+            float stamina = LocalPlayer.GetStamina();
+            LocalPlayer.Jump();
+            float spent = stamina - LocalPlayer.GetStamina();
+            if (LocalPlayer.IsDead() || spent <= 0f && stamina < LocalPlayer.m_jumpStaminaUsage)
+            {
+                System.Console.WriteLine(LocalPlayer.IsDead() ? "You are dead." : "Too tired to jump.");
+                return;
+            }
+            Vector3 jump = LocalPlayer.GetJumpVelocity();
+            System.Console.WriteLine("Jumped: stamina -" + spent.ToString("0.##", Inv) + ", up " + jump.y.ToString("0.##", Inv)
+                + " m/s, forward " + new Vector3(jump.x, 0f, jump.z).magnitude.ToString("0.##", Inv) + " m/s");
+        }
+
+        /// <summary>The player rolls back, away from what it faces.</summary>
+        private static void Dodge()
+        {
+            float stamina = LocalPlayer.GetStamina();
+            Vector3 at = LocalPlayer.transform.position;
+            LocalPlayer.Dodge(-LocalPlayer.transform.forward);
+            System.Console.WriteLine(Vector3.Distance(at, LocalPlayer.transform.position) == 0f ? "Too tired to dodge."
+                : "Dodged back " + Vector3.Distance(at, LocalPlayer.transform.position).ToString("0.##", Inv) + " m: stamina -"
+                    + (stamina - LocalPlayer.GetStamina()).ToString("0.##", Inv));
+        }
+
+        /// <summary>The player's own figures, as the game's HUD and inventory screen show them, and the wear of the gear worn.</summary>
+        private static void ShowFigures()
+        {
+            Player p = LocalPlayer;
+            Vector3 jump = p.GetJumpVelocity();
+            System.Console.WriteLine("Health " + p.GetHealth().ToString("0.##", Inv) + "/" + p.GetMaxHealth().ToString("0.##", Inv)
+                + ", stamina " + p.GetStamina().ToString("0.##", Inv) + "/" + p.GetMaxStamina().ToString("0.##", Inv)
+                + ", eitr " + p.GetEitr().ToString("0.##", Inv) + "/" + p.GetMaxEitr().ToString("0.##", Inv)
+                + ", armour " + p.GetBodyArmor().ToString("0.##", Inv)
+                + ", carry " + p.GetInventory().GetTotalWeight().ToString("0.##", Inv) + "/" + p.GetMaxCarryWeight().ToString("0.##", Inv)
+                + ", speed " + p.GetMoveSpeed().ToString("0.##", Inv) + " m/s, stealth " + p.GetStealthFactor().ToString("0.##", Inv)
+                + ", noise " + p.GetNoiseRange().ToString("0.##", Inv) + " m, jump " + jump.y.ToString("0.##", Inv) + " up "
+                + new Vector3(jump.x, 0f, jump.z).magnitude.ToString("0.##", Inv) + " forward");
+            var worn = p.GetInventory().GetAllItems().FindAll(i => i.m_equipped && i.m_shared.m_useDurability).ConvertAll(i =>
+                (i.m_dropPrefab != null ? i.m_dropPrefab.name : i.m_shared.m_name) + " " + i.m_durability.ToString("0.##", Inv) + "/" + i.GetMaxDurability().ToString("0.##", Inv));
+            if (worn.Count > 0)
+            {
+                System.Console.WriteLine("Wear: " + string.Join(", ", worn));
+            }
         }
     }
 }

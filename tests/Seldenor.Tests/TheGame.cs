@@ -39,7 +39,7 @@ namespace Seldenor.Tests
         /// Puts the shared game back as it was just after the start, so no test finds what another left:
         /// the panel shut, no creature, other player or placed piece in the world (hit and casts take the nearest one),
         /// bare hands and an empty inventory, the perk record (ranks, marks, prestige, styles, respec points),
-        /// skill levels and the plug-in's settings as they were, the player home, whole, unblocking,
+        /// skill levels and the plug-in's settings as they were, the player home, whole, unblocking, standing,
         /// without status effects, power or ability cooldowns, and any attack string or kata lapsed.
         /// </summary>
         internal static void Clean()
@@ -168,6 +168,7 @@ namespace Seldenor.Tests
                 p.transform.position = _position;
                 p.transform.rotation = _rotation;
                 p.SetBlocking(false);
+                p.SetCrouch(false);
                 p.SetHealth(p.GetMaxHealth());
                 p.AddStamina(p.GetMaxStamina());
                 p.AddEitr(p.GetMaxEitr());

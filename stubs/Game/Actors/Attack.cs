@@ -1,8 +1,15 @@
-// Stand-in for the game's Attack: one use of a weapon, which costs stamina.
+// Stand-in for the game's Attack: one use of a weapon (a swing or a projectile), which costs stamina.
 using System.Runtime.CompilerServices;
 
 public class Attack
 {
+    public enum AttackType
+    {
+        Horizontal,
+        Projectile
+    }
+
+    public AttackType m_attackType;
     public string m_attackAnimation = "";
     public float m_attackStamina = 10f;
 

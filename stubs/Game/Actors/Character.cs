@@ -16,6 +16,8 @@ public class Character : MonoBehaviour
     public float m_jumpForceForward = 2f;
     public float m_jumpForceTiredFactor = 0.7f;
     public float m_jumpStaminaUsage = 10f;
+    public float m_walkSpeed = 5f;
+    public float m_crouchSpeed = 2f;
 
     protected ZNetView m_nview;
     protected ZSyncAnimation m_zanim;
@@ -27,6 +29,7 @@ public class Character : MonoBehaviour
     protected float m_eitr;
     protected float m_lastStaminaUseTime;
     protected bool m_tamed;
+    protected bool m_crouching;
     private float m_staggerDamage;
     private float m_staggerUntil = -1f;
 
@@ -115,12 +118,26 @@ public class Character : MonoBehaviour
         return transform.forward;
     }
 
-    // Movement states the stand-in does not model.
     public bool IsCrouching()
     {
-        return false;
+        return m_crouching;
     }
 
+    public void SetCrouch(bool crouch)
+    {
+        m_crouching = crouch;
+    }
+
+    // The speed of a step, walking or crouched, through the status effects' speed hook.
+    public float GetMoveSpeed()
+    {
+        float baseSpeed = m_crouching ? m_crouchSpeed : m_walkSpeed;
+        float speed = baseSpeed;
+        m_seman.ModifySpeed(baseSpeed, ref speed, this, transform.forward);
+        return speed;
+    }
+
+    // Movement states the stand-in does not model.
     public bool IsRunning()
     {
         return false;
@@ -262,19 +279,38 @@ public class Character : MonoBehaviour
         }
         float stamina = m_jumpStaminaUsage;
         m_seman.ModifyJumpStaminaUsage(m_jumpStaminaUsage, ref stamina);
-        float force01 = 1f;
-        if (!HaveStamina(stamina))
+        bool tired = !HaveStamina(stamina);
+        if (tired && !force)
         {
-            if (!force)
-            {
-                return;
-            }
-            force01 = m_jumpForceTiredFactor;
+            return;
         }
         UseStamina(stamina);
-        Vector3 baseJump = Vector3.up * (m_jumpForce * force01) + transform.forward * m_jumpForceForward;
+        GetJumpVelocity(tired);
+    }
+
+    // The push of a jump (a tired one held back by the tired factor), through the status effects' jump hook.
+    public Vector3 GetJumpVelocity(bool tired = false)
+    {
+        Vector3 baseJump = Vector3.up * (m_jumpForce * (tired ? m_jumpForceTiredFactor : 1f)) + transform.forward * m_jumpForceForward;
         Vector3 jump = baseJump;
         m_seman.ModifyJump(baseJump, ref jump);
+        return jump;
+    }
+
+    // Lands from a fall: past 4 m each metre costs 8 health (100 at most), through the status effects' fall hook.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Land(float height)
+    {
+        float damage = Mathf.Clamp((height - 4f) * 8f, 0f, 100f);
+        m_seman.ModifyFallDamage(damage, ref damage);
+        if (damage <= 0f)
+        {
+            return;
+        }
+        HitData hit = new HitData { m_hitType = HitData.HitType.Fall, m_blockable = false, m_dodgeable = false, m_dir = -Vector3.up };
+        hit.m_damage.m_blunt = damage;
+        hit.m_point = transform.position;
+        Damage(hit);
     }
 
     // A blow from outside: block, armour, then the damage itself.

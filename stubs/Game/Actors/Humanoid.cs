@@ -184,7 +184,8 @@ public class Humanoid : Character
         return armor;
     }
 
-    // Takes the blow on the shield (or weapon): block power, raised by a parry, comes off the damage.
+    // Takes the blow on the shield (or weapon): block power, raised by a parry, comes off the damage, and the
+    // guard's deflection force off the push.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool BlockAttack(HitData hit, Character attacker)
     {
@@ -215,6 +216,8 @@ public class Humanoid : Character
         {
             hit.m_damage.Modify(Mathf.Max(0f, total - power) / total);
         }
+        hit.m_pushForce = Mathf.Max(0f, hit.m_pushForce - blocker.GetDeflectionForce(blocker.m_quality));
+        Message(MessageHud.MessageType.TopLeft, parry ? "Parry" : "Blocked");
         RaiseSkill(Skills.SkillType.Blocking, parry ? 2f : 1f);
         return true;
     }
@@ -237,11 +240,19 @@ public class Humanoid : Character
         }
     }
 
-    // One swing with the weapon in hand at the target (null: a miss). Bows loose a projectile.
+    // One swing with the weapon in hand at the target (null: a miss). Bows, and projectile attacks such as a
+    // thrown spear, loose a projectile; a weapon with an ammo type spends one of that ammo, which adds its damage.
     public bool StartAttack(Character target, bool secondaryAttack = false)
     {
         ItemDrop.ItemData weapon = GetCurrentWeapon();
         Attack pattern = secondaryAttack ? weapon.m_shared.m_secondaryAttack : weapon.m_shared.m_attack;
+        ItemDrop.ItemData ammo = weapon.m_shared.m_ammoType.Length == 0 ? null
+            : m_inventory.GetAllItems().Find(i => i.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Ammo && i.m_shared.m_ammoType == weapon.m_shared.m_ammoType);
+        if (weapon.m_shared.m_ammoType.Length > 0 && ammo == null)
+        {
+            Message(MessageHud.MessageType.Center, "No ammo");
+            return false;
+        }
         Attack attack = new Attack(this);
         attack.m_attackStamina = pattern.m_attackStamina;
         float stamina = attack.GetAttackStamina();
@@ -258,6 +269,14 @@ public class Humanoid : Character
         }
         HitData hit = new HitData();
         hit.m_damage = weapon.GetDamage(weapon.m_quality, 1f);
+        if (ammo != null)
+        {
+            HitData.DamageTypes extra = ammo.GetDamage(ammo.m_quality, 1f);
+            hit.m_damage.m_pierce += extra.m_pierce;
+            hit.m_damage.m_blunt += extra.m_blunt;
+            hit.m_damage.m_slash += extra.m_slash;
+            m_inventory.RemoveOneItem(ammo);
+        }
         hit.m_damage.Modify(1f + GetSkillLevel(weapon.m_shared.m_skillType) / 100f);
         hit.m_skill = weapon.m_shared.m_skillType;
         hit.m_point = target.GetCenterPoint();
@@ -265,12 +284,12 @@ public class Humanoid : Character
         hit.m_pushForce = 20f;
         hit.SetAttacker(this);
         m_seman.ModifyAttack(hit.m_skill, ref hit);
-        if (weapon.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Bow)
+        if (weapon.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Bow || pattern.m_attackType == Attack.AttackType.Projectile)
         {
             GameObject shot = new GameObject("projectile");
             shot.transform.position = GetEyePoint();
             Projectile projectile = shot.AddComponent<Projectile>();
-            projectile.Setup(this, hit.m_dir * 40f, 10f, hit, weapon, null);
+            projectile.Setup(this, hit.m_dir * 40f, 10f, hit, weapon, ammo);
             projectile.HitTarget(target);
         }
         else

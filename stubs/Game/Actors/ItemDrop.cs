@@ -74,6 +74,7 @@ public class ItemDrop : MonoBehaviour
             public float m_deflectionForce;
             public float m_deflectionForcePerLevel;
             public float m_timedBlockBonus = 1.5f;
+            public string m_ammoType = "";
             public int m_toolTier;
             public float m_movementModifier;
             public float m_food;

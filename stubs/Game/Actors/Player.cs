@@ -110,6 +110,24 @@ public class Player : Humanoid
         return limit;
     }
 
+    // How hidden the player is: crouched, more with the Sneak skill; through the status effects' stealth hook.
+    public float GetStealthFactor()
+    {
+        float baseStealth = m_crouching ? 0.5f * (1f + GetSkillLevel(Skills.SkillType.Sneak) / 100f) : 0.2f;
+        float stealth = baseStealth;
+        m_seman.ModifyStealth(baseStealth, ref stealth);
+        return stealth;
+    }
+
+    // How far the player's steps are heard, in metres (less crouched); through the status effects' noise hook.
+    public float GetNoiseRange()
+    {
+        float baseNoise = m_crouching ? 5f : 15f;
+        float noise = baseNoise;
+        m_seman.ModifyNoise(baseNoise, ref noise);
+        return noise;
+    }
+
     public bool InShelter()
     {
         return false;

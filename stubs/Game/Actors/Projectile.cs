@@ -23,6 +23,11 @@ public class Projectile : MonoBehaviour
         }
     }
 
+    public Vector3 GetVelocity()
+    {
+        return m_vel;
+    }
+
     // The shot lands on the target: its hit goes through Character.Damage; a non-piercing shot then stops.
     public void HitTarget(Character target)
     {

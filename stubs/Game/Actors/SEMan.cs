@@ -172,6 +172,38 @@ public class SEMan
         }
     }
 
+    public void ModifySpeed(float baseSpeed, ref float speed, Character character, Vector3 dir)
+    {
+        foreach (StatusEffect se in m_statusEffects)
+        {
+            se.ModifySpeed(baseSpeed, ref speed, character, dir);
+        }
+    }
+
+    public void ModifyStealth(float baseStealth, ref float stealth)
+    {
+        foreach (StatusEffect se in m_statusEffects)
+        {
+            se.ModifyStealth(baseStealth, ref stealth);
+        }
+    }
+
+    public void ModifyNoise(float baseNoise, ref float noise)
+    {
+        foreach (StatusEffect se in m_statusEffects)
+        {
+            se.ModifyNoise(baseNoise, ref noise);
+        }
+    }
+
+    public void ModifyFallDamage(float baseDamage, ref float damage)
+    {
+        foreach (StatusEffect se in m_statusEffects)
+        {
+            se.ModifyFallDamage(baseDamage, ref damage);
+        }
+    }
+
     public void ModifyArmorMods(ref float armor)
     {
         foreach (StatusEffect se in m_statusEffects)

@@ -29,10 +29,8 @@ namespace Seldenor.Tests.Combat
                 Assert.Equal(5f + 12f, AuraReceiver.Of(AuraKind.Guard), 2); // mine and the near one's
                 Assert.Equal(2, AuraReceiver.ContributorCount);
                 me.SetHealth(me.GetMaxHealth());
-                var blow = new HitData();
-                blow.m_damage.m_blunt = 10f;
-                me.Damage(blow);
-                Assert.Equal(me.GetMaxHealth() - 10f * (1f - 0.17f), me.GetHealth(), 2); // Guard 17 takes 17% off
+                TheGame.Run("spawn Boar", "struck Boar");
+                Assert.Equal(me.GetMaxHealth() - 10f * (1f - 0.17f), me.GetHealth(), 2); // Guard 17 takes 17% off the boar's 10
 
                 // The far one walks into range.
                 far.transform.position = me.transform.position + new Vector3(0f, 0f, -13f);

@@ -17,7 +17,7 @@ namespace Seldenor.Tests.Combat
         internal static void Clean()
         {
             TheGame.Run(Seldenor.Data.PerkDatabase.Trees.Keys.Select(k => "nsg.clear " + k).ToArray());
-            TheGame.Player.SetBlocking(false);
+            TheGame.Run("block off", "sneak off");
             TheGame.Player.SetHealth(TheGame.Player.GetMaxHealth());
         }
 

@@ -95,18 +95,11 @@ namespace Seldenor.Tests.Combat
                 Assert.Equal(close * 1.2f, Fight.Hit("Troll", Skills.SkillType.Bows), 2);
                 TheGame.Run("nsg.clear bows");
 
-                // Steady Aim (cb2 rank 2): +10% crossbow damage on a boss, through Character.Damage.
+                // Steady Aim (cb2 rank 2): +10% crossbow damage on a boss.
+                Fight.Give("CrossbowArbalest");
+                TheGame.Run("spawn BoltBone 5", "spawn Eikthyr");
                 Fight.Take("crossbows", 20, "cb2", "cb2");
-                Character boss = Fight.Spawned("Eikthyr");
-                foreach (Character target in new[] { troll, boss })
-                {
-                    target.SetHealth(target.GetMaxHealth());
-                    var bolt = new HitData { m_skill = Skills.SkillType.Crossbows };
-                    bolt.m_damage.m_pierce = 50f;
-                    bolt.SetAttacker(TheGame.Player);
-                    target.Damage(bolt);
-                    Assert.Equal(target.GetMaxHealth() - (target == boss ? 55f : 50f), target.GetHealth(), 2);
-                }
+                Assert.Equal(Fight.Hit("Troll", Skills.SkillType.Crossbows) * 1.1f, Fight.Hit("Eikthyr", Skills.SkillType.Crossbows), 2);
             }
             finally
             {

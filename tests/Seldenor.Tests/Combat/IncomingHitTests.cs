@@ -1,73 +1,56 @@
+using System.Linq;
 using Xunit;
 
 namespace Seldenor.Tests.Combat
 {
+    /// <summary>Job 41: blows and falls the player takes, through `struck` and `fall`.</summary>
     [CleanGame]
     public class IncomingHitTests
     {
-        /// <summary>The creature's blow on the player (the game's part), returned after it landed.</summary>
-        private static HitData Blow(Character from, float blunt, HitData.HitType type = HitData.HitType.EnemyHit)
+        [Fact]
+        public void Job41_ThornsReturnAShareAndTheCapAndKnockbackPerksCutWhatIsTaken()
         {
-            var hit = new HitData { m_hitType = type, m_pushForce = 20f };
-            hit.m_damage.m_blunt = blunt;
-            if (from != null) hit.SetAttacker(from);
-            TheGame.Player.Damage(hit);
-            return hit;
+            Fight.Clean();
+            Fight.Take("shield", 10, "sh1");         // Spiked Rim: thorns 5%
+            Fight.Take("armor", 100, "ar7", "ar6"); // hits capped at 40% of max health; knockback taken -15%; Padding (ar2) on the way: 2 armour
+            TheGame.Run("spawn Troll", "wait 0.3");
+
+            string printed = TheGame.Run("struck Troll");
+
+            // The troll's 60 is capped to 40 of the 100, then the 2 armour; 5% of the 60 as dealt goes back.
+            Assert.Contains("Troll struck you for " + (40f * 100f / 102f).ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) + ": health ", printed);
+            Assert.Contains("pushed with force 17", printed); // 20 less 15%
+            Assert.Contains("Troll took 3 back: health 597/600", printed);
         }
 
         [Fact]
-        public void ThornsReflectTheBlowAndTheCapAndKnockbackPerksCutWhatIsTaken()
+        public void ADeflectedBlowLandsNothingAndPushesNothing()
         {
             Fight.Clean();
-            Character wolf = Fight.Spawned("Wolf");
-            Player p = TheGame.Player;
-            Fight.EmptyHands();
-            try
-            {
-                Fight.Take("shield", 10, "sh1");         // thorns 5%
-                Fight.Take("armor", 100, "ar7", "ar6"); // hits capped at 40% of max health; knockback taken -15%
-                p.SetHealth(p.GetMaxHealth());
-                float blow = p.GetMaxHealth() * 0.9f;
-                float wolfBefore = wolf.GetHealth();
+            Fight.Take("unarmored", 10, "ua3", "ua3"); // 10% chance to deflect while unarmoured
+            TheGame.Run("spawn Boar", "wait 0.3");
+            int Seed(bool deflects) => Enumerable.Range(1, 100).First(s => { UnityEngine.Random.InitState(s); return UnityEngine.Random.value < 0.1f == deflects; });
 
-                HitData hit = Blow(wolf, blow);
+            UnityEngine.Random.InitState(Seed(true));
+            string deflected = TheGame.Run("struck Boar");
+            UnityEngine.Random.InitState(Seed(false));
+            string landed = TheGame.Run("struck Boar");
 
-                var capped = new HitData();
-                capped.m_damage.m_blunt = p.GetMaxHealth() * 0.4f; // 90% capped to 40%, then the body armour
-                capped.ApplyArmor(p.GetBodyArmor());
-                Assert.Equal(capped.GetTotalDamage(), hit.GetTotalDamage(), 2); // what landed (ar6 may heal 5 after it)
-                Assert.Equal(wolfBefore - blow * 0.05f, wolf.GetHealth(), 2); // 5% of the blow as dealt
-                Assert.Equal(20f * 0.85f, hit.m_pushForce, 3);
-            }
-            finally
-            {
-                TheGame.Run("nsg.clear shield", "nsg.clear armor");
-                p.SetHealth(p.GetMaxHealth());
-            }
+            Assert.Contains("Deflected", deflected);
+            Assert.Contains("Boar struck you for 0: health 100/100, pushed with force 0", deflected);
+            Assert.Contains("Boar struck you for 10: health 90/100, pushed with force 20", landed);
         }
 
         [Fact]
-        public void FallGraceForgivesOnlyFallsWithinTheSquareOfItsMetres()
+        public void FallGraceForgivesAShortFallNotALongOne()
         {
             Fight.Clean();
-            Player p = TheGame.Player;
-            Fight.EmptyHands();
-            try
-            {
-                Fight.Take("jump", 30, "jp4"); // grace 2 m: falls up to 4 damage
-                p.SetHealth(p.GetMaxHealth());
-                Blow(null, 4f, HitData.HitType.Fall);
-                Assert.Equal(p.GetMaxHealth(), p.GetHealth(), 2);
-                Blow(null, 5f, HitData.HitType.Fall);
-                Assert.Equal(p.GetMaxHealth() - 5f, p.GetHealth(), 2);
-                Blow(null, 4f, HitData.HitType.EnemyHit); // not a fall: taken
-                Assert.Equal(p.GetMaxHealth() - 9f, p.GetHealth(), 2);
-            }
-            finally
-            {
-                TheGame.Run("nsg.clear jump");
-                p.SetHealth(p.GetMaxHealth());
-            }
+            Assert.Contains("Fell 4.5 m: took 4,", TheGame.Run("fall 4.5")); // 8 a metre past 4 m
+            Fight.Take("jump", 30, "jp4"); // grace 2 m: falls up to 4 damage; Light Landing (jp3) on the way: -15%
+            TheGame.Run("wait 0.3");
+
+            Assert.Contains("Fell 4.5 m: took 0,", TheGame.Run("fall 4.5")); // 4 * 0.85 is within the grace
+            Assert.Contains("Fell 5 m: took 6.8,", TheGame.Run("fall 5")); // 8 less 15% is past it
         }
     }
 }

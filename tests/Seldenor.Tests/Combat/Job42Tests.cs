@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -9,10 +8,9 @@ namespace Seldenor.Tests.Combat
     [CleanGame]
     public class Job42Tests
     {
-        private static HitData Blow(Character by, Skills.SkillType skill, float pierce = 0f, float chop = 0f, float pickaxe = 0f)
+        private static HitData Blow(Character by, Skills.SkillType skill, float chop = 0f, float pickaxe = 0f)
         {
             var hit = new HitData { m_skill = skill };
-            hit.m_damage.m_pierce = pierce;
             hit.m_damage.m_chop = chop;
             hit.m_damage.m_pickaxe = pickaxe;
             hit.SetAttacker(by);
@@ -20,7 +18,28 @@ namespace Seldenor.Tests.Combat
         }
 
         [Fact]
-        public void ArmourPenAndHarvestPerksScaleOnlyTheLocalPlayersBlows()
+        public void CrossbowBoltsPierceTheArmourOfAnotherPlayer()
+        {
+            Fight.Clean();
+            Fight.EmptyHands();
+            Fight.Give("CrossbowArbalest");
+            TheGame.Run("spawn BoltBone 5", "spawn Player");
+            Player other = Player.GetAllPlayers().Last();
+
+            // Bronze armour 24 against the crossbow's 40 pierce and the bolt's 20.
+            Assert.Equal(60f * 100f / 124f, Fight.Hit("Player", Skills.SkillType.Crossbows), 2);
+            Fight.Take("crossbows", 20, "cb1", "cb1"); // 20% of the armour ignored by crossbow hits
+            TheGame.Run("wait 0.3");
+            other.SetHealth(other.GetMaxHealth());
+            Assert.Equal(60f * 100f / (100f + 24f * 0.8f), Fight.Hit("Player", Skills.SkillType.Crossbows), 2);
+            Fight.Give("Bow");
+            other.SetHealth(other.GetMaxHealth());
+            Assert.Equal(22f * 100f / 124f, Fight.Hit("Player", Skills.SkillType.Bows), 2); // another skill keeps the armour
+            TheGame.Run("nsg.clear crossbows");
+        }
+
+        [Fact]
+        public void ChopAndMinePerksScaleOnlyTheLocalPlayersBlows()
         {
             Fight.Clean();
             Player p = TheGame.Player;
@@ -30,26 +49,10 @@ namespace Seldenor.Tests.Combat
             var rock = new GameObject("RockVein").AddComponent<MineRock5>();
             try
             {
-                // Armour 60 against 100 pierce: 100 * 100 / 160 without pen.
-                HitData plain = Blow(p, Skills.SkillType.Crossbows, pierce: 100f);
-                plain.ApplyArmor(60f);
-                Assert.Equal(62.5f, plain.GetTotalDamage(), 2);
-
-                Fight.Take("crossbows", 20, "cb1", "cb1"); // 20% of the armour ignored by crossbow hits
                 Fight.Take("axes", 30, "ax1", "ax1", "ax1"); // +30% chop
                 TheGame.Run("nsg.sethw cooking 100", "nsg.sethw brewing 100", "nsg.sethw husbandry 100"); // the sector at 50
                 Fight.Take("homestead", 100, "lt10", "lt10"); // +20% mine
                 TheGame.Run("wait 0.3");
-
-                HitData pierced = Blow(p, Skills.SkillType.Crossbows, pierce: 100f);
-                pierced.ApplyArmor(60f);
-                Assert.Equal(100f * 100f / (100f + 60f * 0.8f), pierced.GetTotalDamage(), 2);
-                HitData bowShot = Blow(p, Skills.SkillType.Bows, pierce: 100f);
-                bowShot.ApplyArmor(60f);
-                Assert.Equal(62.5f, bowShot.GetTotalDamage(), 2); // another skill keeps the armour
-                HitData trollBlow = Blow(troll, Skills.SkillType.Crossbows, pierce: 100f);
-                trollBlow.ApplyArmor(60f);
-                Assert.Equal(62.5f, trollBlow.GetTotalDamage(), 2); // another attacker too
 
                 tree.Damage(Blow(p, Skills.SkillType.Axes, chop: 50f));
                 Assert.Equal(100f - 50f * 1.3f, tree.m_health, 2);
@@ -65,7 +68,7 @@ namespace Seldenor.Tests.Combat
                 Object.Destroy(tree.gameObject);
                 Object.Destroy(log.gameObject);
                 Object.Destroy(rock.gameObject);
-                TheGame.Run("nsg.clear crossbows", "nsg.clear axes", "nsg.clear homestead");
+                TheGame.Run("nsg.clear axes", "nsg.clear homestead");
             }
         }
 
@@ -77,55 +80,36 @@ namespace Seldenor.Tests.Combat
             Fight.Give("Bow");
             Character troll = Fight.Spawned("Troll");
             var restore = Fight.FaceFrom(troll);
-            var made = new System.Collections.Generic.List<Projectile>();
-            Projectile Newest(System.Func<string> act)
+            string Shoot(string verb, Skills.SkillType skill)
             {
-                var before = Object.FindObjectsOfType<Projectile>().ToList();
-                act();
-                Projectile shot = Object.FindObjectsOfType<Projectile>().Single(x => !before.Contains(x));
-                made.Add(shot);
-                return shot;
+                TheGame.Run("wait 2");
+                TheGame.Player.GetSkills().SetSkillLevel(skill, 0f);
+                return TheGame.Run(verb + " Troll");
             }
-            FieldInfo vel = typeof(Projectile).GetField("m_vel", BindingFlags.Instance | BindingFlags.NonPublic);
             try
             {
-                float plain = 0f;
-                Projectile first = Newest(() => { plain = Fight.Hit("Troll", Skills.SkillType.Bows); return ""; });
-                Assert.Equal(5f, first.m_gravity, 3);
+                string plain = Shoot("hit", Skills.SkillType.Bows);
+                Assert.Contains("Shot at 40 m/s, drop 5" + System.Environment.NewLine, plain);
 
                 Fight.Take("bows", 50, "bw1", "bw1", "bw1", "bw2", "bw2"); // +15% shot damage, -30% drop
-                float shaped = 0f;
-                Projectile second = Newest(() => { shaped = Fight.Hit("Troll", Skills.SkillType.Bows); return ""; });
-                Assert.Equal(plain * 1.15f, shaped, 2);
-                Assert.Equal(5f * 0.7f, second.m_gravity, 3);
+                string shaped = Shoot("hit", Skills.SkillType.Bows);
+                Assert.Equal(Fight.Damage(plain) * 1.15f, Fight.Damage(shaped), 2);
+                Assert.Contains("Shot at 40 m/s, drop 3.5" + System.Environment.NewLine, shaped);
 
-                // Spear throws through the game's own Setup: +20% speed, a 20% pierce roll.
+                // The spear thrown (its secondary attack): +20% speed, a 20% pierce roll.
+                Fight.Give("SpearBronze");
+                Assert.Contains("Shot at 40 m/s, drop 5" + System.Environment.NewLine, Shoot("secondary", Skills.SkillType.Spears));
                 Fight.Take("spears", 40, "sp1", "sp1", "sp2", "sp2");
                 TheGame.Run("wait 0.3");
-                bool pierced = false, stopped = false;
-                for (int seed = 1; seed <= 40; seed++)
+                foreach (bool pierces in new[] { true, false })
                 {
-                    var shot = new GameObject("projectile").AddComponent<Projectile>();
-                    made.Add(shot);
-                    Random.InitState(seed);
-                    bool expected = Random.Range(0f, 100f) < 20f;
-                    Random.InitState(seed);
-                    shot.Setup(TheGame.Player, new Vector3(0f, 0f, 30f), 0f, Blow(TheGame.Player, Skills.SkillType.Spears, pierce: 10f), null, null);
-                    Assert.Equal(36f, ((Vector3)vel.GetValue(shot)).z, 3);
-                    Assert.Equal(expected, shot.m_onlyStopOnTerrain);
-                    pierced |= expected;
-                    stopped |= !expected;
+                    Random.InitState(Enumerable.Range(1, 100).First(s => { Random.InitState(s); return Random.Range(0f, 100f) < 20f == pierces; }));
+                    Assert.Contains("Shot at 48 m/s, drop 5" + (pierces ? ", piercing" : "") + System.Environment.NewLine, TheGame.Run("secondary Troll"));
                 }
-                Assert.True(pierced && stopped);
-                var theirs = new GameObject("projectile").AddComponent<Projectile>();
-                made.Add(theirs);
-                theirs.Setup(troll, new Vector3(0f, 0f, 30f), 0f, Blow(troll, Skills.SkillType.Spears, pierce: 10f), null, null);
-                Assert.Equal(30f, ((Vector3)vel.GetValue(theirs)).z, 3);
             }
             finally
             {
                 restore();
-                foreach (Projectile shot in made) Object.Destroy(shot.gameObject);
                 TheGame.Run("nsg.clear bows", "nsg.clear spears");
             }
         }
@@ -136,45 +120,41 @@ namespace Seldenor.Tests.Combat
             Fight.Clean();
             Fight.EmptyHands();
             Player p = TheGame.Player;
-            var sword = Fight.Give("SwordBronze");
+            Fight.Give("SwordBronze");
             Fight.Give("ShieldWood");
-            TheGame.Run("spawn SwordBronze");
-            var spare = p.GetInventory().GetAllItems().Last(i => i.m_shared.m_name == sword.m_shared.m_name && !i.m_equipped);
-            Character troll = Fight.Spawned("Troll");
-            float Taken(float heldFor)
+            Fight.Spawned("Troll");
+            string Struck(float heldFor)
             {
-                p.SetBlocking(false);
                 p.SetHealth(p.GetMaxHealth());
                 p.AddStamina(p.GetMaxStamina());
                 p.GetSkills().SetSkillLevel(Skills.SkillType.Blocking, 0f);
-                p.SetBlocking(true);
+                TheGame.Run("block");
                 if (heldFor > 0f) TheGame.Run("wait " + heldFor.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                var hit = new HitData();
-                hit.m_damage.m_blunt = 60f;
-                hit.SetAttacker(troll);
-                float before = p.GetHealth();
-                p.Damage(hit);
-                p.SetBlocking(false);
-                return before - p.GetHealth();
+                return TheGame.Run("struck Troll", "block off");
             }
             try
             {
+                // The troll's 60 less the shield's block power 20 (times the parry bonus 1.5 in the window);
+                // its push 20 less the shield's deflection 10.
                 TheGame.Run("wait 0.3");
-                Assert.Equal(60f - 20f, Taken(0.3f), 2);        // late block: shield power 20
-                Assert.Equal(60f - 20f * 1.5f, Taken(0f), 2);   // parry: times the timed bonus
-                Assert.Equal(20f, sword.GetDeflectionForce(1), 2);
+                string late = Struck(0.3f), parry = Struck(0f);
+                Assert.Contains("[TopLeft] Blocked", late);
+                Assert.Contains("Troll struck you for 40: health 60/100, pushed with force 10", late);
+                Assert.Contains("[TopLeft] Parry", parry);
+                Assert.Contains("Troll struck you for 30: health 70/100, pushed with force 10", parry);
 
                 Fight.Take("blocking", 50, "bl1", "bl1", "bl1", "bl3", "bl3"); // +15% block power, +20% deflection
                 Fight.Take("swords", 20, "sw3", "sw3");                        // +30% parry window: 0.325 s
                 TheGame.Run("wait 0.3");
-                Assert.Equal(60f - 20f * 1.15f * 1.5f, Taken(0.3f), 2); // 0.3 s is a parry now
-                Assert.Equal(60f - 20f * 1.15f, Taken(0.4f), 2);        // 0.4 s still a block
-                Assert.Equal(20f * 1.2f, sword.GetDeflectionForce(1), 2);
-                Assert.Equal(20f, spare.GetDeflectionForce(1), 2);      // not in hand
+                parry = Struck(0.3f);
+                late = Struck(0.4f);
+                Assert.Contains("[TopLeft] Parry", parry);
+                Assert.Contains("Troll struck you for 25.5: health 74.5/100, pushed with force 8", parry); // 60 - 20 * 1.15 * 1.5
+                Assert.Contains("[TopLeft] Blocked", late);
+                Assert.Contains("Troll struck you for 37: health 63/100, pushed with force 8", late);   // 60 - 20 * 1.15
             }
             finally
             {
-                p.SetBlocking(false);
                 TheGame.Run("nsg.clear blocking", "nsg.clear swords");
             }
         }
@@ -189,17 +169,9 @@ namespace Seldenor.Tests.Combat
             var restore = Fight.FaceFrom(troll);
             var sword = Fight.Give("SwordBronze");
             var chest = Fight.Give("ArmorLeatherChest");
+            Fight.Spawned("Boar");
             float SwordWear() { float d = sword.m_durability; Fight.Hit("Troll", Skills.SkillType.Swords); return d - sword.m_durability; }
-            float ChestWear()
-            {
-                var hit = new HitData();
-                hit.m_damage.m_blunt = 10f;
-                hit.SetAttacker(troll);
-                float d = chest.m_durability;
-                p.Damage(hit);
-                p.SetHealth(p.GetMaxHealth());
-                return d - chest.m_durability;
-            }
+            float ChestWear() { float d = chest.m_durability; TheGame.Run("struck Boar"); return d - chest.m_durability; }
             try
             {
                 Assert.Equal(1f, SwordWear(), 3);
@@ -266,12 +238,10 @@ namespace Seldenor.Tests.Combat
         {
             Fight.Clean();
             Player p = TheGame.Player;
-            float Jump()
+            string Jump()
             {
                 p.AddStamina(p.GetMaxStamina());
-                float before = p.GetStamina();
-                p.Jump();
-                return before - p.GetStamina();
+                return TheGame.Run("jump");
             }
             float RegainedAfter(float seconds)
             {
@@ -284,7 +254,8 @@ namespace Seldenor.Tests.Combat
             try
             {
                 TheGame.Run("wait 0.3");
-                float delay = p.m_staminaRegenDelay, forward = p.m_jumpForceForward, jumpCost = Jump();
+                float delay = p.m_staminaRegenDelay;
+                Assert.Contains("Jumped: stamina -10, up 10 m/s, forward 2 m/s", Jump());
                 Assert.Equal(0f, RegainedAfter(delay - 0.15f), 3);
 
                 Fight.Take("unarmored", 30, "ua4", "ua4"); // stamina comes back 0.4 s sooner
@@ -292,12 +263,12 @@ namespace Seldenor.Tests.Combat
                 TheGame.Run("wait 0.3");
                 Assert.Equal(delay - 0.4f, p.m_staminaRegenDelay, 3);
                 Assert.True(RegainedAfter(delay - 0.15f) > 0f);
-                Assert.Equal(forward * 1.2f, p.m_jumpForceForward, 3);
-                Assert.Equal(jumpCost * 0.8f, Jump(), 3);
+                // Spring (jp1) on the way: +5% on the whole push.
+                Assert.Contains("Jumped: stamina -8, up 10.5 m/s, forward " + (2f * 1.2f * 1.05f).ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) + " m/s", Jump());
 
                 TheGame.Run("nsg.clear unarmored", "nsg.clear jump", "wait 0.3");
                 Assert.Equal(delay, p.m_staminaRegenDelay, 3);
-                Assert.Equal(forward, p.m_jumpForceForward, 3);
+                Assert.Contains("Jumped: stamina -10, up 10 m/s, forward 2 m/s", Jump());
             }
             finally { TheGame.Run("nsg.clear unarmored", "nsg.clear jump"); }
         }

@@ -15,7 +15,7 @@ namespace Seldenor.Tests.Progression
             Player p = TheGame.Player;
             foreach (var it in p.GetInventory().GetAllItems().ToList())
                 if (it.m_equipped) p.UnequipItem(it, false);
-            p.SetBlocking(false);
+            TheGame.Run("block off", "sneak off");
             p.SetHealth(p.GetMaxHealth());
             TheGame.Run("wait 0.3");
         }

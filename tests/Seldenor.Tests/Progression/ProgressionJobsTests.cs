@@ -66,15 +66,10 @@ namespace Seldenor.Tests.Progression
                 Assert.Contains(TheGame.Player.GetSkills().m_skills, d => d.m_skill == CustomSkills.TypeOf(id));
             }
             TheGame.Player.GetSkills().SetSkillLevel(CustomSkills.Unarmored, 0f);
-            TheGame.Run("spawn Boar");
-            var hit = new HitData();
-            hit.m_damage.m_blunt = 16f;
-            hit.SetAttacker(Character.GetAllCharacters().Last(c => c.name == "Boar"));
 
-            TheGame.Player.Damage(hit);
+            TheGame.Run("spawn Boar", "struck Boar");
 
-            Assert.Equal(SkillCurves.UnarmoredGain(hit.GetTotalDamage(), 0f), Perks.Skill(CustomSkills.Unarmored).m_accumulator, 4);
-            TheGame.Player.SetHealth(TheGame.Player.GetMaxHealth());
+            Assert.Equal(SkillCurves.UnarmoredGain(10f, 0f), Perks.Skill(CustomSkills.Unarmored).m_accumulator, 4); // the boar's 10
         }
 
         [Fact]

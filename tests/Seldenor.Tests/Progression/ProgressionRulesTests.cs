@@ -48,12 +48,13 @@ namespace Seldenor.Tests.Progression
             return Character.GetAllCharacters().Last(c => c.name == name);
         }
 
-        private static HitData Blow(float blunt, Character from)
+        /// <summary>A figure of the player's own, as `me` shows it (the word before it, or a pattern).</summary>
+        private static float Figure(string before)
         {
-            var hit = new HitData();
-            hit.m_damage.m_blunt = blunt;
-            hit.SetAttacker(from);
-            return hit;
+            string printed = TheGame.Run("me");
+            var m = System.Text.RegularExpressions.Regex.Match(printed, before + @" ?([-0-9.]+)");
+            Assert.True(m.Success, printed);
+            return float.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         [Fact]
@@ -114,27 +115,23 @@ namespace Seldenor.Tests.Progression
             Player p = TheGame.Player;
             Zero(CustomSkills.Armor, CustomSkills.Unarmored, CustomSkills.Shield, CustomSkills.Torch, CustomSkills.OneHand,
                 CustomSkills.TwoHanded, CustomSkills.SwordAndBoard);
-            Character boar = Spawn("Boar");
+            Spawn("Boar");
+            Character troll = Spawn("Troll");
 
-            // Armoured: Armor rises by the armour's absorption, Unarmored not at all.
+            // Armoured: Armor rises by the armour's absorption (the bronze chest's 8), Unarmored not at all.
             Hold("ArmorBronzeChest");
-            float armour = p.GetBodyArmor();
-            p.Damage(Blow(30f, boar));
-            Assert.Equal(SkillCurves.ArmorGain(armour), Xp(CustomSkills.Armor), 4);
+            TheGame.Run("struck Boar");
+            Assert.Equal(SkillCurves.ArmorGain(8f), Xp(CustomSkills.Armor), 4);
             Assert.Equal(0f, Xp(CustomSkills.Unarmored));
             Perks.Clean();
 
-            // A block with a shield: Shield rises by the blow that got through.
+            // A parry with a shield: Shield rises by the blow that got through, the troll's 60 less 20 * 1.5.
             Hold("ShieldWood");
-            p.SetBlocking(true);
-            HitData blocked = Blow(100f, boar);
-            p.Damage(blocked);
-            p.SetBlocking(false);
-            Assert.Equal(Mathf.Clamp(Mathf.Sqrt(blocked.GetTotalDamage()) * 0.1f, 0.02f, 1.5f), Xp(CustomSkills.Shield), 4);
+            TheGame.Run("block", "struck Troll", "block off");
+            Assert.Equal(Mathf.Clamp(Mathf.Sqrt(30f) * 0.1f, 0.02f, 1.5f), Xp(CustomSkills.Shield), 4);
 
             // A sledge: Two Handed; a torch: Torch; the sword alone: One Hand.
             // Far from every other creature, so no sweep or splash lands a second blow.
-            Character troll = Spawn("Troll");
             Vector3 home = p.transform.position;
             troll.transform.position = new Vector3(500f, 0f, 0f);
             p.transform.position = new Vector3(498f, 0f, 0f);
@@ -213,39 +210,36 @@ namespace Seldenor.Tests.Progression
             Perks.Buy("ua1");
             TheGame.Run("wait 0.3");
             float speedUp = Perks.Value("ua1", EffectKind.SpeedPct);
-            var se = p.GetSEMan().GetStatusEffect(SE_Seldenor.EffectName.GetStableHashCode());
-            Assert.NotNull(se);
-            float speed = 5f;
-            se.ModifySpeed(5f, ref speed, p, new Vector3(0f, 0f, 1f));
-            Assert.Equal(5f * (1f + speedUp / 100f), speed, 4);
+            Assert.Equal(5f * (1f + speedUp / 100f), Figure("speed"), 2); // a walk of 5 m/s
 
             // Armour on: the unarmoured bonus is held back, and the armour perks fold in.
             Hold("ArmorBronzeChest");
-            float bare = p.GetBodyArmor();
             Perks.Buy("ar2");
             TheGame.Run("wait 0.3");
-            speed = 5f;
-            se.ModifySpeed(5f, ref speed, p, new Vector3(0f, 0f, 1f));
-            Assert.Equal(5f, speed);
+            Assert.Equal(5f, Figure("speed"), 2);
             Assert.True(EffectAggregator.ConditionalHeldBack > 0);
-            Assert.Equal(bare * (1f + Perks.Value("ar1", EffectKind.ArmorPct) / 100f) + Perks.Value("ar2", EffectKind.ArmorFlat), p.GetBodyArmor(), 4);
+            Assert.Equal(8f * (1f + Perks.Value("ar1", EffectKind.ArmorPct) / 100f) + Perks.Value("ar2", EffectKind.ArmorFlat), Figure("armour"), 2);
+            Perks.Clean();
+
+            // Crouched: stealth (a base of 0.5 at Sneak 0) and noise (5 m) by Quiet Step.
+            Zero(Skills.SkillType.Sneak);
+            Perks.Buy("ua6");
+            TheGame.Run("sneak", "wait 0.3");
+            Assert.Equal(0.5f * (1f + Perks.Value("ua6", EffectKind.StealthPct) / 100f), Figure("stealth"), 2);
+            Assert.Equal(5f * (1f + Perks.Value("ua6", EffectKind.NoisePct) / 100f), Figure("noise"), 2);
             Perks.Clean();
 
             // Carry weight, jump stamina and jump force, skill level, experience.
-            float carry = p.GetMaxCarryWeight();
             Perks.Buy("lt1");
             Perks.Buy("jp6");
             Perks.Buy("sm1");
             Perks.Buy("ck1");
             TheGame.Run("wait 0.3");
-            Assert.Equal(carry + Perks.Value("lt1", EffectKind.CarryWeightFlat), p.GetMaxCarryWeight(), 4);
+            Assert.Equal(300f + Perks.Value("lt1", EffectKind.CarryWeightFlat), Figure("carry [0-9.]+/"), 2);
             p.AddStamina(p.GetMaxStamina());
-            float stamina = p.GetStamina();
-            p.Jump();
-            Assert.Equal(p.m_jumpStaminaUsage * (1f + Perks.Value("jp6", EffectKind.StaminaJumpPct) / 100f), stamina - p.GetStamina(), 4);
-            Vector3 jump = Vector3.up * 10f;
-            p.GetSEMan().ModifyJump(Vector3.up * 10f, ref jump);
-            Assert.Equal(10f * (1f + Perks.Value("jp1", EffectKind.JumpPct) / 100f), jump.y, 4);
+            string jumped = TheGame.Run("jump");
+            Assert.Contains("stamina -" + (10f * (1f + Perks.Value("jp6", EffectKind.StaminaJumpPct) / 100f)).ToString(System.Globalization.CultureInfo.InvariantCulture) + ",", jumped);
+            Assert.Contains("up " + (10f * (1f + Perks.Value("jp1", EffectKind.JumpPct) / 100f)).ToString(System.Globalization.CultureInfo.InvariantCulture) + " m/s", jumped);
             TheGame.Player.GetSkills().SetSkillLevel(CustomSkills.Smokemaster, 7f);
             Assert.Equal(7f + Perks.Value("sm1", EffectKind.SkillLevel), p.GetSkills().GetSkillLevel(CustomSkills.Smokemaster), 4);
             Zero(Skills.SkillType.Cooking);
@@ -283,9 +277,14 @@ namespace Seldenor.Tests.Progression
             {
                 ("bl5", TriggerKind.Blocked, () => EffectAggregator.DamageMultiplier(Skills.SkillType.Axes) * 100f - 100f, () =>
                 {
-                    Hold("ShieldWood"); p.SetBlocking(true); p.Damage(Blow(5f, Spawn("Boar"))); p.SetBlocking(false);
+                    Hold("ShieldWood"); Spawn("Boar"); TheGame.Run("block", "struck Boar", "block off");
                 }),
-                ("ua5", TriggerKind.Dodged, () => EffectAggregator.DamageMultiplier(Skills.SkillType.Axes) * 100f - 100f, () => { p.Dodge(new Vector3(0f, 0f, 1f)); }),
+                ("sw3", TriggerKind.Parried, () => EffectAggregator.DamageMultiplier(Skills.SkillType.Swords) * 100f - 100f, () =>
+                {
+                    Spawn("Boar"); TheGame.Run("block", "struck Boar", "block off");
+                }),
+                ("ua5", TriggerKind.Dodged, () => EffectAggregator.DamageMultiplier(Skills.SkillType.Axes) * 100f - 100f, () => TheGame.Run("dodge")),
+                ("jp6", TriggerKind.Jumped, () => pct(EffectKind.SpeedPct), () => TheGame.Run("jump")),
                 ("lt11", TriggerKind.Harvested, () => pct(EffectKind.SpeedPct), () =>
                 {
                     UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("Pickable_Barley")).GetComponent<Pickable>().Interact(p, false, false);
@@ -389,10 +388,10 @@ namespace Seldenor.Tests.Progression
             Perks.Buy("bl5");
             EffectSpec spec = PerkDatabase.Node("bl5").Effects.First(e => e.Trigger == TriggerKind.Blocked);
             Hold("ShieldWood");
-            Character boar = Spawn("Boar");
-            p.SetBlocking(true);
-            for (int i = 0; i < spec.TriggerMaxStacks + 2; i++) p.Damage(Blow(5f, boar));
-            p.SetBlocking(false);
+            Spawn("Boar");
+            TheGame.Run("block");
+            for (int i = 0; i < spec.TriggerMaxStacks + 2; i++) TheGame.Run("struck Boar");
+            TheGame.Run("block off");
             TheGame.Run("wait 0.3");
             Assert.Equal(1f + spec.ValueAt(1) * spec.TriggerMaxStacks / 100f, EffectAggregator.DamageMultiplier(Skills.SkillType.Swords), 4);
 
@@ -407,9 +406,8 @@ namespace Seldenor.Tests.Progression
             Player p = TheGame.Player;
             Perks.Buy("bl5");
             Hold("ShieldWood");
-            p.SetBlocking(true);
-            p.Damage(Blow(5f, Spawn("Boar")));
-            p.SetBlocking(false);
+            Spawn("Boar");
+            TheGame.Run("block", "struck Boar", "block off");
             TheGame.Run("wait 0.3");
             Assert.True(EffectAggregator.DamageMultiplier(Skills.SkillType.Swords) > 1f);
 
