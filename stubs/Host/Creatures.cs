@@ -1,4 +1,4 @@
-// The host's stand-in for the game's creature prefabs: a few monsters with health, AI and loot.
+// The host's stand-in for the game's creature prefabs: a few monsters with health, AI and loot (boars and wolves tame and breed).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -53,6 +53,7 @@ namespace Host
             if (kind.Tameable)
             {
                 go.AddComponent<Tameable>();
+                go.AddComponent<Procreation>();
             }
             go.SetActive(true);
             return go;

@@ -1,4 +1,4 @@
-// The host's stand-in for the game's own prefabs: the donor items, pieces, plants and status effects the content clones.
+// The host's stand-in for the game's own prefabs: the donor items, pieces, plants, trees, rocks and status effects the content clones, and its vegetation table.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -49,7 +49,7 @@ namespace Host
         }
 
         private static GameObject Weapon(string name, ItemDrop.ItemData.ItemType type, Skills.SkillType skill,
-            float slash, float blunt, float pierce, string animation)
+            float slash, float blunt, float pierce, string animation, float chop = 0f, float pickaxe = 0f)
         {
             var go = Item(name, type, 1.5f, 1);
             var s = go.GetComponent<ItemDrop>().m_itemData.m_shared;
@@ -57,6 +57,8 @@ namespace Host
             s.m_damages.m_slash = slash;
             s.m_damages.m_blunt = blunt;
             s.m_damages.m_pierce = pierce;
+            s.m_damages.m_chop = chop;
+            s.m_damages.m_pickaxe = pickaxe;
             s.m_useDurability = true;
             s.m_blockPower = 10f;
             s.m_deflectionForce = 20f;
@@ -116,15 +118,15 @@ namespace Host
             items.Add(Food("MeadBaseHealthMinor", 0, 0, 0, 0));
             items.Add(Food("MeadHealthMinor", 50, 0, 120, 0));
             items.Add(Weapon("Club", ItemDrop.ItemData.ItemType.OneHandedWeapon, Skills.SkillType.Clubs, 0, 12, 0, "swing_axe"));
-            items.Add(Weapon("AxeStone", ItemDrop.ItemData.ItemType.OneHandedWeapon, Skills.SkillType.Axes, 15, 0, 0, "swing_axe"));
+            items.Add(Weapon("AxeStone", ItemDrop.ItemData.ItemType.OneHandedWeapon, Skills.SkillType.Axes, 15, 0, 0, "swing_axe", chop: 20));
             items.Add(Weapon("SwordBronze", ItemDrop.ItemData.ItemType.OneHandedWeapon, Skills.SkillType.Swords, 35, 0, 0, "swing_longsword"));
             items.Add(Weapon("KnifeCopper", ItemDrop.ItemData.ItemType.OneHandedWeapon, Skills.SkillType.Knives, 12, 0, 12, "knife_stab"));
             items.Add(Weapon("SpearBronze", ItemDrop.ItemData.ItemType.OneHandedWeapon, Skills.SkillType.Spears, 0, 0, 35, "spear_poke"));
             items.Add(Weapon("MaceBronze", ItemDrop.ItemData.ItemType.OneHandedWeapon, Skills.SkillType.Clubs, 0, 35, 0, "swing_axe"));
             items.Add(Weapon("Sledge", ItemDrop.ItemData.ItemType.TwoHandedWeapon, Skills.SkillType.Clubs, 0, 60, 0, "swing_sledge"));
-            items.Add(Weapon("Battleaxe", ItemDrop.ItemData.ItemType.TwoHandedWeapon, Skills.SkillType.Axes, 60, 0, 0, "battleaxe_attack"));
+            items.Add(Weapon("Battleaxe", ItemDrop.ItemData.ItemType.TwoHandedWeapon, Skills.SkillType.Axes, 60, 0, 0, "battleaxe_attack", chop: 60));
             items.Add(Weapon("AtgeirBronze", ItemDrop.ItemData.ItemType.TwoHandedWeapon, Skills.SkillType.Polearms, 0, 0, 40, "atgeir_attack"));
-            items.Add(Weapon("PickaxeAntler", ItemDrop.ItemData.ItemType.TwoHandedWeapon, Skills.SkillType.Pickaxes, 0, 0, 15, "swing_pickaxe"));
+            items.Add(Weapon("PickaxeAntler", ItemDrop.ItemData.ItemType.TwoHandedWeapon, Skills.SkillType.Pickaxes, 0, 0, 15, "swing_pickaxe", pickaxe: 20));
             items.Add(Weapon("Bow", ItemDrop.ItemData.ItemType.Bow, Skills.SkillType.Bows, 0, 0, 22, "bow_fire"));
             var shield = Item("ShieldWood", ItemDrop.ItemData.ItemType.Shield, 3f, 1);
             shield.GetComponent<ItemDrop>().m_itemData.m_shared.m_blockPower = 20f;
@@ -183,7 +185,7 @@ namespace Host
             prefabs.Add(smelter);
             foreach (string crop in new[] { "Barley", "Carrot", "Flax", "Onion", "Turnip" })
             {
-                var pick = Make("Pickable_" + crop);
+                var pick = World("Pickable_" + crop);
                 var p = pick.AddComponent<Pickable>();
                 p.m_itemPrefab = items.Find(i => i.name == crop);
                 p.m_amount = 1;
@@ -195,7 +197,46 @@ namespace Host
                 plant.m_grownPrefabs = new[] { pick };
                 prefabs.Add(sapling);
             }
+            var tree = World("Beech1").AddComponent<TreeBase>();
+            tree.m_health = 60f;
+            tree.m_dropWhenDestroyed.m_drops.Add(new DropTable.DropData { m_item = items.Find(i => i.name == "Wood"), m_stackMin = 10, m_stackMax = 10 });
+            prefabs.Add(tree.gameObject);
+            var log = World("Beech_log").AddComponent<TreeLog>();
+            log.m_health = 40f;
+            log.m_dropWhenDestroyed.m_drops.Add(new DropTable.DropData { m_item = items.Find(i => i.name == "Wood"), m_stackMin = 5, m_stackMax = 5 });
+            prefabs.Add(log.gameObject);
+            var rock = World("rock4_copper").AddComponent<MineRock5>();
+            rock.m_health = 60f;
+            rock.m_dropItems.m_drops.Add(new DropTable.DropData { m_item = items.Find(i => i.name == "Copper"), m_stackMin = 5, m_stackMax = 5 });
+            prefabs.Add(rock.gameObject);
+            foreach (string berry in new[] { "Raspberry", "Blueberries" })
+            {
+                var bush = World(berry == "Raspberry" ? "RaspberryBush" : "BlueberryBush").AddComponent<Pickable>();
+                bush.m_itemPrefab = items.Find(i => i.name == berry);
+                bush.m_respawnTimeMinutes = 300f;
+                prefabs.Add(bush.gameObject);
+            }
             return prefabs;
+        }
+
+        /// <summary>A world object the network knows (trees, logs, rocks, pickables).</summary>
+        private static GameObject World(string name)
+        {
+            var go = Make(name);
+            go.AddComponent<ZNetView>();
+            return go;
+        }
+
+        /// <summary>The game's own vegetation table, what new land grows: trees and berries in the meadows, ore and blueberries in the black forest.</summary>
+        internal static List<ZoneSystem.ZoneVegetation> Vegetation(ZNetScene scene)
+        {
+            var list = new List<ZoneSystem.ZoneVegetation>();
+            foreach (var (name, biome, min, max) in new[] { ("Beech1", Heightmap.Biome.Meadows, 2, 4), ("RaspberryBush", Heightmap.Biome.Meadows, 1, 3),
+                ("rock4_copper", Heightmap.Biome.BlackForest, 1, 2), ("BlueberryBush", Heightmap.Biome.BlackForest, 1, 3) })
+            {
+                list.Add(new ZoneSystem.ZoneVegetation { m_name = name, m_prefab = scene.GetPrefab(name), m_enable = true, m_biome = biome, m_min = min, m_max = max });
+            }
+            return list;
         }
 
         private static ItemDrop Drop(List<GameObject> items, string name)

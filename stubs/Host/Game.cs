@@ -40,6 +40,7 @@ namespace Host
             sceneObject.AddComponent<ZNetView>();
             new GameObject("_ZNet").AddComponent<ZNet>();
             sceneObject.SetActive(true);
+            new GameObject("_ZoneSystem").AddComponent<ZoneSystem>().m_vegetation.AddRange(Donors.Vegetation(scene));
 
             var dbObject = new GameObject("_GameMain");
             dbObject.SetActive(false);
@@ -139,6 +140,21 @@ namespace Host
                         return true;
                     case "drag":
                         Drag(ReadPoint(words));
+                        return true;
+                    case "use":
+                        Use(words.Length > 1 ? words[1] : null);
+                        return true;
+                    case "eat":
+                        Eat(words);
+                        return true;
+                    case "craft":
+                        Craft(words);
+                        return true;
+                    case "feed":
+                        Feed(words);
+                        return true;
+                    case "walk":
+                        Walk(float.Parse(words.Length > 1 ? words[1] : "", Inv));
                         return true;
                     case "chat":
                         Say(line.Trim().Substring(words[0].Length).Trim());
@@ -411,12 +427,19 @@ namespace Host
                 }
                 return;
             }
-            System.Console.WriteLine("'" + name + "' is neither a creature, an item nor a piece.");
+            // Anything else is a world object: a tree, log, rock or pickable, in front of the player.
+            Vector3 spot = LocalPlayer.transform.position + LocalPlayer.transform.forward * 2f;
+            UnityEngine.Object.Instantiate(prefab, spot, Quaternion.identity);
+            System.Console.WriteLine("Placed " + name + " 2 m away.");
         }
 
         /// <summary>The player strikes the nearest living creature (of that name) with the weapon in hand.</summary>
         private static void Hit(string target)
         {
+            if (Harvest(target))
+            {
+                return;
+            }
             Character nearest = null;
             float best = float.MaxValue;
             foreach (var c in Character.GetAllCharacters())
@@ -441,6 +464,210 @@ namespace Host
             LocalPlayer.StartAttack(nearest);
             System.Console.WriteLine("Hit " + nearest.name + " for " + (before - nearest.GetHealth()).ToString("0.##", Inv)
                 + ": health " + nearest.GetHealth().ToString("0.##", Inv) + "/" + nearest.GetMaxHealth().ToString("0.##", Inv));
+        }
+
+        /// <summary>
+        /// A tree, log or rock (of that name, or the nearest one the axe or pickaxe in hand works on) takes the swing;
+        /// false when there is none, and the swing goes to a creature.
+        /// </summary>
+        private static bool Harvest(string target)
+        {
+            Skills.SkillType tool = LocalPlayer.GetCurrentWeapon().m_shared.m_skillType;
+            MonoBehaviour nearest = null;
+            foreach (var mb in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
+            {
+                bool wood = mb is TreeBase tree && tree.m_health > 0f || mb is TreeLog log && log.m_health > 0f;
+                bool ore = mb is MineRock5 rock && rock.m_health > 0f;
+                bool wanted = target != null ? mb.name.StartsWith(target, StringComparison.OrdinalIgnoreCase)
+                    : (wood && tool == Skills.SkillType.Axes) || (ore && tool == Skills.SkillType.Pickaxes);
+                if ((wood || ore) && wanted && Closer(mb, nearest))
+                {
+                    nearest = mb;
+                }
+            }
+            if (nearest == null)
+            {
+                return false;
+            }
+            float before = HealthOf(nearest);
+            if (LocalPlayer.Strike((IDestructible)nearest))
+            {
+                System.Console.WriteLine("Hit " + nearest.name + " for " + (before - HealthOf(nearest)).ToString("0.##", Inv)
+                    + ": health " + Math.Max(0f, HealthOf(nearest)).ToString("0.##", Inv));
+            }
+            return true;
+        }
+
+        private static float HealthOf(MonoBehaviour thing)
+        {
+            return thing is TreeBase tree ? tree.m_health : thing is TreeLog log ? log.m_health : ((MineRock5)thing).m_health;
+        }
+
+        private static bool Closer(Component a, Component than)
+        {
+            return than == null || Vector3.Distance(a.transform.position, LocalPlayer.transform.position)
+                < Vector3.Distance(than.transform.position, LocalPlayer.transform.position);
+        }
+
+        /// <summary>The game's interact key on the nearest pickable not yet picked or fermenter (of that name), and what it changed in the inventory.</summary>
+        private static void Use(string target)
+        {
+            MonoBehaviour nearest = null;
+            foreach (var mb in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
+            {
+                if ((mb is Fermenter || mb is Pickable pick && !pick.GetPicked())
+                    && (target == null || mb.name.StartsWith(target, StringComparison.OrdinalIgnoreCase)) && Closer(mb, nearest))
+                {
+                    nearest = mb;
+                }
+            }
+            if (nearest == null)
+            {
+                System.Console.WriteLine("Nothing to use nearby.");
+                return;
+            }
+            var before = Counts();
+            bool done = nearest is Pickable pickable ? pickable.Interact(LocalPlayer, false, false) : ((Fermenter)nearest).Interact(LocalPlayer, false, false);
+            System.Console.WriteLine((done ? "Used " : "Could not use ") + nearest.name + ": " + Changes(before));
+        }
+
+        /// <summary>Eats or drinks an inventory item, as a click on it in the inventory does.</summary>
+        private static void Eat(string[] words)
+        {
+            var item = FindItem(words);
+            if (item == null)
+            {
+                return;
+            }
+            if (!LocalPlayer.ConsumeItem(LocalPlayer.GetInventory(), item))
+            {
+                System.Console.WriteLine(item.m_dropPrefab.name + " is not something to eat or drink.");
+                return;
+            }
+            System.Console.WriteLine("Ate " + item.m_dropPrefab.name + ": health " + LocalPlayer.GetHealth().ToString("0.##", Inv) + "/" + LocalPlayer.GetMaxHealth().ToString("0.##", Inv)
+                + ", stamina " + LocalPlayer.GetStamina().ToString("0.##", Inv) + "/" + LocalPlayer.GetMaxStamina().ToString("0.##", Inv));
+        }
+
+        /// <summary>
+        /// Crafts one recipe as the crafting screen does: its station must be in reach of the player, and every resource
+        /// in the inventory (else the craft button stays grey); then the screen's DoCrafting runs.
+        /// </summary>
+        private static void Craft(string[] words)
+        {
+            Recipe recipe = words.Length < 2 ? null : ObjectDB.instance.m_recipes.Find(r => r.m_item != null
+                && string.Equals(r.m_item.gameObject.name, words[1], StringComparison.OrdinalIgnoreCase));
+            if (recipe == null)
+            {
+                System.Console.WriteLine(words.Length < 2 ? "Usage: craft <item>" : "No recipe makes '" + words[1] + "'.");
+                return;
+            }
+            string at = "by hand";
+            if (recipe.m_craftingStation != null)
+            {
+                CraftingStation station = CraftingStation.HaveBuildStationInRange(recipe.m_craftingStation.m_name, LocalPlayer.transform.position);
+                if (station == null)
+                {
+                    System.Console.WriteLine("No " + recipe.m_craftingStation.name + " in reach.");
+                    return;
+                }
+                at = "at " + station.name + " " + Vector3.Distance(station.transform.position, LocalPlayer.transform.position).ToString("0.#", Inv) + " m away";
+            }
+            var missing = new List<string>();
+            foreach (var req in recipe.m_resources)
+            {
+                if (req.m_resItem != null && LocalPlayer.GetInventory().CountItems(req.m_resItem.m_itemData.m_shared.m_name) < req.GetAmount(1))
+                {
+                    missing.Add(req.GetAmount(1) + " x " + req.m_resItem.gameObject.name);
+                }
+            }
+            if (missing.Count > 0)
+            {
+                System.Console.WriteLine("Missing for " + recipe.m_item.gameObject.name + ": " + string.Join(", ", missing));
+                return;
+            }
+            var before = Counts();
+            InventoryGui.instance.m_craftRecipe = recipe;
+            InventoryGui.instance.DoCrafting(LocalPlayer);
+            System.Console.WriteLine("Crafted " + recipe.m_item.gameObject.name + " " + at + ": " + Changes(before));
+        }
+
+        /// <summary>The player walks up to the nearest hungry tameable creature (of that name) and drops it one of an inventory food, which it eats.</summary>
+        private static void Feed(string[] words)
+        {
+            var item = FindItem(words);
+            if (item == null)
+            {
+                return;
+            }
+            Tameable nearest = null;
+            foreach (var t in UnityEngine.Object.FindObjectsOfType<Tameable>())
+            {
+                if (!t.GetComponent<Character>().IsDead() && t.IsHungry() && (words.Length < 3 || t.name.StartsWith(words[2], StringComparison.OrdinalIgnoreCase)) && Closer(t, nearest))
+                {
+                    nearest = t;
+                }
+            }
+            if (nearest == null || item.m_shared.m_itemType != ItemDrop.ItemData.ItemType.Consumable)
+            {
+                System.Console.WriteLine(nearest == null ? "No hungry creature to feed nearby." : nearest.name + " does not eat " + item.m_dropPrefab.name + ".");
+                return;
+            }
+            LocalPlayer.transform.position = nearest.transform.position - LocalPlayer.transform.forward;
+            LocalPlayer.GetInventory().RemoveOneItem(item);
+            nearest.OnConsumedItem(item.m_dropPrefab.GetComponent<ItemDrop>());
+            System.Console.WriteLine(nearest.name + " eats " + item.m_dropPrefab.name + ".");
+        }
+
+        /// <summary>The player goes that many metres ahead (back when negative); one frame runs, in which land never visited is made.</summary>
+        private static void Walk(float metres)
+        {
+            LocalPlayer.transform.position += LocalPlayer.transform.forward * metres;
+            Frame();
+            Vector3 p = LocalPlayer.transform.position;
+            System.Console.WriteLine("Walked " + metres.ToString("0.#", Inv) + " m: at " + p.x.ToString("0.#", Inv) + ", " + p.z.ToString("0.#", Inv));
+        }
+
+        /// <summary>The inventory item named by the line's second word, or null with a line saying why.</summary>
+        private static ItemDrop.ItemData FindItem(string[] words)
+        {
+            var item = words.Length < 2 ? null : LocalPlayer.GetInventory().GetAllItems().Find(i => i.m_dropPrefab != null
+                && string.Equals(i.m_dropPrefab.name, words[1], StringComparison.OrdinalIgnoreCase));
+            if (item == null)
+            {
+                System.Console.WriteLine(words.Length < 2 ? "Usage: " + words[0] + " <item>" : "No '" + words[1] + "' in the inventory.");
+            }
+            return item;
+        }
+
+        private static Dictionary<string, int> Counts()
+        {
+            var counts = new Dictionary<string, int>();
+            foreach (var i in LocalPlayer.GetInventory().GetAllItems())
+            {
+                string name = i.m_dropPrefab != null ? i.m_dropPrefab.name : i.m_shared.m_name;
+                counts.TryGetValue(name, out int n);
+                counts[name] = n + i.m_stack;
+            }
+            return counts;
+        }
+
+        /// <summary>What the inventory gained and lost since the counts were taken, e.g. "+6 MeadTasty, -1 MeadBaseTasty".</summary>
+        private static string Changes(Dictionary<string, int> before)
+        {
+            var after = Counts();
+            var names = new List<string>(after.Keys);
+            names.AddRange(new List<string>(before.Keys).FindAll(n => !after.ContainsKey(n)));
+            var parts = new List<string>();
+            foreach (string name in names)
+            {
+                after.TryGetValue(name, out int now);
+                before.TryGetValue(name, out int was);
+                if (now != was)
+                {
+                    parts.Add((now > was ? "+" : "") + (now - was) + " " + name);
+                }
+            }
+            return parts.Count == 0 ? "nothing changed" : string.Join(", ", parts);
         }
     }
 }

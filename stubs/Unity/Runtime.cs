@@ -11,10 +11,14 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static int frameCount { get; private set; }
 
+        // The clock itself, kept in double as Unity keeps it, so a long session's frames do not round away.
+        private static double s_time;
+
         /// <summary>Host hook: advances the clock by one frame of dt seconds.</summary>
         public static void Step(float dt)
         {
-            time += dt;
+            s_time += dt;
+            time = (float)s_time;
             deltaTime = dt;
             unscaledDeltaTime = dt;
             frameCount++;

@@ -282,4 +282,30 @@ public class Humanoid : Character
         DrainEquipedItemDurability(weapon, 1f);
         return true;
     }
+
+    // One swing with the weapon in hand that lands on a tree, log or rock: chopping trains WoodCutting, mining Pickaxes.
+    public bool Strike(IDestructible target)
+    {
+        ItemDrop.ItemData weapon = GetCurrentWeapon();
+        Attack attack = new Attack(this);
+        attack.m_attackStamina = weapon.m_shared.m_attack.m_attackStamina;
+        float stamina = attack.GetAttackStamina();
+        if (!HaveStamina(stamina))
+        {
+            Message(MessageHud.MessageType.Center, "Not enough stamina");
+            return false;
+        }
+        UseStamina(stamina);
+        m_zanim.SetTrigger(weapon.m_shared.m_attack.m_attackAnimation);
+        HitData hit = new HitData();
+        hit.m_damage = weapon.GetDamage(weapon.m_quality, 1f);
+        hit.m_damage.Modify(1f + GetSkillLevel(weapon.m_shared.m_skillType) / 100f);
+        hit.m_skill = weapon.m_shared.m_skillType;
+        hit.SetAttacker(this);
+        m_seman.ModifyAttack(hit.m_skill, ref hit);
+        target.Damage(hit);
+        RaiseSkill(target is MineRock5 ? Skills.SkillType.Pickaxes : Skills.SkillType.WoodCutting, 1f);
+        DrainEquipedItemDurability(weapon, 1f);
+        return true;
+    }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the game's harvestable world objects: Pickable, Plant, TreeBase, TreeLog and MineRock5.
+// Stand-in for the game's harvestable world objects: Pickable, Plant, TreeBase, TreeLog, MineRock5 and IDestructible.
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
@@ -23,6 +23,11 @@ public class Pickable : MonoBehaviour
         m_picked = true;
         return true;
     }
+
+    public bool GetPicked()
+    {
+        return m_picked;
+    }
 }
 
 public class Plant : MonoBehaviour
@@ -33,7 +38,13 @@ public class Plant : MonoBehaviour
     public float m_growTimeMax;
 }
 
-public class TreeBase : MonoBehaviour
+// What a swing can damage besides a character.
+public interface IDestructible
+{
+    void Damage(HitData hit);
+}
+
+public class TreeBase : MonoBehaviour, IDestructible
 {
     public float m_health = 100f;
     public DropTable m_dropWhenDestroyed = new DropTable();
@@ -51,18 +62,25 @@ public class TreeBase : MonoBehaviour
     }
 }
 
-public class TreeLog : MonoBehaviour
+public class TreeLog : MonoBehaviour, IDestructible
 {
     public float m_health = 60f;
+    public DropTable m_dropWhenDestroyed = new DropTable();
 
+    // Split up when its health runs out: its wood goes to whoever cut it.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Damage(HitData hit)
     {
+        bool whole = m_health > 0f;
         m_health -= hit.m_damage.m_chop;
+        if (whole && m_health <= 0f)
+        {
+            HarvestDrops.Give(name, m_dropWhenDestroyed.GetDropList(), hit.GetAttacker());
+        }
     }
 }
 
-public class MineRock5 : MonoBehaviour
+public class MineRock5 : MonoBehaviour, IDestructible
 {
     public float m_health = 100f;
     public DropTable m_dropItems = new DropTable();

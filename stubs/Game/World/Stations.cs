@@ -47,9 +47,11 @@ public class Smelter : MonoBehaviour
 public class Fermenter : MonoBehaviour
 {
     public List<Fermenter.ItemConversion> m_conversion = new List<Fermenter.ItemConversion>();
+    public float m_fermentationDuration = 2400f;
 
     // The prefab name of what is in the barrel; empty when it is empty.
     private string m_content = "";
+    private float m_startTime;
 
     public class ItemConversion
     {
@@ -76,15 +78,32 @@ public class Fermenter : MonoBehaviour
             user.GetInventory().RemoveOneItem(item);
         }
         m_content = item.m_dropPrefab.name;
+        m_startTime = Time.time;
         return true;
     }
 
-    // Taps a loaded barrel: the product goes to the user and the barrel empties.
+    // An empty barrel takes a base from the user's inventory; a fermented one is tapped: the product goes to the user and the barrel empties.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool Interact(Humanoid user, bool hold, bool alt)
     {
-        if (m_content == "" || user == null)
+        if (user == null)
         {
+            return false;
+        }
+        if (m_content == "")
+        {
+            ItemDrop.ItemData item = user.GetInventory().GetAllItems().Find(i => i.m_dropPrefab != null && GetConversion(i.m_dropPrefab.name) != null);
+            if (item == null)
+            {
+                user.Message(MessageHud.MessageType.Center, "Nothing to ferment");
+                return false;
+            }
+            return AddItem(user, item);
+        }
+        float left = m_startTime + m_fermentationDuration - Time.time;
+        if (left > 0f)
+        {
+            user.Message(MessageHud.MessageType.Center, "Fermenting " + m_content + ": " + Mathf.RoundToInt(left) + " s left");
             return false;
         }
         ItemConversion conversion = GetConversion(m_content);

@@ -1,5 +1,3 @@
-using System.Linq;
-using UnityEngine;
 using Xunit;
 
 namespace Seldenor.Tests.Combat
@@ -39,17 +37,16 @@ namespace Seldenor.Tests.Combat
         [Fact]
         public void StationReachAddsItsMetresOnceToTheBuildRange()
         {
-            TheGame.Run("nsg.clear automationist", "spawn piece_workbench");
-            var bench = Object.FindObjectsOfType<CraftingStation>().Last();
-            Vector3 at = bench.transform.position;
+            TheGame.Run("nsg.clear automationist", "spawn piece_workbench", "spawn Bronze 4", "spawn Wood 8");
             try
             {
-                Assert.NotNull(CraftingStation.HaveBuildStationInRange(bench.m_name, at + new Vector3(0f, 0f, 20f)));
-                Assert.Null(CraftingStation.HaveBuildStationInRange(bench.m_name, at + new Vector3(0f, 0f, 24f)));
+                // The bench stands 2 m ahead; the player backs away from it.
+                Assert.Contains("20 m away", TheGame.Run("walk -18", "craft nsg_carving_fork"));
+                Assert.Contains("No piece_workbench in reach.", TheGame.Run("walk -4", "craft nsg_carving_fork"));
 
                 Fight.Take("automationist", 10, "au1"); // +5 m: 25 m
-                Assert.NotNull(CraftingStation.HaveBuildStationInRange(bench.m_name, at + new Vector3(0f, 0f, 24.9f)));
-                Assert.Null(CraftingStation.HaveBuildStationInRange(bench.m_name, at + new Vector3(0f, 0f, 26f)));
+                Assert.Contains("24.9 m away", TheGame.Run("walk -0.9", "craft nsg_carving_fork"));
+                Assert.Contains("No piece_workbench in reach.", TheGame.Run("walk -1.1", "craft nsg_carving_fork"));
             }
             finally { TheGame.Run("nsg.clear automationist"); }
         }

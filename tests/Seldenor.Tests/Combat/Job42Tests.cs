@@ -9,12 +9,11 @@ namespace Seldenor.Tests.Combat
     [CleanGame]
     public class Job42Tests
     {
-        private static HitData Blow(Character by, Skills.SkillType skill, float pierce = 0f, float chop = 0f, float pickaxe = 0f)
+        private static HitData Blow(Character by, Skills.SkillType skill, float pierce = 0f, float chop = 0f)
         {
             var hit = new HitData { m_skill = skill };
             hit.m_damage.m_pierce = pierce;
             hit.m_damage.m_chop = chop;
-            hit.m_damage.m_pickaxe = pickaxe;
             hit.SetAttacker(by);
             return hit;
         }
@@ -25,9 +24,7 @@ namespace Seldenor.Tests.Combat
             Fight.Clean();
             Player p = TheGame.Player;
             Character troll = Fight.Spawned("Troll");
-            var tree = new GameObject("Beech").AddComponent<TreeBase>();
-            var log = new GameObject("BeechLog").AddComponent<TreeLog>();
-            var rock = new GameObject("RockVein").AddComponent<MineRock5>();
+            TheGame.Run("spawn Beech1", "spawn Beech_log", "spawn rock4_copper");
             try
             {
                 // Armour 60 against 100 pierce: 100 * 100 / 160 without pen.
@@ -51,20 +48,19 @@ namespace Seldenor.Tests.Combat
                 trollBlow.ApplyArmor(60f);
                 Assert.Equal(62.5f, trollBlow.GetTotalDamage(), 2); // another attacker too
 
-                tree.Damage(Blow(p, Skills.SkillType.Axes, chop: 50f));
-                Assert.Equal(100f - 50f * 1.3f, tree.m_health, 2);
-                log.Damage(Blow(p, Skills.SkillType.Axes, chop: 40f));
-                Assert.Equal(60f - 40f * 1.3f, log.m_health, 2);
-                tree.Damage(Blow(troll, Skills.SkillType.Axes, chop: 10f));
-                Assert.Equal(100f - 50f * 1.3f - 10f, tree.m_health, 2);
-                rock.Damage(Blow(p, Skills.SkillType.Pickaxes, pickaxe: 50f));
-                Assert.Equal(100f - 50f * 1.2f, rock.m_health, 2);
+                // The axe's chop and the pickaxe's pick, at skill 0: +30% chop, +20% mine.
+                float chop = Fight.Give("AxeStone").m_shared.m_damages.m_chop;
+                Assert.Equal(chop * 1.3f, Fight.Strike("Beech1", Skills.SkillType.Axes), 2);
+                Assert.Equal(chop * 1.3f, Fight.Strike("Beech_log", Skills.SkillType.Axes), 2);
+                TreeBase tree = Object.FindObjectsOfType<TreeBase>().Single();
+                float health = tree.m_health;
+                tree.Damage(Blow(troll, Skills.SkillType.Axes, chop: 10f)); // no typed line lets a troll chop
+                Assert.Equal(health - 10f, tree.m_health, 2);
+                float pick = Fight.Give("PickaxeAntler").m_shared.m_damages.m_pickaxe;
+                Assert.Equal(pick * 1.2f, Fight.Strike("rock4_copper", Skills.SkillType.Pickaxes), 2);
             }
             finally
             {
-                Object.Destroy(tree.gameObject);
-                Object.Destroy(log.gameObject);
-                Object.Destroy(rock.gameObject);
                 TheGame.Run("nsg.clear crossbows", "nsg.clear axes", "nsg.clear homestead");
             }
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Seldenor.Config;
 using Seldenor.Content;
 using Seldenor.Kitchen;
@@ -85,8 +84,7 @@ namespace Seldenor.Tests.Content
             Assert.Equal(seeds - 1, Count(inv, beet.SeedName));
 
             int crops = Count(inv, beet.ItemName);
-            GameObject grown = UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab(beet.PickableName));
-            Assert.True(grown.GetComponent<Pickable>().Interact(TheGame.Player, false, false));
+            TheGame.Run("spawn " + beet.PickableName, "use " + beet.PickableName);
             Assert.True(Count(inv, beet.ItemName) >= crops + 1);
         }
 
@@ -94,22 +92,26 @@ namespace Seldenor.Tests.Content
         public void WildCropsAreSownIntoNewLandOnceAndOnlyWhileEnabled()
         {
             TheGame.Run();
-            MethodInfo place = typeof(ZoneSystem).GetMethod("PlaceVegetation", BindingFlags.Instance | BindingFlags.NonPublic);
+            ZoneSystem zones = UnityEngine.Object.FindObjectsOfType<ZoneSystem>().Single();
+            var wild = new HashSet<string>(CropLibrary.All.Select(c => c.WildName));
+            zones.m_vegetation.RemoveAll(v => wild.Contains(v.m_name)); // a world that has not sown them yet
 
             bool was = ModConfig.WildCropsEnabled.Value;
             try
             {
+                // Meadows never visited, far ahead: off, nothing is sown; on, the meadow crops grow in each new zone.
                 ModConfig.WildCropsEnabled.Value = false;
-                var off = new GameObject("zones-off").AddComponent<ZoneSystem>();
-                place.Invoke(off, null);
-                Assert.Empty(off.m_vegetation);
+                string off = TheGame.Run("walk 700");
+                Assert.Contains("New land", off);
+                Assert.DoesNotContain("nsg_", off);
+                Assert.DoesNotContain(zones.m_vegetation, v => wild.Contains(v.m_name));
 
                 ModConfig.WildCropsEnabled.Value = true;
-                var zones = new GameObject("zones").AddComponent<ZoneSystem>();
-                place.Invoke(zones, null);
-                place.Invoke(zones, null);
+                string on = TheGame.Run("walk 64", "walk 64");
+                foreach (CropDef crop in CropLibrary.All.Where(c => c.WildBiome == Heightmap.Biome.Meadows))
+                    Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(on, " x " + crop.WildName + "\\b").Count);
 
-                Assert.Equal(CropLibrary.All.Count(), zones.m_vegetation.Count);
+                Assert.Equal(wild.Count, zones.m_vegetation.Count(v => wild.Contains(v.m_name)));
                 foreach (CropDef crop in CropLibrary.All)
                 {
                     ZoneSystem.ZoneVegetation veg = zones.m_vegetation.Single(v => v.m_name == crop.WildName);

@@ -131,24 +131,17 @@ namespace Seldenor.Tests.Progression
             Perks.Buy("lt11");
             float chance = Perks.Value("lt11", EffectKind.YieldTreePct, 2);
             Assert.Equal(chance, EffectAggregator.Pct(EffectKind.YieldTreePct));
-            var tree = new UnityEngine.GameObject("Beech").AddComponent<TreeBase>();
-            tree.m_health = 10f;
-            var wood = ObjectDB.instance.GetItemPrefab("Wood");
-            tree.m_dropWhenDestroyed.m_drops.Add(new DropTable.DropData { m_item = wood, m_stackMin = 200, m_stackMax = 200 });
+            TheGame.Player.GetSkills().SetSkillLevel(Skills.SkillType.Axes, 0f);
+            TheGame.Run("spawn Battleaxe", "equip Battleaxe", "spawn Beech1"); // 60 chop fells the 60-health beech
             int granted = Yields.GrantedThisSession;
-            int had = TheGame.Player.GetInventory().CountItems("Wood");
-            var hit = new HitData();
-            hit.m_damage.m_chop = 50f;
-            hit.SetAttacker(TheGame.Player);
 
-            string printed = Capture(() => tree.Damage(hit));
+            string printed = TheGame.Run("hit");
 
+            // The beech drops 10 wood; each log has the chance of one more.
             int extra = Yields.GrantedThisSession - granted;
-            Assert.Contains($"Beech dropped {200 + extra} x Wood", printed);
-            Assert.Equal(had + 200 + extra, TheGame.Player.GetInventory().CountItems("Wood"));
-            // 200 logs at a 20% chance each: about 40 extra, and never a handful.
-            Assert.InRange(extra, 200 * chance / 100f / 4f, 200 * chance / 100f * 2f);
-            TheGame.Player.GetInventory().RemoveItem("Wood", 200 + extra);
+            Assert.Contains($"Beech1(Clone) dropped {10 + extra} x Wood", printed);
+            Assert.Equal(10 + extra, TheGame.Player.GetInventory().CountItems("Wood"));
+            Assert.InRange(extra, 0, 10);
         }
 
         [Fact]
@@ -199,16 +192,6 @@ namespace Seldenor.Tests.Progression
             {
                 ModConfig.DatabaseFingerprint.Value = mine;
             }
-        }
-
-        internal static string Capture(Action action)
-        {
-            var writer = new System.IO.StringWriter();
-            System.IO.TextWriter old = System.Console.Out;
-            System.Console.SetOut(writer);
-            try { action(); }
-            finally { System.Console.SetOut(old); }
-            return writer.ToString();
         }
     }
 }

@@ -179,24 +179,21 @@ namespace Seldenor.Tests.Progression
             Player p = TheGame.Player;
             Zero(CustomSkills.Brewing, CustomSkills.Husbandry, CustomSkills.IdolUsage);
 
-            var fermenter = UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("fermenter")).GetComponent<Fermenter>();
-            TheGame.Run("spawn MeadBaseTasty");
-            var mead = p.GetInventory().GetAllItems().Last(i => i.m_shared.m_name == "MeadBaseTasty");
-            Assert.True(fermenter.AddItem(p, mead));
+            // A barrel takes the base, ferments for 2400 s and is tapped; the mead is drunk.
+            TheGame.Run("spawn fermenter", "spawn MeadBaseTasty", "use");
             Assert.Equal(Brewing.LoadGain, Xp(CustomSkills.Brewing), 4);
-            Assert.True(fermenter.Interact(p, false, false));
-            Assert.False(fermenter.Interact(p, false, false)); // an empty barrel pays nothing
+            Assert.Contains("Could not use", TheGame.Run("use")); // still fermenting: nothing to tap
+            Assert.Contains("+6 MeadTasty", TheGame.Run("wait 2401", "use"));
+            Assert.Contains("Could not use", TheGame.Run("use")); // an empty barrel pays nothing
             Assert.Equal(Brewing.LoadGain + Brewing.TapGain, Xp(CustomSkills.Brewing), 4);
-            var drink = p.GetInventory().GetAllItems().Last(i => i.m_shared.m_name == "MeadTasty");
-            Assert.True(p.ConsumeItem(p.GetInventory(), drink));
+            TheGame.Run("eat MeadTasty");
             Assert.Equal(Brewing.LoadGain + Brewing.TapGain + Brewing.DrinkGain, Xp(CustomSkills.Brewing), 3);
 
-            Character boar = Spawn("Boar");
-            boar.transform.position = p.transform.position;
-            boar.GetComponent<Tameable>().Tame();
-            Assert.Equal(Husbandry.TameGain, Xp(CustomSkills.Husbandry), 4);
-            boar.gameObject.AddComponent<Procreation>().ResetPregnancy();
-            Assert.Equal(Husbandry.TameGain + Husbandry.BreedGain, Xp(CustomSkills.Husbandry), 4);
+            // Two fed boars tame in 300 s; tamed side by side, each bears young within the next 80 s.
+            TheGame.Run("spawn Boar", "spawn Boar", "spawn Carrot 2", "feed Carrot", "feed Carrot", "wait 301");
+            Assert.Equal(2 * Husbandry.TameGain, Xp(CustomSkills.Husbandry), 4);
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(TheGame.Run("wait 80"), "Boar gave birth").Count);
+            Assert.Equal(2 * Husbandry.TameGain + 2 * Husbandry.BreedGain, Xp(CustomSkills.Husbandry), 4);
 
             p.m_guardianPower = ObjectDB.instance.GetStatusEffect("GP_Eikthyr".GetStableHashCode());
             p.m_guardianPowerCooldown = 0f;
@@ -286,32 +283,16 @@ namespace Seldenor.Tests.Progression
                     Hold("ShieldWood"); p.SetBlocking(true); p.Damage(Blow(5f, Spawn("Boar"))); p.SetBlocking(false);
                 }),
                 ("ua5", TriggerKind.Dodged, () => EffectAggregator.DamageMultiplier(Skills.SkillType.Axes) * 100f - 100f, () => { p.Dodge(new Vector3(0f, 0f, 1f)); }),
-                ("lt11", TriggerKind.Harvested, () => pct(EffectKind.SpeedPct), () =>
-                {
-                    UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("Pickable_Barley")).GetComponent<Pickable>().Interact(p, false, false);
-                }),
-                ("df2", TriggerKind.Crafted, () => pct(EffectKind.StaminaRegenPct), () =>
-                {
-                    var gui = new GameObject("_gui").AddComponent<InventoryGui>();
-                    gui.m_craftRecipe = ObjectDB.instance.m_recipes.First(r => r.m_item != null);
-                    p.GetInventory().AddItem(ZNetScene.instance.GetPrefab("Wood"), 50);
-                    gui.DoCrafting(p);
-                }),
+                ("lt11", TriggerKind.Harvested, () => pct(EffectKind.SpeedPct), () => TheGame.Run("spawn Pickable_Barley", "use")),
+                ("df2", TriggerKind.Crafted, () => pct(EffectKind.StaminaRegenPct),
+                    () => TheGame.Run("spawn piece_workbench", "spawn Bronze 2", "spawn Wood 4", "craft nsg_carving_fork")),
                 ("au1", TriggerKind.Built, () => pct(EffectKind.StaminaRegenPct), () =>
                 {
                     p.PlacePiece(ZNetScene.instance.GetPrefab("piece_workbench").GetComponent<Piece>(), p.transform.position + new Vector3(0f, 0f, 2f), Quaternion.identity, false);
                 }),
-                ("br2", TriggerKind.Drank, () => pct(EffectKind.HealthRegenPct), () =>
-                {
-                    TheGame.Run("spawn MeadTasty");
-                    p.ConsumeItem(p.GetInventory(), p.GetInventory().GetAllItems().Last(i => i.m_shared.m_name == "MeadTasty"));
-                }),
-                ("hb2", TriggerKind.Bred, () => EffectAggregator.XpMultiplier(CustomSkills.Husbandry) * 100f - 100f, () =>
-                {
-                    Character boar = Spawn("Boar");
-                    boar.transform.position = p.transform.position;
-                    boar.gameObject.AddComponent<Procreation>().ResetPregnancy();
-                }),
+                ("br2", TriggerKind.Drank, () => pct(EffectKind.HealthRegenPct), () => TheGame.Run("spawn MeadTasty", "eat MeadTasty")),
+                ("hb2", TriggerKind.Bred, () => EffectAggregator.XpMultiplier(CustomSkills.Husbandry) * 100f - 100f,
+                    () => TheGame.Run("spawn Boar", "spawn Boar", "spawn Carrot 2", "feed Carrot", "feed Carrot", "wait 301", "wait 80")),
             };
             foreach (var b in buffs)
             {
@@ -325,47 +306,33 @@ namespace Seldenor.Tests.Progression
                 Assert.True(Math.Abs(before + spec.ValueAt(1) - b.read()) < 0.01f, b.node + ": " + before + " -> " + b.read());
             }
 
-            // Restores: fell, mine, power, brew, tame.
-            var restores = new List<(string node, TriggerKind on, Action act)>
+            // Restores: fell, mine, power, brew, tame; the set-up lines run first, and a swing's stamina is spent.
+            string[] none = new string[0];
+            var restores = new List<(string node, TriggerKind on, string[] setUp, Action act)>
             {
-                ("ax2", TriggerKind.TreeFelled, () =>
-                {
-                    var tree = new GameObject("Birch").AddComponent<TreeBase>();
-                    var hit = new HitData(); hit.m_damage.m_chop = 500f; hit.SetAttacker(p); tree.Damage(hit);
-                }),
-                ("lt10", TriggerKind.VeinMined, () =>
-                {
-                    var rock = new GameObject("CopperVein").AddComponent<MineRock5>();
-                    var hit = new HitData(); hit.m_damage.m_pickaxe = 500f; hit.SetAttacker(p); rock.Damage(hit);
-                }),
-                ("id1", TriggerKind.PowerUsed, () =>
+                ("ax2", TriggerKind.TreeFelled, new[] { "spawn Battleaxe", "equip Battleaxe", "spawn Beech1" }, () => TheGame.Run("hit Beech1")),
+                ("lt10", TriggerKind.VeinMined, new[] { "spawn PickaxeAntler", "equip PickaxeAntler", "spawn rock4_copper", "hit rock4_copper", "hit rock4_copper" },
+                    () => TheGame.Run("hit rock4_copper")),
+                ("id1", TriggerKind.PowerUsed, none, () =>
                 {
                     p.m_guardianPower = ObjectDB.instance.GetStatusEffect("GP_Eikthyr".GetStableHashCode());
                     p.m_guardianPowerCooldown = 0f;
                     Assert.True(p.ActivateGuardianPower());
                 }),
-                ("br3", TriggerKind.Brewed, () =>
-                {
-                    var fermenter = UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("fermenter")).GetComponent<Fermenter>();
-                    TheGame.Run("spawn MeadBaseTasty");
-                    fermenter.AddItem(p, p.GetInventory().GetAllItems().Last(i => i.m_shared.m_name == "MeadBaseTasty"));
-                }),
-                ("hb1", TriggerKind.Tamed, () =>
-                {
-                    Character boar = Spawn("Boar");
-                    boar.transform.position = p.transform.position;
-                    boar.GetComponent<Tameable>().Tame();
-                }),
+                ("br3", TriggerKind.Brewed, new[] { "spawn fermenter", "spawn MeadBaseTasty" }, () => TheGame.Run("use")),
+                ("hb1", TriggerKind.Tamed, new[] { "spawn Boar", "spawn Carrot", "feed Carrot", "wait 299.5" }, () => TheGame.Run("wait 0.7")),
             };
             foreach (var r in restores)
             {
                 Perks.Clean();
                 Perks.Buy(r.node);
                 EffectSpec spec = PerkDatabase.Node(r.node).Effects.First(e => e.Trigger == r.on);
-                p.UseStamina(p.GetStamina() - 1f);
+                TheGame.Run(r.setUp);
+                p.UseStamina(p.GetStamina() / 2f); // stamina stops regenerating for a second
                 p.AddEitr(-p.GetEitr());
                 p.SetHealth(10f);
-                float stamina = p.GetStamina(), eitr = p.GetEitr(), health = p.GetHealth();
+                float swing = r.node == "ax2" ? p.GetCurrentWeapon().m_shared.m_attack.m_attackStamina : 0f;
+                float stamina = p.GetStamina() - swing, eitr = p.GetEitr(), health = p.GetHealth();
                 r.act();
                 float v = spec.ValueAt(1);
                 switch (spec.Payload)
@@ -376,7 +343,7 @@ namespace Seldenor.Tests.Progression
                     case TriggerPayload.EitrPct: Assert.Equal(eitr + p.GetMaxEitr() * v / 100f, p.GetEitr(), 3); break;
                     default: Assert.Fail(r.node + " pays " + spec.Payload); break;
                 }
-                Assert.Equal(health, p.GetHealth());
+                Assert.InRange(p.GetHealth(), health, health + 1f); // no health paid, a moment's regeneration aside
             }
             p.SetHealth(p.GetMaxHealth());
         }
@@ -453,22 +420,12 @@ namespace Seldenor.Tests.Progression
             {
                 Perks.Buy(node.Id);
                 TheGame.Run("wait 0.3");
-                var wood = ObjectDB.instance.GetItemPrefab("Wood");
-                var copper = ObjectDB.instance.GetItemPrefab("Copper");
-
-                var beech = new GameObject("Beech").AddComponent<TreeBase>();
-                beech.m_dropWhenDestroyed.m_drops.Add(new DropTable.DropData { m_item = wood, m_stackMin = 4, m_stackMax = 4 });
-                var chop = new HitData(); chop.m_damage.m_chop = 500f; chop.SetAttacker(p);
-                Assert.Contains("Beech dropped 12 x Wood", ProgressionJobsTests.Capture(() => beech.Damage(chop)));
-
-                var vein = new GameObject("CopperVein").AddComponent<MineRock5>();
-                vein.m_dropItems.m_drops.Add(new DropTable.DropData { m_item = copper, m_stackMin = 2, m_stackMax = 2 });
-                var mine = new HitData(); mine.m_damage.m_pickaxe = 500f; mine.SetAttacker(p);
-                Assert.Contains("CopperVein dropped 6 x Copper", ProgressionJobsTests.Capture(() => vein.Damage(mine)));
-
-                int barley = p.GetInventory().CountItems("Barley");
-                Assert.True(UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("Pickable_Barley")).GetComponent<Pickable>().Interact(p, false, false));
-                Assert.Equal(barley + 3, p.GetInventory().CountItems("Barley"));
+                // The beech drops 10 wood, the copper deposit 5 ore, the barley 1: each three times over.
+                TheGame.Run("spawn Battleaxe", "equip Battleaxe", "spawn Beech1");
+                Assert.Contains("Beech1(Clone) dropped 30 x Wood", TheGame.Run("hit Beech1"));
+                TheGame.Run("spawn PickaxeAntler", "equip PickaxeAntler", "spawn rock4_copper");
+                Assert.Contains("rock4_copper(Clone) dropped 15 x Copper", TheGame.Run("hit rock4_copper", "hit rock4_copper", "hit rock4_copper", "hit rock4_copper"));
+                Assert.Contains("+3 Barley", TheGame.Run("spawn Pickable_Barley", "use"));
 
                 Hold("SwordBronze");
                 Spawn("Boar").transform.position = p.transform.position;
@@ -476,11 +433,11 @@ namespace Seldenor.Tests.Progression
                 Assert.Contains("Boar dropped 3 x RawMeat", printed);
                 Assert.Contains("Boar dropped 3 x LeatherScraps", printed);
 
-                // A stranger's tree gives no extra.
-                var oak = new GameObject("Oak").AddComponent<TreeBase>();
-                oak.m_dropWhenDestroyed.m_drops.Add(new DropTable.DropData { m_item = wood, m_stackMin = 4, m_stackMax = 4 });
+                // A stranger's tree gives no extra (no typed line lets a creature chop).
+                TheGame.Run("spawn Beech1");
+                TreeBase oak = UnityEngine.Object.FindObjectsOfType<TreeBase>().Single(t => t.m_health > 0f);
                 var theirs = new HitData(); theirs.m_damage.m_chop = 500f; theirs.SetAttacker(Spawn("Greyling"));
-                Assert.Contains("Oak dropped 4 x Wood", ProgressionJobsTests.Capture(() => oak.Damage(theirs)));
+                Assert.Contains("Beech1(Clone) dropped 10 x Wood", TheGame.Capture(() => oak.Damage(theirs)));
             }
             finally
             {
