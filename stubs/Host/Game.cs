@@ -433,7 +433,7 @@ namespace Host
             System.Console.WriteLine("Placed " + name + " 2 m away.");
         }
 
-        /// <summary>The player strikes the nearest living creature (of that name) with the weapon in hand.</summary>
+        /// <summary>The player strikes the nearest living creature (of that name) with the weapon in hand, unless a tree, log or rock takes the swing.</summary>
         private static void Hit(string target)
         {
             if (Harvest(target))
