@@ -170,7 +170,10 @@ namespace Seldenor.Content
                 var stationObject = find(def.Station);
                 var station = stationObject == null ? null : stationObject.GetComponent<CraftingStation>();
                 if (station == null)
+                {
                     Log.Warn("'" + def.Display + "' wanted station '" + def.Station + "', which is not here - it will be craftable bare-handed.");
+                    PrefabForge.WantStation(recipe, def.Station);
+                }
                 else
                     recipe.m_craftingStation = station;
             }

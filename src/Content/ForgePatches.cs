@@ -61,6 +61,7 @@ namespace Seldenor.Content
                     Log.Error("Content builder failed: " + ex);
                 }
             }
+            PrefabForge.FindStations(find);
         }
 
         [HarmonyPatch(typeof(ZNetScene), "Awake")]

@@ -184,8 +184,11 @@ namespace Seldenor.Content
                 // A named station that is missing, or that has no CraftingStation, leaves
                 // m_craftingStation unset; the recipe is still added.
                 if (cs == null)
+                {
                     Log.Warn("'" + def.Display + "' wanted station '" + def.Station
                              + "', which is not here - it will be craftable bare-handed.");
+                    PrefabForge.WantStation(recipe, def.Station);
+                }
                 else
                     recipe.m_craftingStation = cs;
             }

@@ -193,6 +193,25 @@ namespace Seldenor.Content
             Recipes.Add(recipe);
         }
 
+        // Stations a recipe was made without because its pass could not see them (the main menu's
+        // pass has no scene); each later pass sets those it finds.
+        private static readonly Dictionary<Recipe, string> StationsWanted = new Dictionary<Recipe, string>();
+
+        internal static void WantStation(Recipe recipe, string station)
+        {
+            StationsWanted[recipe] = station;
+        }
+
+        internal static void FindStations(Func<string, GameObject> find)
+        {
+            foreach (var wanted in StationsWanted)
+            {
+                GameObject go = wanted.Key.m_craftingStation == null ? find(wanted.Value) : null;
+                CraftingStation station = go == null ? null : go.GetComponent<CraftingStation>();
+                if (station != null) wanted.Key.m_craftingStation = station;
+            }
+        }
+
         // One recoverable requirement for `itemName`, or none (with a warning)
         // when `find` has no such item.
         internal static Piece.Requirement[] Cost(Func<string, UnityEngine.GameObject> find, string itemName, int amount)

@@ -104,8 +104,10 @@ namespace Seldenor.Content
 
             GameObject forge = find("forge");
             CraftingStation where = forge == null ? null : forge.GetComponent<CraftingStation>();
-            // Without a forge CraftingStation, the recipe is added with no station.
+            // Without a forge CraftingStation, the recipe is added with no station until a later
+            // pass finds one.
             if (where != null) recipe.m_craftingStation = where;
+            else PrefabForge.WantStation(recipe, "forge");
 
             PrefabForge.AddRecipe(recipe);
             // Set only once the recipe is registered.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Seldenor.Config;
 using Seldenor.Content;
 using Seldenor.Kitchen;
@@ -22,6 +21,9 @@ namespace Seldenor.Tests.Content
 
         private static Recipe RecipeFor(string prefab) =>
             Db.m_recipes.Single(r => r.m_item != null && r.m_item.gameObject.name == prefab);
+
+        private static CraftingStation StationOf(string piece) =>
+            ZNetScene.instance.GetPrefab(piece).GetComponent<CraftingStation>();
 
         private static PieceTable Table(string tool) =>
             Db.GetItemPrefab(tool).GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces;
@@ -83,8 +85,7 @@ namespace Seldenor.Tests.Content
             Assert.Equal(seeds - 1, Count(inv, beet.SeedName));
 
             int crops = Count(inv, beet.ItemName);
-            GameObject grown = UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab(beet.PickableName));
-            Assert.True(grown.GetComponent<Pickable>().Interact(TheGame.Player, false, false));
+            TheGame.Run("spawn " + beet.PickableName, "use " + beet.PickableName);
             Assert.True(Count(inv, beet.ItemName) >= crops + 1);
         }
 
@@ -92,22 +93,26 @@ namespace Seldenor.Tests.Content
         public void WildCropsAreSownIntoNewLandOnceAndOnlyWhileEnabled()
         {
             TheGame.Run();
-            MethodInfo place = typeof(ZoneSystem).GetMethod("PlaceVegetation", BindingFlags.Instance | BindingFlags.NonPublic);
+            ZoneSystem zones = UnityEngine.Object.FindObjectsOfType<ZoneSystem>().Single();
+            var wild = new HashSet<string>(CropLibrary.All.Select(c => c.WildName));
+            zones.m_vegetation.RemoveAll(v => wild.Contains(v.m_name)); // a world that has not sown them yet
 
             bool was = ModConfig.WildCropsEnabled.Value;
             try
             {
+                // Meadows never visited, far ahead: off, nothing is sown; on, the meadow crops grow in each new zone.
                 ModConfig.WildCropsEnabled.Value = false;
-                var off = new GameObject("zones-off").AddComponent<ZoneSystem>();
-                place.Invoke(off, null);
-                Assert.Empty(off.m_vegetation);
+                string off = TheGame.Run("walk 700");
+                Assert.Contains("New land", off);
+                Assert.DoesNotContain("nsg_", off);
+                Assert.DoesNotContain(zones.m_vegetation, v => wild.Contains(v.m_name));
 
                 ModConfig.WildCropsEnabled.Value = true;
-                var zones = new GameObject("zones").AddComponent<ZoneSystem>();
-                place.Invoke(zones, null);
-                place.Invoke(zones, null);
+                string on = TheGame.Run("walk 64", "walk 64");
+                foreach (CropDef crop in CropLibrary.All.Where(c => c.WildBiome == Heightmap.Biome.Meadows))
+                    Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(on, " x " + crop.WildName + "\\b").Count);
 
-                Assert.Equal(CropLibrary.All.Count(), zones.m_vegetation.Count);
+                Assert.Equal(wild.Count, zones.m_vegetation.Count(v => wild.Contains(v.m_name)));
                 foreach (CropDef crop in CropLibrary.All)
                 {
                     ZoneSystem.ZoneVegetation veg = zones.m_vegetation.Single(v => v.m_name == crop.WildName);
@@ -132,6 +137,7 @@ namespace Seldenor.Tests.Content
                 Assert.NotNull(Db.GetItemPrefab(def.Name));
 
             Recipe sugar = RecipeFor("nsg_sugar");
+            Assert.Same(StationOf("piece_cauldron"), sugar.m_craftingStation);
             Assert.Equal("nsg_sugarcane", sugar.m_resources.Single().m_resItem.gameObject.name);
 
             // Each mill, oven and barrel chain is a row on that station's own conversion list.
@@ -160,9 +166,12 @@ namespace Seldenor.Tests.Content
             {
                 Recipe recipe = RecipeFor("nsg_" + def.Key);
                 Assert.Equal(def.CostItems, recipe.m_resources.Select(r => r.m_resItem.gameObject.name).ToArray());
+                if (def.Station != null) Assert.Same(StationOf(def.Station), recipe.m_craftingStation);
             }
 
-            // The mail pieces wear their armour.
+            // The mail pieces are forged at the game's forge (made in the main menu's pass, with no
+            // scene, they get it from the world's), and wear their armour.
+            Assert.Same(StationOf("forge"), RecipeFor("nsg_chainmail_apron").m_craftingStation);
             Assert.Equal(ArsenalLibrary.Find("chainmail_apron").Armour, Shared("nsg_chainmail_apron").m_armor);
         }
 
@@ -174,6 +183,7 @@ namespace Seldenor.Tests.Content
             // Jerky made in the main menu's database pass reaches the world's scene.
             Assert.Contains("Added 1 x NSG_Jerky_CookedMeat", TheGame.Run("spawn NSG_Jerky_CookedMeat"));
             Recipe steel = RecipeFor(SmokeHook.SteelName);
+            Assert.Same(StationOf("forge"), steel.m_craftingStation);
             Assert.Equal(new[] { ("Iron", 2), ("BoneFragments", 4) },
                 steel.m_resources.Select(r => (r.m_resItem.gameObject.name, r.m_amount)).ToArray());
 
