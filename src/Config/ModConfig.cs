@@ -1,5 +1,6 @@
 using System;
 using BepInEx.Configuration;
+using Jotunn.Configs;
 
 namespace Seldenor.Config
 {
@@ -378,7 +379,9 @@ namespace Seldenor.Config
 
         static ConfigEntry<T> Synced<T>(ConfigFile cfg, string section, string key, T value, string description)
         {
-            return cfg.Bind(section, key, value, description);
+            // Jotunn pushes an admin-only entry from the server to every client that joins.
+            return cfg.Bind(section, key, value, new ConfigDescription(description, null,
+                new ConfigurationManagerAttributes { IsAdminOnly = true }));
         }
     }
 }

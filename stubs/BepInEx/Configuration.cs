@@ -10,10 +10,10 @@ namespace BepInEx.Configuration
 {
     public class ConfigFile
     {
-        private readonly string m_path;
-        private readonly List<ConfigEntryBase> m_entries = new List<ConfigEntryBase>();
+        internal readonly string m_path;
+        internal readonly List<ConfigEntryBase> m_entries = new List<ConfigEntryBase>();
         // Values read from the file, keyed by "section\nkey"; kept for keys not bound yet.
-        private readonly Dictionary<string, string> m_read = new Dictionary<string, string>();
+        internal readonly Dictionary<string, string> m_read = new Dictionary<string, string>();
         private readonly List<string> m_readOrder = new List<string>();
 
         public ConfigFile(string path)

@@ -4,9 +4,12 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using BepInEx;
 using Jotunn.Managers;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace Host
 {
@@ -19,6 +22,8 @@ namespace Host
         private static int s_spawned;
 
         private static string s_profile;
+        // Each player's character as its own client last saved it, while another is the local one.
+        private static readonly Dictionary<Player, byte[]> s_characters = new Dictionary<Player, byte[]>();
         private static GameObject s_pluginObject;
 
         public static Player LocalPlayer => Player.m_localPlayer;
@@ -79,6 +84,7 @@ namespace Host
             go.AddComponent<Collider>().center = Vector3.up; // the body, around its centre point
             var player = go.AddComponent<Player>();
             player.m_name = name;
+            player.m_playerName = name;
             if (local)
             {
                 Player.m_localPlayer = player;
@@ -142,6 +148,21 @@ namespace Host
                         return true;
                     case "chat":
                         Say(line.Trim().Substring(words[0].Length).Trim());
+                        return true;
+                    case "screen":
+                        PrintScreen();
+                        return true;
+                    case "click":
+                        Click(words, PointerEventData.InputButton.Left);
+                        return true;
+                    case "rclick":
+                        Click(words, PointerEventData.InputButton.Right);
+                        return true;
+                    case "as":
+                        As(words, line.Trim().Substring(words[0].Length).Trim());
+                        return true;
+                    case "join":
+                        Join(words);
                         return true;
                 }
                 Console.instance.TryRunCommand(line);
@@ -441,6 +462,248 @@ namespace Host
             LocalPlayer.StartAttack(nearest);
             System.Console.WriteLine("Hit " + nearest.name + " for " + (before - nearest.GetHealth()).ToString("0.##", Inv)
                 + ": health " + nearest.GetHealth().ToString("0.##", Inv) + "/" + nearest.GetMaxHealth().ToString("0.##", Inv));
+        }
+        /// <summary>Prints the custom UI as the screen shows it: each visible element under the GUI root, indented under its
+        /// parent, with its text, whether its button is on, and for what takes clicks its centre on the screen (pixels from the
+        /// lower left) and its size there.</summary>
+        private static void PrintScreen()
+        {
+            var lines = new List<string>();
+            foreach (Transform child in GUIManager.CustomGUIFront.transform)
+            {
+                Describe(child, 0, lines);
+            }
+            System.Console.WriteLine(lines.Count == 0 ? "Nothing on the screen." : string.Join(Environment.NewLine, lines));
+        }
+
+        /// <summary>Adds the element's line and its children's: an element is seen when it draws (an enabled graphic) where no
+        /// mask clips it, and a holder when something in it is seen.</summary>
+        private static void Describe(Transform t, int depth, List<string> lines)
+        {
+            if (!t.gameObject.activeInHierarchy)
+            {
+                return;
+            }
+            int at = lines.Count;
+            foreach (Transform child in t)
+            {
+                Describe(child, depth + 1, lines);
+            }
+            var graphic = t.GetComponent<Graphic>();
+            if (at == lines.Count && !(graphic != null && graphic.enabled && OnScreen(t)))
+            {
+                return;
+            }
+            string line = new string(' ', 2 * depth) + t.name;
+            var button = t.GetComponent<Button>();
+            if (button != null)
+            {
+                line += button.interactable ? " [button on]" : " [button off]";
+            }
+            if (Array.Exists(t.GetComponents<IPointerClickHandler>(), h => !(h is Button)))
+            {
+                line += " [takes clicks]";
+            }
+            if (t.GetComponent<IPointerClickHandler>() != null)
+            {
+                var rt = (RectTransform)t;
+                Rect r = rt.rect;
+                Vector2 centre = Centre(rt);
+                float w = Vector3.Distance(ToScreen(rt, new Vector2(r.x, 0f)), ToScreen(rt, new Vector2(r.x + r.width, 0f)));
+                float h = Vector3.Distance(ToScreen(rt, new Vector2(0f, r.y)), ToScreen(rt, new Vector2(0f, r.y + r.height)));
+                line += " @" + centre.x.ToString("0", Inv) + "," + centre.y.ToString("0", Inv) + " " + w.ToString("0", Inv) + "x" + h.ToString("0", Inv);
+            }
+            var text = t.GetComponent<Text>();
+            if (text != null && text.enabled && !string.IsNullOrEmpty(text.text))
+            {
+                line += " \"" + (text.supportRichText ? Regex.Replace(text.text, "</?(b|i|color|size)(=[^>]*)?>", "") : text.text).Replace("\n", " / ") + "\"";
+            }
+            lines.Insert(at, line);
+        }
+
+        /// <summary>Active, and its centre inside every masking rectangle above it (a mask clips what lies outside it).</summary>
+        private static bool OnScreen(Transform t)
+        {
+            if (!t.gameObject.activeInHierarchy || !(t is RectTransform rt))
+            {
+                return false;
+            }
+            return Unmasked(t, Centre(rt));
+        }
+
+        private static bool Unmasked(Transform t, Vector2 point)
+        {
+            for (Transform up = t.parent; up is RectTransform mask; up = up.parent)
+            {
+                if (mask.GetComponent<RectMask2D>() != null && !RectTransformUtility.RectangleContainsScreenPoint(mask, point, null))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        private static Vector2 Centre(RectTransform rt)
+        {
+            Rect r = rt.rect;
+            return ToScreen(rt, new Vector2(r.x + r.width / 2f, r.y + r.height / 2f));
+        }
+
+        /// <summary>A point in the rectangle's own space (its pivot at 0) on the screen: scaled, turned and placed in each
+        /// parent's rectangle in turn, up to a root that fills the screen.</summary>
+        private static Vector2 ToScreen(RectTransform rt, Vector2 local)
+        {
+            Vector3 d = rt.localRotation * new Vector3(local.x * rt.localScale.x, local.y * rt.localScale.y, 0f);
+            if (!(rt.parent is RectTransform parent))
+            {
+                return Vector2.Scale(rt.pivot, new Vector2(Screen.width, Screen.height)) + new Vector2(d.x, d.y);
+            }
+            Rect pr = parent.rect;
+            Vector2 anchor = rt.anchorMin + Vector2.Scale(rt.anchorMax - rt.anchorMin, rt.pivot);
+            return ToScreen(parent, new Vector2(pr.x + pr.width * anchor.x, pr.y + pr.height * anchor.y) + rt.anchoredPosition + new Vector2(d.x, d.y));
+        }
+
+        /// <summary>Clicks an element on the screen with a mouse button, as the event system does: the first object up from it
+        /// that takes clicks gets the click in all its handlers (a button answers the left one while on).</summary>
+        private static void Click(string[] words, PointerEventData.InputButton mouseButton)
+        {
+            Transform at = GUIManager.CustomGUIFront.transform;
+            float x = 0f, y = 0f;
+            bool atPoint = words.Length == 3 && float.TryParse(words[1], NumberStyles.Float, Inv, out x)
+                && float.TryParse(words[2], NumberStyles.Float, Inv, out y);
+            if (atPoint)
+            {
+                at = HitAt(at, new Vector2(x, y));
+            }
+            else
+            {
+                for (int i = 1; i < words.Length && at != null; i++)
+                {
+                    at = FindElement(at, words[i]);
+                }
+            }
+            if (words.Length < 2 || at == null || (!atPoint && !OnScreen(at)))
+            {
+                System.Console.WriteLine(words.Length < 2 ? "Usage: " + words[0] + " <element> [element under it ...] or " + words[0] + " <x> <y>"
+                    : "No '" + string.Join(" ", words, 1, words.Length - 1) + "' on the screen.");
+                return;
+            }
+            while (at != null && at.GetComponent<IPointerClickHandler>() == null)
+            {
+                at = at.parent;
+            }
+            if (at == null)
+            {
+                System.Console.WriteLine("Nothing there takes clicks.");
+                return;
+            }
+            foreach (var handler in at.GetComponents<IPointerClickHandler>())
+            {
+                handler.OnPointerClick(new PointerEventData { button = mouseButton });
+            }
+        }
+
+        /// <summary>The topmost element under the screen point that catches the pointer (an enabled graphic with raycastTarget,
+        /// inside its masks); later children are drawn over earlier ones.</summary>
+        private static Transform HitAt(Transform t, Vector2 point)
+        {
+            Transform hit = null;
+            var graphic = t.GetComponent<Graphic>();
+            if (t.gameObject.activeInHierarchy && graphic != null && graphic.enabled && graphic.raycastTarget
+                && RectTransformUtility.RectangleContainsScreenPoint((RectTransform)t, point, null) && Unmasked(t, point))
+            {
+                hit = t;
+            }
+            foreach (Transform child in t)
+            {
+                hit = HitAt(child, point) ?? hit;
+            }
+            return hit;
+        }
+
+        /// <summary>The element of that name under the given one, nearest first (breadth before depth).</summary>
+        private static Transform FindElement(Transform from, string name)
+        {
+            var queue = new Queue<Transform>();
+            queue.Enqueue(from);
+            while (queue.Count > 0)
+            {
+                foreach (Transform child in queue.Dequeue())
+                {
+                    if (child.name == name && child.gameObject.activeInHierarchy)
+                    {
+                        return child;
+                    }
+                    queue.Enqueue(child);
+                }
+            }
+            return null;
+        }
+
+        /// <summary>Runs a line on another player's own client: that player is the local one, with its own character and
+        /// perks, for the line; then the first player is local again.</summary>
+        private static void As(string[] words, string rest)
+        {
+            Player other = words.Length < 3 ? null : Player.GetAllPlayers().Find(p => p != LocalPlayer
+                && string.Equals(p.name, words[1], StringComparison.OrdinalIgnoreCase));
+            if (other == null || words[2] == "quit" || words[2] == "as")
+            {
+                System.Console.WriteLine(words.Length < 3 || other != null ? "Usage: as <player> <line>" : "No other player named '" + words[1] + "'.");
+                return;
+            }
+            // What that client prints is shown after the line, each line marked with the player's name.
+            TextWriter output = System.Console.Out, errors = System.Console.Error, theirs = new StringWriter();
+            Player first = LocalPlayer;
+            System.Console.SetOut(theirs);
+            System.Console.SetError(theirs);
+            try
+            {
+                Become(other);
+                Run(rest.Substring(words[1].Length));
+            }
+            finally
+            {
+                System.Console.SetOut(output);
+                System.Console.SetError(errors);
+                foreach (string said in theirs.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    System.Console.WriteLine(other.name + "> " + said);
+                }
+                Become(first);
+            }
+        }
+
+        /// <summary>The local character is saved, as its client saves it, and the other one loaded as the local player;
+        /// a character new to this is saved once first, while not the local one (so with no perks yet).</summary>
+        private static void Become(Player player)
+        {
+            s_characters[LocalPlayer] = SaveOf(LocalPlayer);
+            if (!s_characters.ContainsKey(player))
+            {
+                s_characters[player] = SaveOf(player);
+            }
+            Player.m_localPlayer = player;
+            player.Load(new ZPackage(s_characters[player]));
+        }
+
+        private static byte[] SaveOf(Player player)
+        {
+            var pkg = new ZPackage();
+            player.Save(pkg);
+            return pkg.GetArray();
+        }
+
+        /// <summary>Joins the server started on that data folder: Jotunn's sync gives this client the server's synced settings.</summary>
+        private static void Join(string[] words)
+        {
+            string config = words.Length < 2 ? null : Path.Combine(words[1], "config");
+            if (config == null || !Directory.Exists(config))
+            {
+                System.Console.WriteLine(words.Length < 2 ? "Usage: join <data folder of a server>" : "No server has run on '" + words[1] + "'.");
+                return;
+            }
+            int synced = SynchronizationManager.ApplyServerConfig(Path.GetFullPath(config));
+            System.Console.WriteLine("Joined the server on " + words[1] + ": " + synced + " setting(s) synced.");
         }
     }
 }

@@ -1,6 +1,10 @@
-// Stand-in for Jotunn's managers: CommandManager (console commands), SkillManager (custom skills) and GUIManager (UI root).
+// Stand-in for Jotunn's managers: CommandManager (console commands), SkillManager (custom skills), GUIManager (UI root)
+// and SynchronizationManager (the server's config).
 using System;
 using System.Collections.Generic;
+using System.IO;
+using BepInEx;
+using BepInEx.Configuration;
 using Jotunn.Configs;
 using Jotunn.Entities;
 using UnityEngine;
@@ -125,6 +129,31 @@ namespace Jotunn.Managers
             {
                 OnCustomGUIAvailable();
             }
+        }
+    }
+
+    public class SynchronizationManager
+    {
+        // Host hook: this client has joined a server whose BepInEx config folder is given. Every plug-in entry whose
+        // ConfigurationManagerAttributes say IsAdminOnly takes the value the server's file holds; returns how many did.
+        public static int ApplyServerConfig(string serverConfigPath)
+        {
+            int synced = 0;
+            foreach (BaseUnityPlugin plugin in UnityEngine.Object.FindObjectsOfType<BaseUnityPlugin>())
+            {
+                ConfigFile server = new ConfigFile(Path.Combine(serverConfigPath, Path.GetFileName(plugin.Config.m_path)));
+                foreach (ConfigEntryBase entry in plugin.Config.m_entries)
+                {
+                    string raw;
+                    if (entry.Description != null && Array.Exists(entry.Description.Tags, t => t is ConfigurationManagerAttributes a && a.IsAdminOnly)
+                        && server.m_read.TryGetValue(entry.Section + "\n" + entry.Key, out raw))
+                    {
+                        entry.SetSerializedValue(raw);
+                        synced++;
+                    }
+                }
+            }
+            return synced;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI: graphics, text, buttons and scroll views as plain holders; Button.onClick keeps listeners.
+// Stand-in for UnityEngine.UI: graphics, text, buttons and scroll views as plain holders; a button raises onClick on a left click.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -70,13 +70,22 @@ namespace UnityEngine.UI
         public bool interactable { get; set; } = true;
     }
 
-    public class Button : Selectable
+    public class Button : Selectable, IPointerClickHandler
     {
         public class ButtonClickedEvent : UnityEvent
         {
         }
 
         public Button.ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+
+        // A left click on an active button that is on raises onClick.
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left && gameObject.activeInHierarchy && enabled && interactable)
+            {
+                onClick.Invoke();
+            }
+        }
     }
 
     public class RectMask2D : UIBehaviour
