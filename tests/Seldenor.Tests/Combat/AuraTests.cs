@@ -8,47 +8,44 @@ namespace Seldenor.Tests.Combat
     [CleanGame]
     public class AuraTests
     {
-        [Fact]
-        public void GuardAuraIsBroadcastAndOnlyAPlayerInRangeAddsTo()
+        /// <summary>What a blow of 10 leaves the local player at, from full health.</summary>
+        private static float AfterABlow()
         {
             Player me = TheGame.Player;
-            TheGame.Run("spawn Player", "spawn Player");
-            var others = Player.GetAllPlayers().Where(p => p != me).ToList();
-            Player near = others[others.Count - 2], far = others[others.Count - 1];
-            Vector3 nearAt = near.transform.position, farAt = far.transform.position;
-            near.transform.position = me.transform.position + new Vector3(0f, 0f, 10f);
-            far.transform.position = me.transform.position + new Vector3(0f, 0f, 20f);
-            // What their own copies of the mod publish: a Guard aura of 12 each.
-            near.GetComponent<ZNetView>().GetZDO().Set(AuraBroadcast.ZdoKey, "d12");
-            far.GetComponent<ZNetView>().GetZDO().Set(AuraBroadcast.ZdoKey, "d12");
-            try
-            {
-                Fight.Take("blocking", 100, "bl7"); // Guard aura 5
-                TheGame.Run("wait 1");
-                Assert.Equal("d5", me.GetComponent<ZNetView>().GetZDO().GetString(AuraBroadcast.ZdoKey));
-                Assert.Equal(5f + 12f, AuraReceiver.Of(AuraKind.Guard), 2); // mine and the near one's
-                Assert.Equal(2, AuraReceiver.ContributorCount);
-                me.SetHealth(me.GetMaxHealth());
-                var blow = new HitData();
-                blow.m_damage.m_blunt = 10f;
-                me.Damage(blow);
-                Assert.Equal(me.GetMaxHealth() - 10f * (1f - 0.17f), me.GetHealth(), 2); // Guard 17 takes 17% off
+            me.SetHealth(me.GetMaxHealth());
+            var blow = new HitData();
+            blow.m_damage.m_blunt = 10f;
+            me.Damage(blow);
+            return me.GetMaxHealth() - me.GetHealth();
+        }
 
-                // The far one walks into range.
-                far.transform.position = me.transform.position + new Vector3(0f, 0f, -13f);
-                TheGame.Run("wait 1");
-                Assert.Equal(5f + 12f + 12f, AuraReceiver.Of(AuraKind.Guard), 2);
-            }
-            finally
-            {
-                TheGame.Run("nsg.clear blocking");
-                me.SetHealth(me.GetMaxHealth());
-                near.GetComponent<ZNetView>().GetZDO().Set(AuraBroadcast.ZdoKey, "");
-                far.GetComponent<ZNetView>().GetZDO().Set(AuraBroadcast.ZdoKey, "");
-                near.transform.position = nearAt;
-                far.transform.position = farAt;
-                TheGame.Run("wait 1");
-            }
+        [Fact]
+        public void Job47_another_players_guard_aura_from_their_own_perks_covers_the_local_player_near_not_far()
+        {
+            Player me = TheGame.Player;
+            TheGame.Run("spawn Player");
+            Player other = Player.GetAllPlayers().Last();
+            string name = other.name;
+            other.transform.position = me.transform.position + new Vector3(0f, 0f, Auras.Auras.Radius - 4f);
+
+            // On their own client they take Shield Wall (Guard aura 5), and their mod publishes it; mine stays untouched.
+            string bought = TheGame.Run("as " + name + " nsg.sethw blocking 100", "as " + name + " nsg.buy bl1", "as " + name + " nsg.buy bl2",
+                "as " + name + " nsg.buy bl4", "as " + name + " nsg.buy bl5", "as " + name + " nsg.buy bl7", "as " + name + " wait 1");
+            Assert.Contains(name + "> Shield Wall rank 1: Guard aura +5", bought);
+            Assert.DoesNotContain("(1/", TheGame.Run("nsg.tree blocking"));
+
+            // Near, a blow takes 5% less; out of reach, all of it.
+            TheGame.Run("wait 1");
+            Assert.Equal(10f * (1f - 0.05f), AfterABlow(), 2);
+            other.transform.position = me.transform.position + new Vector3(0f, 0f, Auras.Auras.Radius + 4f);
+            TheGame.Run("wait 1");
+            Assert.Equal(10f, AfterABlow(), 2);
+
+            // Back in reach, with a Shield Wall of my own: the two add.
+            other.transform.position = me.transform.position + new Vector3(0f, 0f, 4f - Auras.Auras.Radius);
+            Fight.Take("blocking", 100, "bl7");
+            TheGame.Run("wait 1");
+            Assert.Equal(10f * (1f - 0.10f), AfterABlow(), 2);
         }
     }
 }

@@ -342,25 +342,24 @@ namespace Seldenor.Tests.Commands
         public void FingerprintAndCheckCallOutADifferentServer()
         {
             TheGame.Run();
-            string mine = DatabaseGuard.Mine;
-            try
+            string mine = DatabaseGuard.Mine, theirs = "0n/0t/deadbeef";
+            // Servers whose settings hold another fingerprint, and none.
+            string[] servers = new[] { theirs, "" }.Select(f =>
             {
-                ModConfig.DatabaseFingerprint.Value = "0 nodes across 0 trees (deadbeef)";
-                string theirs = ModConfig.DatabaseFingerprint.Value;
-                string output = TheGame.Run("nsg.fingerprint", "nsg.check");
-                Assert.Contains("server: " + DatabaseGuard.Describe(theirs), output);
-                Assert.Contains("These DISAGREE.", output);
-                Assert.Contains("  database   MISMATCH server has " + DatabaseGuard.Describe(theirs) + ", you have " + DatabaseGuard.Describe(mine), output);
+                string dir = Path.Combine(Path.GetTempPath(), "seldenor-server-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(Path.Combine(dir, "config"));
+                File.WriteAllText(Path.Combine(dir, "config", "brasarex.seldenor.cfg"), "[Content]\nDatabaseFingerprint = " + f + "\n");
+                return dir;
+            }).ToArray();
 
-                ModConfig.DatabaseFingerprint.Value = string.Empty;
-                output = TheGame.Run("nsg.fingerprint", "nsg.check");
-                Assert.Contains("server: nothing received.", output);
-                Assert.Contains("  database   OK      " + DatabaseGuard.Describe(mine), output);
-            }
-            finally
-            {
-                ModConfig.DatabaseFingerprint.Value = mine;
-            }
+            string output = TheGame.Run("join " + servers[0], "nsg.fingerprint", "nsg.check");
+            Assert.Contains("server: " + DatabaseGuard.Describe(theirs), output);
+            Assert.Contains("These DISAGREE.", output);
+            Assert.Contains("  database   MISMATCH server has " + DatabaseGuard.Describe(theirs) + ", you have " + DatabaseGuard.Describe(mine), output);
+
+            output = TheGame.Run("join " + servers[1], "nsg.fingerprint", "nsg.check");
+            Assert.Contains("server: nothing received.", output);
+            Assert.Contains("  database   OK      " + DatabaseGuard.Describe(mine), output);
         }
 
         [Fact]

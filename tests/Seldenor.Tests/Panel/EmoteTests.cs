@@ -14,8 +14,8 @@ namespace Seldenor.Tests.Panel
     {
         private static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;
 
-        private static string Payload(Player player) =>
-            player.GetComponent<ZNetView>().GetZDO().GetString(EmoteBroadcast.ZdoKey, "");
+        /// <summary>Sounds the local player hears (the other client's lines are marked with its name).</summary>
+        private static int Heard(string text) => Regex.Matches(text, "^Sound rawr.wav", RegexOptions.Multiline).Count;
 
         /// <summary>The line the stand-in prints when a clip plays: its length from the WAV header, where, how loud.</summary>
         private static string SoundLine(Vector3 at)
@@ -33,13 +33,14 @@ namespace Seldenor.Tests.Panel
         }
 
         [Fact]
-        public void Job59_rawr_plays_the_roar_and_the_shipped_sound_once_counts_and_announces_on_the_zdo()
+        public void Job59_rawr_plays_the_roar_and_the_shipped_sound_and_another_player_hears_it_within_28_m()
         {
-            TheGame.Run();
-            Player me = TheGame.Player;
+            TheGame.Run("spawn Player");
+            Player me = TheGame.Player, other = Player.GetAllPlayers().Last();
+            string name = other.name;
+            other.transform.position = me.transform.position + new Vector3(5f, 0f, 0f);
             // The shipped placeholder, unpacked to the config folder as it was built in.
             string unpacked = Path.Combine(TheGame.DataDir, "config", "Seldenor", "rawr.wav");
-            Assert.True(File.Exists(unpacked));
             using (Stream shipped = typeof(Seldenor.Plugin).Assembly.GetManifestResourceStream("Seldenor.rawr.wav"))
             {
                 var bytes = new MemoryStream();
@@ -47,59 +48,31 @@ namespace Seldenor.Tests.Panel
                 Assert.Equal(bytes.ToArray(), File.ReadAllBytes(unpacked));
             }
 
-            int performed = Emotes.Emotes.PerformedThisSession;
-            string first = TheGame.Run("rawr", "wait 1");
-            Assert.Equal(1, Count(first, me.GetPlayerName() + " emotes: roar"));
-            Assert.Equal(1, Count(first, SoundLine(me.transform.position)));
-            Assert.Equal(performed + 1, Emotes.Emotes.PerformedThisSession);
-            string announced = Payload(me);
-            Assert.EndsWith(":rawr", announced);
+            // Mine: the roar and its sound, heard once by me.
+            string mine = TheGame.Run("rawr", "wait 1");
+            Assert.Equal(1, Count(mine, me.GetPlayerName() + " emotes: roar"));
+            Assert.Equal(1, Count(mine, SoundLine(me.transform.position)));
 
-            // Again: a new announcement (the counter moves on), and the sender still hears it once.
-            string second = TheGame.Run("rawr", "wait 1");
-            Assert.Equal(1, Count(second, "Sound rawr.wav"));
-            Assert.Equal(performed + 2, Emotes.Emotes.PerformedThisSession);
-            int n = int.Parse(announced.Split(':')[0]);
-            Assert.Equal((n + 1) + ":rawr", Payload(me));
+            // Theirs, from their own client (their first roar may go unheard): heard here once, at them.
+            TheGame.Run("as " + name + " rawr", "wait 1");
+            string heard = TheGame.Run("as " + name + " rawr", "wait 1");
+            Assert.Equal(1, Count(heard, name + "> " + name + " emotes: roar"));
+            Assert.Equal(1, Heard(heard));
+            Assert.Contains("\n" + SoundLine(other.transform.position), heard);
+
+            // Beyond the emote's 28 m: not heard.
+            other.transform.position = me.transform.position + new Vector3(EmoteLibrary.Find("rawr").Range + 1f, 0f, 0f);
+            Assert.Equal(0, Heard(TheGame.Run("as " + name + " rawr", "wait 1")));
         }
 
         [Fact]
-        public void Another_players_announcement_is_heard_once_at_them_only_when_new_and_in_range()
+        public void A_roar_made_before_the_player_was_seen_is_not_replayed_nor_an_old_one_again()
         {
-            string spawned = TheGame.Run("spawn Player");
+            TheGame.Run("spawn Player");
             Player other = Player.GetAllPlayers().Last();
-            Assert.Contains("Spawned " + other.gameObject.name, spawned);
-            Assert.NotSame(TheGame.Player, other);
-            var zdo = other.GetComponent<ZNetView>().GetZDO();
-            try
-            {
-                other.transform.position = TheGame.Player.transform.position + new Vector3(5f, 0f, 0f);
-
-                // What they announced before we first saw them is history, not an event.
-                zdo.Set(EmoteBroadcast.ZdoKey, "1:rawr");
-                Assert.Equal(0, Count(TheGame.Run("wait 0.5"), "Sound rawr.wav"));
-
-                // Their machine announces again: heard once, at them.
-                zdo.Set(EmoteBroadcast.ZdoKey, "2:rawr");
-                string heard = TheGame.Run("wait 1");
-                Assert.Equal(1, Count(heard, "Sound rawr.wav"));
-                Assert.Equal(1, Count(heard, SoundLine(other.transform.position)));
-
-                // Out of the emote's range (28 m): nothing.
-                float range = EmoteLibrary.Find("rawr").Range;
-                other.transform.position = TheGame.Player.transform.position + new Vector3(range + 5f, 0f, 0f);
-                zdo.Set(EmoteBroadcast.ZdoKey, "3:rawr");
-                Assert.Equal(0, Count(TheGame.Run("wait 1"), "Sound rawr.wav"));
-
-                // An announcement of no known emote: nothing either.
-                other.transform.position = TheGame.Player.transform.position + new Vector3(5f, 0f, 0f);
-                zdo.Set(EmoteBroadcast.ZdoKey, "4:nosuchemote");
-                Assert.Equal(0, Count(TheGame.Run("wait 1"), "Sound rawr.wav"));
-            }
-            finally
-            {
-                UnityEngine.Object.Destroy(other.gameObject);
-            }
+            other.transform.position = TheGame.Player.transform.position + new Vector3(5f, 0f, 0f);
+            Assert.Equal(0, Heard(TheGame.Run("as " + other.name + " rawr", "wait 1")));
+            Assert.Equal(0, Heard(TheGame.Run("wait 1")));
         }
     }
 }

@@ -1,72 +1,78 @@
 using System.Collections.Generic;
-using Jotunn.Managers;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Seldenor.Tests.Panel
 {
-    /// <summary>The panel's object tree read as the screen: finding, clicking and reading its parts.</summary>
-    internal static class PanelScreen
+    /// <summary>The screen as the host's <c>screen</c> line prints it: an element's line found by names, its text, its button, where it sits.</summary>
+    internal sealed class PanelScreen
     {
-        internal static Transform Root =>
-            Find(GUIManager.CustomGUIFront.transform, "SeldenorPanel");
+        private readonly string[] _lines;
 
-        /// <summary>Walks down by name: each name is searched for (depth first) under the previous match.</summary>
-        internal static Transform Find(Transform from, params string[] names)
+        private PanelScreen(string printed) => _lines = printed.Replace("\r", "").Split('\n');
+
+        internal static PanelScreen Now() => new PanelScreen(TheGame.Run("screen"));
+
+        private int Depth(int i) => _lines[i].Length - _lines[i].TrimStart().Length;
+
+        private string Name(int i) => _lines[i].Trim().Split(' ')[0];
+
+        /// <summary>Walks down by name: each is the first line of that name below the one before; -1 when not on the screen.</summary>
+        private int Find(string[] names)
         {
-            Transform at = from;
+            int at = -1;
             foreach (string name in names)
             {
-                at = Search(at, name);
-                Assert.True(at != null, "no '" + name + "' on the panel");
+                int i = at + 1;
+                while (i < _lines.Length && (at < 0 || Depth(i) > Depth(at)) && Name(i) != name) i++;
+                if (i == _lines.Length || (at >= 0 && Depth(i) <= Depth(at))) return -1;
+                at = i;
             }
             return at;
         }
 
-        internal static Transform TryFind(Transform from, string name) => Search(from, name);
+        internal bool Has(params string[] names) => Find(names) >= 0;
 
-        private static Transform Search(Transform from, string name)
+        internal string Line(params string[] names)
         {
-            for (int i = 0; i < from.childCount; i++)
-            {
-                Transform child = from.GetChild(i);
-                if (child.name == name) return child;
-            }
-            for (int i = 0; i < from.childCount; i++)
-            {
-                Transform found = Search(from.GetChild(i), name);
-                if (found != null) return found;
-            }
-            return null;
+            int i = Find(names);
+            Assert.True(i >= 0, "no '" + string.Join(" ", names) + "' on the screen");
+            return _lines[i];
         }
 
-        internal static void Click(params string[] path) =>
-            Find(Root, path).GetComponent<Button>().onClick.Invoke();
+        internal string Text(params string[] names) => Regex.Match(Line(names), "\"(.*)\"$").Groups[1].Value;
 
-        internal static void RightClick(params string[] path)
+        internal bool On(params string[] names) => Line(names).Contains("[button on]");
+
+        /// <summary>The centre on the screen of an element that takes clicks, and its width there.</summary>
+        internal Vector2 At(params string[] names) => Point(Line(names));
+
+        private static Vector2 Point(string line)
         {
-            foreach (var handler in Find(Root, path).GetComponents<IPointerClickHandler>())
-                handler.OnPointerClick(new PointerEventData { button = PointerEventData.InputButton.Right });
+            Match m = Regex.Match(line, @" @(-?\d+),(-?\d+) ");
+            return new Vector2(float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture), float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture));
         }
 
-        internal static string Text(params string[] path) => Find(Root, path).GetComponent<Text>().text;
+        internal float Width(params string[] names) =>
+            float.Parse(Regex.Match(Line(names), @" (\d+)x\d+").Groups[1].Value, CultureInfo.InvariantCulture);
 
-        internal static List<string> ChildNames(params string[] path)
+        internal List<string> Children(params string[] names)
         {
-            var names = new List<string>();
-            Transform t = Find(Root, path);
-            for (int i = 0; i < t.childCount; i++) names.Add(t.GetChild(i).name);
-            return names;
+            int at = Find(names);
+            var children = new List<string>();
+            for (int i = at + 1; i < _lines.Length && Depth(i) > Depth(at); i++)
+                if (Depth(i) == Depth(at) + 2) children.Add(Name(i));
+            return children;
         }
 
-        /// <summary>Opens the panel with the key, from whatever state an earlier test left.</summary>
-        internal static void Open()
-        {
-            if (Seldenor.UI.PerkPanel.IsOpen) TheGame.Run("press Escape");
-            TheGame.Run("press P");
-            Assert.True(Seldenor.UI.PerkPanel.IsOpen);
-        }
+        /// <summary>The elements of that name on the screen with their centres, in print order.</summary>
+        internal List<Vector2> AllAt(string name) =>
+            Enumerable.Range(0, _lines.Length).Where(i => Name(i) == name && _lines[i].Contains(" @")).Select(i => Point(_lines[i])).ToList();
+
+        internal static string Xy(Vector2 p) =>
+            p.x.ToString(CultureInfo.InvariantCulture) + " " + p.y.ToString(CultureInfo.InvariantCulture);
     }
 }

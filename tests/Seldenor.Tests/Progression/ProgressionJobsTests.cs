@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Seldenor.Config;
 using Seldenor.Core;
 using Seldenor.Data;
@@ -179,26 +181,21 @@ namespace Seldenor.Tests.Progression
         }
 
         [Fact]
-        public void Job39_AFingerprintUnlikeTheServersIsAnnounced()
+        public void Job39_JoiningAServerWithAnotherPerksJsonAnnouncesTheMismatchOnce()
         {
-            TheGame.Run();
-            string mine = DatabaseGuard.Mine;
-            Assert.False(string.IsNullOrEmpty(mine));
-            // The server's database holds only the first of our trees.
-            string theirs = DatabaseFingerprint.Of(PerkDatabase.Trees.Values.Take(1));
-            try
-            {
-                ModConfig.DatabaseFingerprint.Value = theirs;
-                string printed = TheGame.Run("wait 0.5");
+            // The server's owner changed a number in perks.json and started it once.
+            string server = Path.Combine(Path.GetTempPath(), "seldenor-server-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(server, "config", "Seldenor"));
+            string ours = File.ReadAllText(Path.Combine(TheGame.DataDir, "config", "Seldenor", "perks.json"));
+            File.WriteAllText(Path.Combine(server, "config", "Seldenor", "perks.json"), ours.Replace("\"maxRank\": 3", "\"maxRank\": 4"));
+            string theirs = Regex.Match(Start.StartTests.RunHost(server, "quit"), @"Perk database fingerprint (\S+)\.").Groups[1].Value;
+            Assert.NotEqual(DatabaseGuard.Mine, theirs);
 
-                Assert.Contains("The server has " + DatabaseGuard.Describe(theirs) + "; you have " + DatabaseGuard.Describe(mine), printed);
-                Assert.Contains("[Center] Seldenor: your perk database differs from the server's.", printed);
-                Assert.DoesNotContain("differs", TheGame.Run("wait 0.5"));
-            }
-            finally
-            {
-                ModConfig.DatabaseFingerprint.Value = mine;
-            }
+            string printed = TheGame.Run("join " + server, "wait 1", "nsg.fingerprint", "wait 1");
+            Assert.Contains("The server has " + DatabaseGuard.Describe(theirs) + "; you have " + DatabaseGuard.Describe(DatabaseGuard.Mine), printed);
+            Assert.Single(Regex.Matches(printed, Regex.Escape("[Center] Seldenor: your perk database differs from the server's.")));
+            Assert.Contains("yours:  " + DatabaseGuard.Describe(DatabaseGuard.Mine), printed);
+            Assert.Contains("server: " + DatabaseGuard.Describe(theirs), printed);
         }
 
         internal static string Capture(Action action)

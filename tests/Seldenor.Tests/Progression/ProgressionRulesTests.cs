@@ -504,12 +504,11 @@ namespace Seldenor.Tests.Progression
         }
 
         [Fact]
-        public void AMatchingFingerprintIsNotAnnounced()
+        public void AServerWithTheSamePerksJsonIsNotAnnounced()
         {
-            TheGame.Run();
-            string mine = DatabaseGuard.Mine;
-            ModConfig.DatabaseFingerprint.Value = mine;
-            string printed = TheGame.Run("wait 0.5", "nsg.fingerprint");
+            string server = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "seldenor-server-" + Guid.NewGuid().ToString("N"));
+            Start.StartTests.RunHost(server, "quit");
+            string printed = TheGame.Run("join " + server, "wait 0.5", "nsg.fingerprint");
             Assert.DoesNotContain("differs", printed);
             Assert.Contains("These agree.", printed);
         }

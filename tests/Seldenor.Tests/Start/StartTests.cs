@@ -66,7 +66,7 @@ namespace Seldenor.Tests.Start
             }
         }
 
-        private static string RunHost(string dataDir, params string[] lines)
+        internal static string RunHost(string dataDir, params string[] lines)
         {
             string host = Path.Combine(AppContext.BaseDirectory, "Host.dll");
             Assert.True(File.Exists(host), host);
