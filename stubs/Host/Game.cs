@@ -463,6 +463,7 @@ namespace Host
             System.Console.WriteLine("Hit " + nearest.name + " for " + (before - nearest.GetHealth()).ToString("0.##", Inv)
                 + ": health " + nearest.GetHealth().ToString("0.##", Inv) + "/" + nearest.GetMaxHealth().ToString("0.##", Inv));
         }
+
         /// <summary>Prints the custom UI as the screen shows it: each visible element under the GUI root, indented under its
         /// parent, with its text, whether its button is on, and for what takes clicks its centre on the screen (pixels from the
         /// lower left) and its size there.</summary>
@@ -610,7 +611,7 @@ namespace Host
             Transform hit = null;
             var graphic = t.GetComponent<Graphic>();
             if (t.gameObject.activeInHierarchy && graphic != null && graphic.enabled && graphic.raycastTarget
-                && RectTransformUtility.RectangleContainsScreenPoint((RectTransform)t, point, null) && Unmasked(t, point))
+                && RectTransformUtility.RectangleContainsScreenPoint(t as RectTransform, point, null) && Unmasked(t, point))
             {
                 hit = t;
             }
@@ -646,7 +647,7 @@ namespace Host
         {
             Player other = words.Length < 3 ? null : Player.GetAllPlayers().Find(p => p != LocalPlayer
                 && string.Equals(p.name, words[1], StringComparison.OrdinalIgnoreCase));
-            if (other == null || words[2] == "quit" || words[2] == "as")
+            if (other == null || words[2].ToLowerInvariant() == "quit" || words[2].ToLowerInvariant() == "as")
             {
                 System.Console.WriteLine(words.Length < 3 || other != null ? "Usage: as <player> <line>" : "No other player named '" + words[1] + "'.");
                 return;
