@@ -500,21 +500,7 @@ namespace Host
             {
                 return;
             }
-            Character nearest = null;
-            float best = float.MaxValue;
-            foreach (var c in Character.GetAllCharacters())
-            {
-                if (c == LocalPlayer || c.IsDead() || (target != null && !c.name.StartsWith(target, StringComparison.OrdinalIgnoreCase)))
-                {
-                    continue;
-                }
-                float d = Vector3.Distance(c.transform.position, LocalPlayer.transform.position);
-                if (d < best)
-                {
-                    best = d;
-                    nearest = c;
-                }
-            }
+            Character nearest = NearestCharacter(target);
             if (nearest == null)
             {
                 System.Console.WriteLine("Nothing to hit.");
