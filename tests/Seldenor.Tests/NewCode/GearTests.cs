@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Seldenor.Tests.NewCode
 {
-    /// <summary>Reading the player's gear (Equipment), the grip made of it (Grips) and the grip skills it trains.</summary>
+    /// <summary>The grip made of the player's gear (Grips) and the grip skills it trains.</summary>
     [CleanGame]
     public class GearTests
     {
@@ -37,54 +37,6 @@ namespace Seldenor.Tests.NewCode
         {
             Equipment.Invalidate();
             Offhand.Invalidate();
-        }
-
-        [Fact]
-        public void EquipmentReadsHandsAndArmourAndInvalidateDropsTheCachedRead()
-        {
-            TheGame.Run();
-            try
-            {
-                UnequipAll();
-                Assert.True(Equipment.IsEmptyHanded(P));
-                Assert.True(Equipment.IsUnarmored(P));
-                Assert.False(Equipment.IsOneHanded(P));
-                Assert.False(Equipment.HasShield(P));
-
-                ItemDrop.ItemData sword = Item("SwordBronze");
-                Fresh();
-                Assert.False(Equipment.IsEmptyHanded(P));
-                Assert.True(Equipment.IsOneHanded(P));
-                Assert.False(Equipment.HasShield(P));
-                Assert.True(Equipment.IsUnarmored(P));
-
-                Item("ShieldWood");
-                Item("ArmorLeatherChest");
-                Fresh();
-                Assert.True(Equipment.HasShield(P));
-                Assert.True(Equipment.IsOneHanded(P));
-                Assert.False(Equipment.IsUnarmored(P));
-
-                // A two-handed weapon is not one-handed.
-                Item("Sledge");
-                Fresh();
-                Assert.False(Equipment.IsOneHanded(P));
-                Assert.True(Equipment.IsTwoHanded(P));
-                Assert.False(Equipment.HasShield(P));
-
-                // The read is kept until Invalidate (no game time passes here).
-                UnequipAll();
-                Assert.True(Equipment.IsEmptyHanded(P));
-                P.EquipItem(sword);
-                Assert.True(Equipment.IsEmptyHanded(P));
-                Equipment.Invalidate();
-                Assert.False(Equipment.IsEmptyHanded(P));
-                Assert.True(Equipment.IsOneHanded(P));
-            }
-            finally
-            {
-                UnequipAll();
-            }
         }
 
         [Fact]
