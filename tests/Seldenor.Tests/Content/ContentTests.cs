@@ -212,7 +212,17 @@ namespace Seldenor.Tests.Content
         // ---------------------------------------------------------------- 53 Stations
 
         [Fact]
-        public void StationsAreBuiltAndAPlacedOneRunsItsChain()
+        public void Job53_APlacedStationTurnsWhatIsPutInItIntoItsTiersStack()
+        {
+            AutoStation hovel = Place("nsg_station_animalhovel_iron");
+            TheGame.Run("spawn Carrot 3", "put Carrot 3");
+            Run(hovel.SecondsPerCycle);
+            Assert.Equal(2, Count(Box(hovel), "Carrot"));
+            Assert.Equal(3, Count(Box(hovel), "RawMeat")); // iron makes a stack of 3
+        }
+
+        [Fact]
+        public void StationTiersScaleOutputAndCostNotSpeedRunOneChainACycleCatchUpAtMostTwelveAndAdoptOnce()
         {
             TheGame.Run();
             PieceTable hammer = Table("Hammer");
@@ -224,82 +234,50 @@ namespace Seldenor.Tests.Content
                     Assert.Contains(piece, hammer.m_pieces);
                     Assert.Equal(def.DisplayFor(tier), piece.GetComponent<Piece>().m_name);
                     Assert.Equal(tier, piece.GetComponent<AutoStation>().Tier);
+                    Assert.Equal(def.SecondsPerCycle, piece.GetComponent<AutoStation>().SecondsPerCycle);
+                    if (def.Key != "fishfarm") continue;
+                    Piece.Requirement[] cost = piece.GetComponent<Piece>().m_resources;
+                    for (int i = 0; i < def.CostItems.Length; i++)
+                        Assert.Equal(def.CostAmounts[i] * (1 + (int)tier),
+                            cost.Single(r => r.m_resItem.gameObject.name == def.CostItems[i]).m_amount);
                 }
+            Assert.Contains(ZNetScene.instance.GetPrefab(AutoStationLibrary.Find("fishfarm").NameFor(StationTier.NordicSteel)).GetComponent<Piece>().m_resources,
+                r => r.m_resItem.gameObject.name == SmokeHook.SteelName && r.m_amount == 5 * (1 + (int)StationTier.NordicSteel));
+            Assert.Equal(new[] { 1, 2, 3, 5 }, Enum.GetValues(typeof(StationTier)).Cast<StationTier>().Select(StationTiers.OutputStack));
 
-            AutoStation hovel = Place("nsg_station_animalhovel_iron");
-            Inventory box = Box(hovel);
-            box.AddItem(Db.GetItemPrefab("Carrot"), 3);
-            Run(hovel.SecondsPerCycle);
-
-            Assert.Equal(2, Count(box, "Carrot"));
-            Assert.Equal(StationTiers.OutputStack(StationTier.Iron), Count(box, "RawMeat"));
-        }
-
-        [Fact]
-        public void StationCyclesRunOneChainEachAndCatchUpAtMostTwelve()
-        {
-            TheGame.Run();
             AutoStation hovel = Place("nsg_station_animalhovel_stone");
             Inventory box = Box(hovel);
-
             // Nothing in the inputs: time passes, nothing is made.
             Run(hovel.SecondsPerCycle);
             Assert.Empty(box.GetAllItems());
 
             // One chain per cycle: the first listed chain takes the cycle, the second waits.
-            box.AddItem(Db.GetItemPrefab("Carrot"), 20);
-            box.AddItem(Db.GetItemPrefab("Turnip"), 1);
-            TheGame.Run("wait " + (hovel.SecondsPerCycle + 10f).ToString(System.Globalization.CultureInfo.InvariantCulture));
+            TheGame.Run("spawn Carrot 20", "spawn Turnip", "put Carrot 20", "put Turnip",
+                "wait " + (hovel.SecondsPerCycle + 10f).ToString(System.Globalization.CultureInfo.InvariantCulture));
             Assert.Equal(19, Count(box, "Carrot"));
             Assert.Equal(1, Count(box, "Turnip"));
             Assert.Equal(1, Count(box, "RawMeat"));
 
             // A week away is capped at twelve cycles.
             ZDO zdo = hovel.GetComponent<ZNetView>().GetZDO();
-            long last = zdo.GetLong(AutoStation.LastCycleKey, 0L);
-            zdo.Set(AutoStation.LastCycleKey, last - TimeSpan.FromDays(7).Ticks);
+            zdo.Set(AutoStation.LastCycleKey, zdo.GetLong(AutoStation.LastCycleKey, 0L) - TimeSpan.FromDays(7).Ticks);
             TheGame.Run("wait 11");
-            Assert.Equal(19 - AutoStation.MaxCatchUp, Count(box, "Carrot"));
-            Assert.Equal(1 + AutoStation.MaxCatchUp, Count(box, "RawMeat"));
-        }
+            Assert.Equal(19 - 12, Count(box, "Carrot"));
+            Assert.Equal(1 + 12, Count(box, "RawMeat"));
 
-        [Fact]
-        public void StationChainsFollowLaterPassesWithoutCountingAdoptionsTwice()
-        {
-            TheGame.Run();
+            // Later database passes follow the chains without counting adoptions twice.
             int adopted = Stations.AdoptedChains;
             Db.UpdateRegisters();
-
             Assert.Equal(adopted, Stations.AdoptedChains);
             Assert.Equal(adopted, AutoStationLibrary.All.Where(d => d.Adopts != null)
                 .SelectMany(d => Enum.GetValues(typeof(StationTier)).Cast<StationTier>().Select(d.NameFor))
                 .Sum(n => ChainsOf(n).Count(c => c.Note == "adopted")));
-
             // The brews the pantry adds to the fermenter reach the Mead Masher.
             Assert.Contains(ChainsOf("nsg_station_meadmasher_stone"),
                 c => c.From == "nsg_red_brew_base" && c.To == "nsg_red_brew");
             // Hydroponics grows every crop from what it is planted with.
             Assert.Equal(CropLibrary.All.Select(c => (c.PlantingCostName, c.ItemName)),
                 ChainsOf("nsg_station_hydroponics_bronze").Select(c => (c.From, c.To)));
-        }
-
-        [Fact]
-        public void StationTiersScaleOutputAndCostButNotSpeed()
-        {
-            TheGame.Run();
-            AutoStationDef fish = AutoStationLibrary.Find("fishfarm");
-            foreach (StationTier tier in Enum.GetValues(typeof(StationTier)))
-            {
-                GameObject piece = ZNetScene.instance.GetPrefab(fish.NameFor(tier));
-                Assert.Equal(fish.SecondsPerCycle, piece.GetComponent<AutoStation>().SecondsPerCycle);
-                Piece.Requirement[] cost = piece.GetComponent<Piece>().m_resources;
-                for (int i = 0; i < fish.CostItems.Length; i++)
-                    Assert.Equal(fish.CostAmounts[i] * (1 + (int)tier),
-                        cost.Single(r => r.m_resItem.gameObject.name == fish.CostItems[i]).m_amount);
-            }
-            Assert.Contains(ZNetScene.instance.GetPrefab(fish.NameFor(StationTier.NordicSteel)).GetComponent<Piece>().m_resources,
-                r => r.m_resItem.gameObject.name == SmokeHook.SteelName && r.m_amount == 5 * (1 + (int)StationTier.NordicSteel));
-            Assert.Equal(new[] { 1, 2, 3, 5 }, Enum.GetValues(typeof(StationTier)).Cast<StationTier>().Select(StationTiers.OutputStack));
         }
 
         // ---------------------------------------------------------------- 54 Deep fryer
