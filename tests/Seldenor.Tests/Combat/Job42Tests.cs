@@ -17,7 +17,7 @@ namespace Seldenor.Tests.Combat
         }
 
         [Fact]
-        public void CrossbowBoltsPierceTheArmourOfAnotherPlayer()
+        public void Job42_CrossbowBoltsPierceTheArmourOfAnotherPlayer()
         {
             Fight.Clean();
             Fight.EmptyHands();
@@ -178,6 +178,14 @@ namespace Seldenor.Tests.Combat
                 Assert.Equal(0.7f, ChestWear(), 3);
                 TheGame.Run("nsg.clear swordandboard", "nsg.clear armor");
 
+                // The Long Haul spares only chopping: an axe striking a creature wears.
+                var axe = Fight.Give("AxeStone");
+                Fight.Take("axes", 100, "ax5");
+                float before = axe.m_durability;
+                Fight.Hit("Troll", Skills.SkillType.Axes);
+                Assert.Equal(before - 1f, axe.m_durability, 3);
+                Fight.EmptyHands();
+
                 var torch = Fight.Give("Torch");
                 float d = torch.m_durability;
                 TheGame.Run("wait 1");
@@ -192,41 +200,36 @@ namespace Seldenor.Tests.Combat
             {
                 restore();
                 Fight.EmptyHands();
-                TheGame.Run("nsg.clear swordandboard", "nsg.clear armor", "nsg.clear torch");
+                TheGame.Run("nsg.clear swordandboard", "nsg.clear armor", "nsg.clear torch", "nsg.clear axes");
             }
         }
 
         [Fact]
-        public void CraftingGivesBackTheUnitsThatWinTheRefundRoll()
+        public void CraftingReachesFartherByStationReachAndGivesBackTheUnitsThatWinTheRefundRoll()
         {
             Fight.Clean();
             Player p = TheGame.Player;
-            GameObject wood = ObjectDB.instance.GetItemPrefab("Wood");
-            string name = wood.GetComponent<ItemDrop>().m_itemData.m_shared.m_name;
-            var req = new Piece.Requirement { m_resItem = wood.GetComponent<ItemDrop>(), m_amount = 40 };
-            try
-            {
-                p.GetInventory().AddItem(wood, 50);
-                int start = p.GetInventory().CountItems(name);
-                p.ConsumeResources(new[] { req }, 1);
-                Assert.Equal(start - 40, p.GetInventory().CountItems(name));
+            TheGame.Run("spawn piece_workbench", "spawn Bronze 4", "spawn Wood 8");
+            // The bench stands 2 m ahead; the player backs away from it.
+            Assert.Contains("20 m away", TheGame.Run("walk -18", "craft nsg_carving_fork"));
+            Assert.Contains("No piece_workbench in reach.", TheGame.Run("walk -4", "craft nsg_carving_fork"));
 
-                Fight.Take("deepfry", 20, "df1", "df1"); // 10% per unit
-                TheGame.Run("wait 0.3");
-                p.GetInventory().AddItem(wood, 40);
-                start = p.GetInventory().CountItems(name);
-                Random.InitState(42);
-                int back = Enumerable.Range(0, 40).Count(_ => Random.value * 100f < 10f);
-                Random.InitState(42);
-                p.ConsumeResources(new[] { req }, 1);
-                Assert.InRange(back, 1, 39);
-                Assert.Equal(start - 40 + back, p.GetInventory().CountItems(name));
-            }
-            finally
-            {
-                p.GetInventory().RemoveItem(name, p.GetInventory().CountItems(name));
-                TheGame.Run("nsg.clear deepfry");
-            }
+            Fight.Take("automationist", 10, "au1"); // +5 m: 25 m
+            Assert.Contains("24.9 m away", TheGame.Run("walk -0.9", "craft nsg_carving_fork"));
+            Assert.Contains("No piece_workbench in reach.", TheGame.Run("walk -1.1", "craft nsg_carving_fork"));
+
+            // The fork costs 2 bronze and 4 wood; each unit is rolled at 10%.
+            Fight.Take("deepfry", 20, "df1", "df1");
+            TheGame.Run("walk 1.1", "spawn Bronze 2", "spawn Wood 4", "wait 0.3");
+            int seed = Enumerable.Range(1, 100).First(s => { Random.InitState(s); return Enumerable.Range(0, 6).Count(_ => Random.value * 100f < 10f) > 0; });
+            Random.InitState(seed);
+            bool[] won = Enumerable.Range(0, 6).Select(_ => Random.value * 100f < 10f).ToArray();
+            int Count(string prefab) => p.GetInventory().GetAllItems().Where(i => i.m_dropPrefab?.name == prefab).Sum(i => i.m_stack);
+            int bronze = Count("Bronze"), wood = Count("Wood");
+            Random.InitState(seed);
+            TheGame.Run("craft nsg_carving_fork");
+            Assert.Equal(bronze - 2 + won.Take(2).Count(w => w), Count("Bronze"));
+            Assert.Equal(wood - 4 + won.Skip(2).Count(w => w), Count("Wood"));
         }
 
         [Fact]
