@@ -10,15 +10,14 @@ namespace Seldenor.Tests.Combat
     /// <summary>Shared set-up for the combat tests: perks bought through the console, hands, hits.</summary>
     internal static class Fight
     {
-        /// <summary>
-        /// A clean slate for figures: every tree cleared (so only what the test buys counts, and no
-        /// earlier perk's buff runs on), the guard down, full health.
-        /// </summary>
+        /// <summary>Every tree cleared (no earlier perk or its buff runs on), hands and body bare, guard down, full health.</summary>
         internal static void Clean()
         {
             TheGame.Run(Seldenor.Data.PerkDatabase.Trees.Keys.Select(k => "nsg.clear " + k).ToArray());
+            EmptyHands();
             TheGame.Run("block off", "sneak off");
             TheGame.Player.SetHealth(TheGame.Player.GetMaxHealth());
+            TheGame.Run("wait 0.3");
         }
 
         /// <summary>Clears the tree, gives it a high-water mark and buys the ids (repeat an id for rank 2).</summary>
@@ -26,20 +25,31 @@ namespace Seldenor.Tests.Combat
         {
             TheGame.Run("nsg.clear " + tree, "nsg.sethw " + tree + " " + level);
             string printed = "";
-            foreach (string id in ids) printed += Buy(id);
+            foreach (string id in ids) printed += BuyRank(id);
             Assert.DoesNotContain("Blocked", printed);
             Assert.DoesNotContain("No perk", printed);
             return printed;
         }
 
+        /// <summary>Buys one rank of the perk through nsg.buy with its tree (or the sector's members) at 100.</summary>
+        internal static string Buy(string id)
+        {
+            Seldenor.Data.PerkTree tree = Seldenor.Data.PerkDatabase.Tree(Seldenor.Data.PerkDatabase.Node(id).TreeKey);
+            foreach (string key in tree.IsSector ? tree.Members.ToArray() : new[] { tree.Key })
+                TheGame.Run("nsg.sethw " + key + " 100");
+            string printed = BuyRank(id);
+            Assert.DoesNotContain("Blocked", printed);
+            return printed;
+        }
+
         /// <summary>Buys one rank, after the first prerequisite when none is held; points come from spare marks when short.</summary>
-        private static string Buy(string id)
+        private static string BuyRank(string id)
         {
             var node = Seldenor.Data.PerkDatabase.Node(id);
             Assert.NotNull(node);
             string printed = "";
             if (node.Requires.Count > 0 && node.Requires.All(r => Seldenor.Core.PerkState.Current.GetRank(r) <= 0))
-                printed += Buy(node.Requires[0]);
+                printed += BuyRank(node.Requires[0]);
             foreach (string spare in new[] { "fishing", "farming", "crafting", "ride", "swim", "run" })
             {
                 if (Seldenor.Core.PointMath.Available(Seldenor.Core.PerkState.Current) > 0) break;
@@ -115,6 +125,18 @@ namespace Seldenor.Tests.Combat
                 .Where(c => c != TheGame.Player && !c.IsDead() && c.name.StartsWith(name, StringComparison.OrdinalIgnoreCase))
                 .OrderBy(c => (c.transform.position - TheGame.Player.transform.position).magnitude)
                 .First();
+        }
+
+        /// <summary>The player's record of a skill (raw level and experience).</summary>
+        internal static Skills.Skill Skill(Skills.SkillType type)
+        {
+            return TheGame.Player.GetSkills().GetSkillList().First(s => s.m_info.m_skill == type);
+        }
+
+        /// <summary>The value of the perk's first effect of that kind at a rank.</summary>
+        internal static float Value(string id, Seldenor.Effects.EffectKind kind, int rank = 1)
+        {
+            return Seldenor.Data.PerkDatabase.Node(id).Effects.First(e => e.Kind == kind).ValueAt(rank);
         }
     }
 }

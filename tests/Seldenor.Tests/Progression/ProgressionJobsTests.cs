@@ -19,7 +19,7 @@ namespace Seldenor.Tests.Progression
         [Fact]
         public void Job32_LevelUpRaisesTheHighWaterMarkAndGrantsPoints()
         {
-            Perks.Clean();
+            Tests.Combat.Fight.Clean();
             PerkState state = PerkState.Current;
             TheGame.Player.GetSkills().SetSkillLevel(Skills.SkillType.Swords, 20f);
             TheGame.Run("nsg.sethw swords 20");
@@ -28,7 +28,7 @@ namespace Seldenor.Tests.Progression
 
             string printed = TheGame.Run("raiseskill Swords 2000");
 
-            float level = Perks.Skill(Skills.SkillType.Swords).m_level;
+            float level = Tests.Combat.Fight.Skill(Skills.SkillType.Swords).m_level;
             Assert.True(level >= 30f, printed);
             Assert.Equal(level, state.GetHighWater("swords"));
             int gained = (int)Math.Floor((combined - 20f + level) / interval) - (int)Math.Floor(combined / interval);
@@ -59,7 +59,7 @@ namespace Seldenor.Tests.Progression
         [Fact]
         public void Job34_CustomSkillsAreRegisteredAndUnarmoredRisesFromAHitTaken()
         {
-            Perks.Clean();
+            Tests.Combat.Fight.Clean();
             foreach (string id in new[] { CustomSkills.ArmorId, CustomSkills.UnarmoredId, CustomSkills.BrawlerId, CustomSkills.TorchId,
                 CustomSkills.ShieldId, CustomSkills.DualWieldId, CustomSkills.IdolUsageId, CustomSkills.BrewingId, CustomSkills.HusbandryId,
                 CustomSkills.AutomationistId, CustomSkills.DeepFryId, CustomSkills.SmokemasterId, CustomSkills.OneHandId,
@@ -71,24 +71,24 @@ namespace Seldenor.Tests.Progression
 
             TheGame.Run("spawn Boar", "struck Boar");
 
-            Assert.Equal(SkillCurves.UnarmoredGain(10f, 0f), Perks.Skill(CustomSkills.Unarmored).m_accumulator, 4); // the boar's 10
+            Assert.Equal(SkillCurves.UnarmoredGain(10f, 0f), Tests.Combat.Fight.Skill(CustomSkills.Unarmored).m_accumulator, 4); // the boar's 10
         }
 
         [Fact]
         public void Job35_ABoughtRegenPerkRaisesHealthRegenByItsValue()
         {
-            Perks.Clean();
+            Tests.Combat.Fight.Clean();
             Player p = TheGame.Player;
             p.SetHealth(10f);
             float before = p.GetHealth();
             TheGame.Run("wait 1");
             float plain = p.GetHealth() - before;
 
-            Perks.Buy("ck2");
+            Tests.Combat.Fight.Buy("ck2");
             before = p.GetHealth();
             TheGame.Run("wait 1");
 
-            float value = Perks.Value("ck2", EffectKind.HealthRegenPct);
+            float value = Tests.Combat.Fight.Value("ck2", EffectKind.HealthRegenPct);
             Assert.True(value > 0f);
             Assert.Equal(plain * (1f + value / 100f), p.GetHealth() - before, 3);
             p.SetHealth(p.GetMaxHealth());
@@ -97,8 +97,8 @@ namespace Seldenor.Tests.Progression
         [Fact]
         public void Job36_AKillPaysOutThePerkThatListensForIt()
         {
-            Perks.Clean();
-            Perks.Buy("kn1");
+            Tests.Combat.Fight.Clean();
+            Tests.Combat.Fight.Buy("kn1");
             EffectSpec onKill = PerkDatabase.Node("kn1").Effects.First(e => e.Trigger == TriggerKind.Kill);
             Player p = TheGame.Player;
             var sword = p.GetInventory().GetAllItems().LastOrDefault(i => i.m_shared.m_name == "SwordBronze");
@@ -123,10 +123,10 @@ namespace Seldenor.Tests.Progression
         [Fact]
         public void Job37_ATreeFelledWithGoodTimberGivesExtraLogs()
         {
-            Perks.Clean();
-            Perks.Buy("lt11");
-            Perks.Buy("lt11");
-            float chance = Perks.Value("lt11", EffectKind.YieldTreePct, 2);
+            Tests.Combat.Fight.Clean();
+            Tests.Combat.Fight.Buy("lt11");
+            Tests.Combat.Fight.Buy("lt11");
+            float chance = Tests.Combat.Fight.Value("lt11", EffectKind.YieldTreePct, 2);
             Assert.Equal(chance, EffectAggregator.Pct(EffectKind.YieldTreePct));
             TheGame.Player.GetSkills().SetSkillLevel(Skills.SkillType.Axes, 0f);
             TheGame.Run("spawn Battleaxe", "equip Battleaxe", "spawn Beech1"); // 60 chop fells the 60-health beech
@@ -144,10 +144,10 @@ namespace Seldenor.Tests.Progression
         [Fact]
         public void Job38_PrestigeResetsTheSkillAndLeavesAPermanentBonus()
         {
-            Perks.Clean();
+            Tests.Combat.Fight.Clean();
             PerkState state = PerkState.Current;
             PerkTree tree = PerkDatabase.Tree("fishing");
-            Perks.Buy(tree.Nodes[0].Id);
+            Tests.Combat.Fight.Buy(tree.Nodes[0].Id);
             TheGame.Player.GetSkills().SetSkillLevel(Skills.SkillType.Fishing, 100f);
             int count = state.GetPrestige("fishing");
             int earned = PointMath.Earned(state);
@@ -157,7 +157,7 @@ namespace Seldenor.Tests.Progression
 
                 Assert.Contains($"{tree.Name} prestiged to {count + 1}. 1 rank refunded", printed);
                 Assert.Equal(0, state.GetRank(tree.Nodes[0].Id));
-                Assert.Equal(0f, Perks.Skill(Skills.SkillType.Fishing).m_level);
+                Assert.Equal(0f, Tests.Combat.Fight.Skill(Skills.SkillType.Fishing).m_level);
                 Assert.Equal(ModConfig.PrestigeEffectiveLevels.Value * (count + 1),
                     TheGame.Player.GetSkills().GetSkillLevel(Skills.SkillType.Fishing));
                 Assert.Equal(earned + ModConfig.PrestigePoints.Value, PointMath.Earned(state));

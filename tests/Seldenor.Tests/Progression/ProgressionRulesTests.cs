@@ -18,7 +18,7 @@ namespace Seldenor.Tests.Progression
         /// <summary>All experience a skill holds: every level's requirement below it, plus the accumulator.</summary>
         private static float Xp(Skills.SkillType type)
         {
-            Skills.Skill skill = Perks.Skill(type);
+            Skills.Skill skill = Tests.Combat.Fight.Skill(type);
             float total = skill.m_accumulator;
             for (int k = 0; k < (int)skill.m_level; k++) total += (float)Math.Pow(k + 1f, 1.5f) * 0.5f + 0.5f;
             return total;
@@ -60,13 +60,13 @@ namespace Seldenor.Tests.Progression
         [Fact]
         public void LevelUpsThatDoNotMoveTheMarkGrantNothing()
         {
-            Perks.Clean();
+            Tests.Combat.Fight.Clean();
             PerkState state = PerkState.Current;
             // Below the mark (a prestiged or reset skill climbing back): no points, the mark stays.
             TheGame.Player.GetSkills().SetSkillLevel(Skills.SkillType.Knives, 5f);
             TheGame.Run("nsg.sethw knives 60");
             string printed = TheGame.Run("raiseskill Knives 200");
-            Assert.True(Perks.Skill(Skills.SkillType.Knives).m_level > 5f);
+            Assert.True(Tests.Combat.Fight.Skill(Skills.SkillType.Knives).m_level > 5f);
             Assert.DoesNotContain("perk point", printed);
             Assert.Equal(60f, state.GetHighWater("knives"));
 
@@ -111,7 +111,7 @@ namespace Seldenor.Tests.Progression
         [Fact]
         public void ArmourShieldTorchAndGripSkillsRiseFromCombat()
         {
-            Perks.Clean();
+            Tests.Combat.Fight.Clean();
             Player p = TheGame.Player;
             Zero(CustomSkills.Armor, CustomSkills.Unarmored, CustomSkills.Shield, CustomSkills.Torch, CustomSkills.OneHand,
                 CustomSkills.TwoHanded, CustomSkills.SwordAndBoard);
@@ -123,7 +123,7 @@ namespace Seldenor.Tests.Progression
             TheGame.Run("struck Boar");
             Assert.Equal(SkillCurves.ArmorGain(8f), Xp(CustomSkills.Armor), 4);
             Assert.Equal(0f, Xp(CustomSkills.Unarmored));
-            Perks.Clean();
+            Tests.Combat.Fight.Clean();
 
             // A parry with a shield: Shield rises by the blow that got through, the troll's 60 less 20 * 1.5.
             Hold("ShieldWood");
@@ -148,7 +148,7 @@ namespace Seldenor.Tests.Progression
                 float damage = Combat_Hit("Troll");
                 Assert.Equal(Mathf.Clamp(damage * grip.rate, 0.05f, grip.max), Xp(grip.skill), 3);
             }
-            Perks.Clean();
+            Tests.Combat.Fight.Clean();
             Zero(CustomSkills.OneHand);
             Hold("SwordBronze");
             float single = Combat_Hit("Troll");
@@ -172,7 +172,7 @@ namespace Seldenor.Tests.Progression
         [Fact]
         public void BrewingHusbandryAndIdolUsageRiseFromTheirActions()
         {
-            Perks.Clean();
+            Tests.Combat.Fight.Clean();
             Player p = TheGame.Player;
             Zero(CustomSkills.Brewing, CustomSkills.Husbandry, CustomSkills.IdolUsage);
 
@@ -202,54 +202,54 @@ namespace Seldenor.Tests.Progression
         [Fact]
         public void PerkEffectsFoldInOnlyWhileTheirConditionsHold()
         {
-            Perks.Clean();
+            Tests.Combat.Fight.Clean();
             Player p = TheGame.Player;
-            Perks.Buy("ua1");
+            Tests.Combat.Fight.Buy("ua1");
             TheGame.Run("wait 0.3");
-            float speedUp = Perks.Value("ua1", EffectKind.SpeedPct);
+            float speedUp = Tests.Combat.Fight.Value("ua1", EffectKind.SpeedPct);
             Assert.Equal(5f * (1f + speedUp / 100f), Figure("speed"), 2); // a walk of 5 m/s
 
             // Armour on: the unarmoured bonus is held back, and the armour perks fold in.
             Hold("ArmorBronzeChest");
-            Perks.Buy("ar2");
+            Tests.Combat.Fight.Buy("ar2");
             TheGame.Run("wait 0.3");
             Assert.Equal(5f, Figure("speed"), 2);
             Assert.True(EffectAggregator.ConditionalHeldBack > 0);
-            Assert.Equal(8f * (1f + Perks.Value("ar1", EffectKind.ArmorPct) / 100f) + Perks.Value("ar2", EffectKind.ArmorFlat), Figure("armour"), 2);
-            Perks.Clean();
+            Assert.Equal(8f * (1f + Tests.Combat.Fight.Value("ar1", EffectKind.ArmorPct) / 100f) + Tests.Combat.Fight.Value("ar2", EffectKind.ArmorFlat), Figure("armour"), 2);
+            Tests.Combat.Fight.Clean();
 
             // Crouched: stealth (a base of 0.5 at Sneak 0) and noise (5 m) by Quiet Step.
             Zero(Skills.SkillType.Sneak);
-            Perks.Buy("ua6");
+            Tests.Combat.Fight.Buy("ua6");
             TheGame.Run("sneak", "wait 0.3");
-            Assert.Equal(0.5f * (1f + Perks.Value("ua6", EffectKind.StealthPct) / 100f), Figure("stealth"), 2);
-            Assert.Equal(5f * (1f + Perks.Value("ua6", EffectKind.NoisePct) / 100f), Figure("noise"), 2);
-            Perks.Clean();
+            Assert.Equal(0.5f * (1f + Tests.Combat.Fight.Value("ua6", EffectKind.StealthPct) / 100f), Figure("stealth"), 2);
+            Assert.Equal(5f * (1f + Tests.Combat.Fight.Value("ua6", EffectKind.NoisePct) / 100f), Figure("noise"), 2);
+            Tests.Combat.Fight.Clean();
 
             // Carry weight, jump stamina and jump force, skill level, experience.
-            Perks.Buy("lt1");
-            Perks.Buy("jp6");
-            Perks.Buy("sm1");
-            Perks.Buy("ck1");
+            Tests.Combat.Fight.Buy("lt1");
+            Tests.Combat.Fight.Buy("jp6");
+            Tests.Combat.Fight.Buy("sm1");
+            Tests.Combat.Fight.Buy("ck1");
             TheGame.Run("wait 0.3");
-            Assert.Equal(300f + Perks.Value("lt1", EffectKind.CarryWeightFlat), Figure("carry [0-9.]+/"), 2);
+            Assert.Equal(300f + Tests.Combat.Fight.Value("lt1", EffectKind.CarryWeightFlat), Figure("carry [0-9.]+/"), 2);
             p.AddStamina(p.GetMaxStamina());
             string jumped = TheGame.Run("jump");
-            Assert.Contains("stamina -" + (10f * (1f + Perks.Value("jp6", EffectKind.StaminaJumpPct) / 100f)).ToString(System.Globalization.CultureInfo.InvariantCulture) + ",", jumped);
-            Assert.Contains("up " + (10f * (1f + Perks.Value("jp1", EffectKind.JumpPct) / 100f)).ToString(System.Globalization.CultureInfo.InvariantCulture) + " m/s", jumped);
+            Assert.Contains("stamina -" + (10f * (1f + Tests.Combat.Fight.Value("jp6", EffectKind.StaminaJumpPct) / 100f)).ToString(System.Globalization.CultureInfo.InvariantCulture) + ",", jumped);
+            Assert.Contains("up " + (10f * (1f + Tests.Combat.Fight.Value("jp1", EffectKind.JumpPct) / 100f)).ToString(System.Globalization.CultureInfo.InvariantCulture) + " m/s", jumped);
             TheGame.Player.GetSkills().SetSkillLevel(CustomSkills.Smokemaster, 7f);
-            Assert.Equal(7f + Perks.Value("sm1", EffectKind.SkillLevel), p.GetSkills().GetSkillLevel(CustomSkills.Smokemaster), 4);
+            Assert.Equal(7f + Tests.Combat.Fight.Value("sm1", EffectKind.SkillLevel), p.GetSkills().GetSkillLevel(CustomSkills.Smokemaster), 4);
             Zero(Skills.SkillType.Cooking);
             TheGame.Run("raiseskill Cooking 0.5");
-            Assert.Equal(0.5f * (1f + Perks.Value("ck1", EffectKind.XpRatePct) / 100f), Perks.Skill(Skills.SkillType.Cooking).m_accumulator, 4);
+            Assert.Equal(0.5f * (1f + Tests.Combat.Fight.Value("ck1", EffectKind.XpRatePct) / 100f), Tests.Combat.Fight.Skill(Skills.SkillType.Cooking).m_accumulator, 4);
         }
 
         [Fact]
         public void ImmunitiesRemoveTheirEffectWhileTheirConditionHolds()
         {
-            Perks.Clean();
+            Tests.Combat.Fight.Clean();
             Player p = TheGame.Player;
-            Perks.Buy("tr3");
+            Tests.Combat.Fight.Buy("tr3");
             EffectSpec immunity = PerkDatabase.Node("tr3").Effects.First(e => e.Kind == EffectKind.Immunity);
             int hash = immunity.ConditionText.GetStableHashCode();
 
@@ -265,7 +265,7 @@ namespace Seldenor.Tests.Progression
         [Fact]
         public void GameEventsPayOutThePerksListeningToThem()
         {
-            Perks.Clean();
+            Tests.Combat.Fight.Clean();
             Player p = TheGame.Player;
             Func<EffectKind, float> pct = kind => EffectAggregator.Pct(kind);
 
@@ -296,7 +296,7 @@ namespace Seldenor.Tests.Progression
             foreach (var b in buffs)
             {
                 TheGame.Clean(); // no creature left from the last case (more than a few boars near keep them from breeding)
-                Perks.Buy(b.node);
+                Tests.Combat.Fight.Buy(b.node);
                 TheGame.Run("wait 0.3");
                 float before = b.read();
                 b.act();
@@ -323,8 +323,8 @@ namespace Seldenor.Tests.Progression
             };
             foreach (var r in restores)
             {
-                Perks.Clean();
-                Perks.Buy(r.node);
+                Tests.Combat.Fight.Clean();
+                Tests.Combat.Fight.Buy(r.node);
                 EffectSpec spec = PerkDatabase.Node(r.node).Effects.First(e => e.Trigger == r.on);
                 TheGame.Run(r.setUp);
                 p.UseStamina(p.GetStamina() / 2f); // stamina stops regenerating for a second
@@ -350,9 +350,9 @@ namespace Seldenor.Tests.Progression
         [Fact]
         public void TimedBuffsStackToTheirCapAndRunOut()
         {
-            Perks.Clean();
+            Tests.Combat.Fight.Clean();
             Player p = TheGame.Player;
-            Perks.Buy("bl5");
+            Tests.Combat.Fight.Buy("bl5");
             EffectSpec spec = PerkDatabase.Node("bl5").Effects.First(e => e.Trigger == TriggerKind.Blocked);
             Hold("ShieldWood");
             Spawn("Boar");
@@ -369,9 +369,9 @@ namespace Seldenor.Tests.Progression
         [Fact]
         public void ARefundedPerkTakesItsBuffsWithIt()
         {
-            Perks.Clean();
+            Tests.Combat.Fight.Clean();
             Player p = TheGame.Player;
-            Perks.Buy("bl5");
+            Tests.Combat.Fight.Buy("bl5");
             Hold("ShieldWood");
             Spawn("Boar");
             TheGame.Run("block", "struck Boar", "block off");
@@ -388,9 +388,9 @@ namespace Seldenor.Tests.Progression
         [Fact]
         public void ANewCharacterStartsWithNoAbilityOnCooldown()
         {
-            Perks.Clean();
+            Tests.Combat.Fight.Clean();
             Player p = TheGame.Player;
-            Perks.Buy("jp11");
+            Tests.Combat.Fight.Buy("jp11");
             var ability = Seldenor.Martial.AbilityLibrary.All.First(k => k.RequiresPerk == "jp11");
             TheGame.Run("wait 0.3", "press V", "wait 0.3");
             Assert.True(Seldenor.Martial.AbilityInput.Remaining(ability) > 0f);
@@ -405,7 +405,7 @@ namespace Seldenor.Tests.Progression
         [Fact]
         public void YieldsOverAHundredPercentGrantTheWholePartEveryTime()
         {
-            Perks.Clean();
+            Tests.Combat.Fight.Clean();
             Player p = TheGame.Player;
             const string key = "zz_progress_yields";
             var tree = new PerkTree { Key = key, Name = "Yield Test", Kind = TreeKind.Skill, SkillType = Skills.SkillType.Ride };
@@ -416,7 +416,7 @@ namespace Seldenor.Tests.Progression
             PerkDatabase.AddTree(tree);
             try
             {
-                Perks.Buy(node.Id);
+                Tests.Combat.Fight.Buy(node.Id);
                 TheGame.Run("wait 0.3");
                 // The beech drops 10 wood, the copper deposit 5 ore, the barley 1: each three times over.
                 TheGame.Run("spawn Battleaxe", "equip Battleaxe", "spawn Beech1");
@@ -447,7 +447,7 @@ namespace Seldenor.Tests.Progression
         [Fact]
         public void PrestigeIsRefusedBelowLevelOneHundred()
         {
-            Perks.Clean();
+            Tests.Combat.Fight.Clean();
             TheGame.Player.GetSkills().SetSkillLevel(Skills.SkillType.Farming, 99f);
             int count = PerkState.Current.GetPrestige("farming");
 
@@ -455,7 +455,7 @@ namespace Seldenor.Tests.Progression
 
             Assert.Contains("Blocked: " + PerkDatabase.Tree("farming").Name + " must be at level 100 to prestige; it is at 99.", printed);
             Assert.Equal(count, PerkState.Current.GetPrestige("farming"));
-            Assert.Equal(99f, Perks.Skill(Skills.SkillType.Farming).m_level);
+            Assert.Equal(99f, Tests.Combat.Fight.Skill(Skills.SkillType.Farming).m_level);
         }
 
         [Fact]
