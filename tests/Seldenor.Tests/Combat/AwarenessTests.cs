@@ -10,7 +10,7 @@ namespace Seldenor.Tests.Combat
     public class AwarenessTests
     {
         [Fact]
-        public void PursuerLeftBeyondTheSlipAwayDistanceLosesThePlayerAndOneWithinKeepsIt()
+        public void Job46_PursuerLeftBeyondTheSlipAwayDistanceLosesThePlayerAndOneWithinKeepsIt()
         {
             Fight.Clean();
             Character far = Fight.Spawned("Wolf");

@@ -18,7 +18,7 @@ namespace Seldenor.Tests.Combat
         }
 
         [Fact]
-        public void ReadiedItemSwingsForItsWeightAndThrowsHarderWithTheThrowPerk()
+        public void Job44_ReadiedItemSwingsForItsWeightAndThrowsHarderWithTheThrowPerk()
         {
             TheGame.Run();
             bool spare = ModConfig.BrawlerSpareHotbar.Value;

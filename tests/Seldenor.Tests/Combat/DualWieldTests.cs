@@ -9,7 +9,7 @@ namespace Seldenor.Tests.Combat
     public class DualWieldTests
     {
         [Fact]
-        public void OneHandedWeaponFillsTheEmptyOffHandAndItStrikesForItsShare()
+        public void Job43_OneHandedWeaponFillsTheEmptyOffHandAndItStrikesForItsShare()
         {
             Fight.Clean();
             TheGame.Run("nsg.clear dualwield", "spawn Troll");

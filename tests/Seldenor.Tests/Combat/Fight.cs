@@ -119,14 +119,6 @@ namespace Seldenor.Tests.Combat
             return Character.GetAllCharacters().Last(c => c.name == name);
         }
 
-        internal static Character Nearest(string name)
-        {
-            return Character.GetAllCharacters()
-                .Where(c => c != TheGame.Player && !c.IsDead() && c.name.StartsWith(name, StringComparison.OrdinalIgnoreCase))
-                .OrderBy(c => (c.transform.position - TheGame.Player.transform.position).magnitude)
-                .First();
-        }
-
         /// <summary>The player's record of a skill (raw level and experience).</summary>
         internal static Skills.Skill Skill(Skills.SkillType type)
         {

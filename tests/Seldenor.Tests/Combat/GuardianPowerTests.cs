@@ -16,7 +16,7 @@ namespace Seldenor.Tests.Combat
         }
 
         [Fact]
-        public void PowerKeyUsesThePowerLongerAndCoolsDownSoonerByTheIdolPerks()
+        public void Job48_PowerKeyUsesThePowerLongerAndCoolsDownSoonerByTheIdolPerks()
         {
             Player p = TheGame.Player;
             p.m_guardianPower = ObjectDB.instance.GetStatusEffect("GP_Eikthyr".GetStableHashCode());

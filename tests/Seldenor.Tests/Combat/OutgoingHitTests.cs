@@ -6,7 +6,7 @@ namespace Seldenor.Tests.Combat
     public class OutgoingHitTests
     {
         [Fact]
-        public void BoughtSwordDamagePerkRaisesTheHitByItsPercent()
+        public void Job40_BoughtSwordDamagePerkRaisesTheHitByItsPercent()
         {
             Fight.Clean();
             TheGame.Run("nsg.clear swords", "spawn Troll");

@@ -53,7 +53,7 @@ namespace Seldenor.Tests.Content
         // ---------------------------------------------------------------- 49 Crops
 
         [Fact]
-        public void CropsGiveItemsSeedsSaplingsAndPickables()
+        public void Job49_CropsGiveItemsSeedsSaplingsAndPickables()
         {
             TheGame.Run();
             PieceTable cultivator = Table("Cultivator");
@@ -130,7 +130,7 @@ namespace Seldenor.Tests.Content
         // ---------------------------------------------------------------- 50 Pantry
 
         [Fact]
-        public void PantryItemsHaveRecipesOrStationConversions()
+        public void Job50_PantryItemsHaveRecipesOrStationConversions()
         {
             TheGame.Run();
             foreach (PantryDef def in PantryLibrary.All)
@@ -158,7 +158,7 @@ namespace Seldenor.Tests.Content
         // ---------------------------------------------------------------- 51 Arsenal
 
         [Fact]
-        public void ArsenalSixItemsAreCraftedAtTheirStations()
+        public void Job51_ArsenalSixItemsAreCraftedAtTheirStations()
         {
             TheGame.Run();
             Assert.Equal(6, Arsenal.BuiltCount);
@@ -178,7 +178,7 @@ namespace Seldenor.Tests.Content
         // ---------------------------------------------------------------- 52 Smoke hook, Nordic Steel, jerky
 
         [Fact]
-        public void SmokeHookTurnsMeatIntoJerkyAndSteelIsForged()
+        public void Job52_SmokeHookTurnsMeatIntoJerkyAndSteelIsForged()
         {
             // Jerky made in the main menu's database pass reaches the world's scene.
             Assert.Contains("Added 1 x NSG_Jerky_CookedMeat", TheGame.Run("spawn NSG_Jerky_CookedMeat"));
@@ -283,7 +283,7 @@ namespace Seldenor.Tests.Content
         // ---------------------------------------------------------------- 54 Deep fryer
 
         [Fact]
-        public void DeepFryerBasinFriesWhatThePlanMade()
+        public void Job54_DeepFryerBasinFriesWhatThePlanMade()
         {
             Assert.Contains("Added 1 x NSG_Fried_CookedMeat", TheGame.Run("spawn NSG_Fried_CookedMeat"));
             Assert.Equal(Fryer.Count, Fryer.BuiltCount);
@@ -342,7 +342,7 @@ namespace Seldenor.Tests.Content
         }
 
         [Fact]
-        public void PiesAreBakedAtThePieCounterOnceTurnedOn()
+        public void Job55_PiesAreBakedAtThePieCounterOnceTurnedOn()
         {
             TheGame.Run();
             bool was = ModConfig.PiesEnabled.Value;
@@ -376,7 +376,7 @@ namespace Seldenor.Tests.Content
         // ---------------------------------------------------------------- 56 Bakery
 
         [Fact]
-        public void BakeryCounterAndRaspberryPieOnceTurnedOn()
+        public void Job56_BakeryCounterAndRaspberryPieOnceTurnedOn()
         {
             TheGame.Run();
             bool was = ModConfig.BakeryEnabled.Value;
