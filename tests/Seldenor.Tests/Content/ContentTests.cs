@@ -324,7 +324,7 @@ namespace Seldenor.Tests.Content
 
         // Job 55: with Content.Pies on at the start, a pie and the Pie Counter are in the world.
         [Fact]
-        public void PiesTurnedOnAtTheStartCanBeHadAndTheCounterBuilt()
+        public void Job55_PiesTurnedOnAtTheStartCanBeHadAndTheCounterBuilt()
         {
             string dir = Path.Combine(Path.GetTempPath(), "seldenor-pies-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(dir, "config"));
@@ -342,7 +342,7 @@ namespace Seldenor.Tests.Content
         }
 
         [Fact]
-        public void Job55_PiesAreBakedAtThePieCounterOnceTurnedOn()
+        public void PiesAreBakedAtThePieCounterOnceTurnedOn()
         {
             TheGame.Run();
             bool was = ModConfig.PiesEnabled.Value;
