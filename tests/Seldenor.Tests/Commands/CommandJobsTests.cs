@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using HarmonyLib;
 using Seldenor.Config;
 using Seldenor.Content;
@@ -41,10 +42,9 @@ namespace Seldenor.Tests.Commands
                 player.GetSkills().SetSkillLevel(Skills.SkillType.Swords, 50f);
                 string output = TheGame.Run("nsg.style swords wide", "nsg.style");
 
-                Assert.Equal(AttackStyle.Wide, PerkState.Current.GetStyle("swords"));
-                StyleProfile p = StyleProfile.For(AttackStyle.Wide, 50f);
+                // Wide at level 50: 1 - 0.18 * 0.5 primary, 0.55 * 0.5 splash over 1.2 + 2.3 * 0.5 m.
                 Assert.Contains("swords is now fought Wide.", output);
-                Assert.Contains($"  swords      Wide      lv 50   {p.PrimaryDamage:0.00}x primary, {p.SplashShare:0.00}x to {p.SplashRadius:0.0}m", output);
+                Assert.Contains("  swords      Wide      lv 50   0.91x primary, 0.28x to 2.4m", output);
             }
             finally
             {
@@ -95,26 +95,46 @@ namespace Seldenor.Tests.Commands
         [Fact]
         public void Job18_FingerprintComparesOursWithTheServers()
         {
-            TheGame.Run();
-            Assert.Equal(DatabaseGuard.Mine, ModConfig.DatabaseFingerprint.Value);
+            // Ours as the start's log line gives it: "<nodes>n/<trees>t/<hash>".
+            Match mine = Regex.Match(TheGame.StartOutput, @"Perk database fingerprint (\d+)n/(\d+)t/(\w+)\.");
+            string ours = $"{mine.Groups[1]} nodes across {mine.Groups[2]} trees ({mine.Groups[3]})";
 
             string output = TheGame.Run("nsg.fingerprint");
-
-            Assert.Contains("yours:  " + DatabaseGuard.Describe(DatabaseGuard.Mine), output);
-            Assert.Contains("server: " + DatabaseGuard.Describe(DatabaseGuard.Mine), output);
+            Assert.Contains("yours:  " + ours, output);
+            Assert.Contains("server: " + ours, output);
             Assert.Contains("These agree.", output);
+
+            // Servers whose settings hold another fingerprint, and none.
+            string[] servers = new[] { "0n/0t/deadbeef", "" }.Select(f =>
+            {
+                string dir = Path.Combine(Path.GetTempPath(), "seldenor-server-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(Path.Combine(dir, "config"));
+                File.WriteAllText(Path.Combine(dir, "config", "brasarex.seldenor.cfg"), "[Content]\nDatabaseFingerprint = " + f + "\n");
+                return dir;
+            }).ToArray();
+
+            output = TheGame.Run("join " + servers[0], "nsg.fingerprint", "nsg.check");
+            Assert.Contains("server: 0 nodes across 0 trees (deadbeef)", output);
+            Assert.Contains("These DISAGREE.", output);
+            Assert.Contains("  database   MISMATCH server has 0 nodes across 0 trees (deadbeef), you have " + ours, output);
+
+            output = TheGame.Run("join " + servers[1], "nsg.fingerprint", "nsg.check");
+            Assert.Contains("server: nothing received.", output);
+            Assert.Contains("  database   OK      " + ours, output);
         }
 
         [Fact]
         public void Job19_CheckCountsTheDatabaseAndTheEmotes()
         {
+            string before = TheGame.Run("nsg.trees", "nsg.check");
             string output = TheGame.Run("rawr", "nsg.check");
 
-            int nodes = PerkDatabase.Trees.Values.Sum(t => t.Nodes.Count);
-            int clauses = PerkDatabase.Trees.Values.SelectMany(t => t.Nodes).Sum(n => n.Effects == null ? 0 : n.Effects.Count);
-            Assert.Contains($"  database   {PerkDatabase.Trees.Count} tree(s), {nodes} node(s), {clauses} effect clause(s)", output);
-            Assert.Contains($"  emotes     done  {EmoteLibrary.All.Count,5}{"-",6}   {Emotes.Emotes.PerformedThisSession} performed this session", output);
-            Assert.Contains($"  pies       {Pies.Count,3}  planned", output);
+            // The database row counts what nsg.trees lists; the emotes row counts the rawr just performed.
+            MatchCollection trees = Regex.Matches(before, @"\n\S+ +\w+ +(\d+) nodes / ");
+            int nodes = trees.Cast<Match>().Sum(m => int.Parse(m.Groups[1].Value));
+            Assert.Contains($"  database   {trees.Count} tree(s), {nodes} node(s), ", output);
+            int performed = int.Parse(Regex.Match(before, @"  emotes     done +\d+ +- +(\d+) performed").Groups[1].Value);
+            Assert.Matches($@"  emotes     done +\d+ +- +{performed + 1} performed this session", output);
 
             // The rows' hints name Long Shot and Venom Work: bought, each counts in its row, and its shot or hit fires it.
             Tests.Combat.Fight.Clean();
@@ -349,30 +369,6 @@ namespace Seldenor.Tests.Commands
             Assert.Contains("Command nsg.status is not allowed here", output);
             Assert.Contains(TheGame.Player.GetPlayerName() + ": rawr", output);
             Assert.Equal(before, Emotes.Emotes.PerformedThisSession);
-        }
-
-        [Fact]
-        public void FingerprintAndCheckCallOutADifferentServer()
-        {
-            TheGame.Run();
-            string mine = DatabaseGuard.Mine, theirs = "0n/0t/deadbeef";
-            // Servers whose settings hold another fingerprint, and none.
-            string[] servers = new[] { theirs, "" }.Select(f =>
-            {
-                string dir = Path.Combine(Path.GetTempPath(), "seldenor-server-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(Path.Combine(dir, "config"));
-                File.WriteAllText(Path.Combine(dir, "config", "brasarex.seldenor.cfg"), "[Content]\nDatabaseFingerprint = " + f + "\n");
-                return dir;
-            }).ToArray();
-
-            string output = TheGame.Run("join " + servers[0], "nsg.fingerprint", "nsg.check");
-            Assert.Contains("server: " + DatabaseGuard.Describe(theirs), output);
-            Assert.Contains("These DISAGREE.", output);
-            Assert.Contains("  database   MISMATCH server has " + DatabaseGuard.Describe(theirs) + ", you have " + DatabaseGuard.Describe(mine), output);
-
-            output = TheGame.Run("join " + servers[1], "nsg.fingerprint", "nsg.check");
-            Assert.Contains("server: nothing received.", output);
-            Assert.Contains("  database   OK      " + DatabaseGuard.Describe(mine), output);
         }
 
         [Fact]

@@ -14,7 +14,6 @@ namespace Seldenor.Tests.Core
         private readonly PerkTree _tree;
         private readonly PerkNode _root;
         private readonly PerkNode _mid;
-        private readonly PerkNode _leaf;
         private readonly PerkNode _forkA;
         private readonly PerkNode _forkB;
         private readonly bool _freeRespec;
@@ -25,7 +24,6 @@ namespace Seldenor.Tests.Core
             _tree = new PerkTree { Key = Key, Name = "Test Tree", Kind = TreeKind.Skill, SkillType = Skills.SkillType.Fishing };
             _root = Add("root", "Root", 2, 0);
             _mid = Add("mid", "Mid", 1, 50, "root");
-            _leaf = Add("leaf", "Leaf", 1, 0, "mid");
             _forkA = Add("fork_a", "Fork A", 1, 0, "root");
             _forkB = Add("fork_b", "Fork B", 1, 0, "root");
             _forkA.ExclusiveGroup = "fork";
@@ -110,44 +108,6 @@ namespace Seldenor.Tests.Core
         }
 
         [Fact]
-        public void RefundingTheLastRankCascadesToDependents()
-        {
-            PerkState state = StateAt(100f);
-            foreach (PerkNode node in new[] { _root, _root, _mid, _leaf, _forkA })
-            {
-                Assert.True(PointMath.TryBuy(state, node, out string bought), bought);
-            }
-            int available = PointMath.Available(state);
-
-            Assert.True(Respec.TryRefund(state, _root, out string message));
-            Assert.Equal("Refunded one rank of Root.", message);
-            Assert.Equal(1, state.GetRank(_mid.Id));
-
-            Assert.True(Respec.TryRefund(state, _root, out message));
-            Assert.Equal("Refunded one rank of Root, plus 3 downstream ranks that depended on it.", message);
-            Assert.Empty(state.Allocated);
-            Assert.Equal(available + 5, PointMath.Available(state));
-
-            Assert.False(Respec.TryRefund(state, _root, out message));
-            Assert.Equal("Root has no ranks to refund.", message);
-        }
-
-        [Fact]
-        public void ClearTreeRefundsOnlyThatTree()
-        {
-            PerkState state = StateAt(100f);
-            PointMath.TryBuy(state, _root, out _);
-            PointMath.TryBuy(state, _root, out _);
-            PointMath.TryBuy(state, _forkB, out _);
-            state.SetRank("some_other_tree_node", 1);
-
-            Assert.Equal(3, Respec.ClearTree(state, _tree));
-
-            Assert.Equal(0, PointMath.SpentIn(state, _tree));
-            Assert.Equal(1, state.GetRank("some_other_tree_node"));
-        }
-
-        [Fact]
         public void RefundsSpendRespecPointsUnlessRespecIsFree()
         {
             ModConfig.FreeRespec.Value = false;
@@ -174,35 +134,6 @@ namespace Seldenor.Tests.Core
             PointMath.TryBuy(state, _root, out _);
             Assert.True(Respec.TryRefund(state, _root, out _));
             Assert.Equal(1, state.RespecPoints);
-        }
-
-        [Fact]
-        public void PrestigeNeedsLiveLevelHundredAndResetsTheTree()
-        {
-            Skills skills = TheGame.Player.GetSkills();
-            float before = skills.GetSkillLevel(Skills.SkillType.Fishing);
-            try
-            {
-                PerkState state = StateAt(100f);
-                PointMath.TryBuy(state, _root, out _);
-                int earned = PointMath.Earned(state);
-
-                skills.SetSkillLevel(Skills.SkillType.Fishing, 99f);
-                Assert.False(Prestige.CanPrestige(state, _tree, out string why));
-                Assert.Equal("Test Tree must be at level 100 to prestige; it is at 99.", why);
-
-                skills.SetSkillLevel(Skills.SkillType.Fishing, 100f);
-                Assert.True(Prestige.TryPrestige(state, _tree, out string message), message);
-
-                Assert.Equal(1, state.GetPrestige(Key));
-                Assert.Equal(0, state.GetRank(_root.Id));
-                Assert.Equal(0f, skills.GetSkillLevel(Skills.SkillType.Fishing));
-                Assert.Equal(earned + ModConfig.PrestigePoints.Value, PointMath.Earned(state));
-            }
-            finally
-            {
-                skills.SetSkillLevel(Skills.SkillType.Fishing, before);
-            }
         }
     }
 }

@@ -46,7 +46,7 @@ namespace Seldenor.Tests.Panel
         }
 
         [Fact]
-        public void Panel_toggles_by_key_and_command_and_escape_only_closes()
+        public void Job13_panel_toggles_by_key_and_command_and_escape_only_closes()
         {
             Func<string[], bool> open = lines => !TheGame.Run(lines.Append("screen").ToArray()).Contains("Nothing on the screen.");
             Assert.True(open(new[] { "press P" }));
@@ -154,23 +154,6 @@ namespace Seldenor.Tests.Panel
             Assert.Equal("0/" + node.MaxRank, screen.Text("node_" + node.Id, "rank"));
             Assert.Equal(points, Number(screen.Text("header", "ledger"), "to spend anywhere"));
             Assert.Equal(free ? rp : rp - 1, Number(screen.Text("header", "ledger"), "RP"));
-        }
-
-        [Fact]
-        public void Prestige_acts_only_at_level_100_and_resets_the_skill()
-        {
-            TheGame.Run("nsg.sethw polearms 30", "nsg.clear polearms", "press P", "click tab_polearms", "click prestige");
-            Assert.False(Now().On("prestige"));
-            Assert.Equal("Polearms", Now().Text("stagehead", "title"));
-
-            // At level 100 (raised with the panel shut) it acts: the skill starts over from 0 plus the permanent bonus.
-            TheGame.Run("press Escape", "raiseskill Polearms 1000000", "press P");
-            Assert.True(Now().On("prestige"));
-            TheGame.Run("click prestige");
-            PanelScreen screen = Now();
-            Assert.Equal("Polearms  ✦1", screen.Text("stagehead", "title"));
-            Assert.Equal("PRESTIGE ✦1/" + ModConfig.PrestigeCap.Value, screen.Text("prestige", "t"));
-            Assert.Contains("Polearms is now " + ModConfig.PrestigeEffectiveLevels.Value, TheGame.Run("raiseskill Polearms 0"));
         }
     }
 }

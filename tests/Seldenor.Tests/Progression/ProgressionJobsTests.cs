@@ -141,6 +141,7 @@ namespace Seldenor.Tests.Progression
             Assert.InRange(extra, 0, 10);
         }
 
+        // Jobs 9 (nsg.prestige) and 38.
         [Fact]
         public void Job38_PrestigeResetsTheSkillAndLeavesAPermanentBonus()
         {

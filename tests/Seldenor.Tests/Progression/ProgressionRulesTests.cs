@@ -443,29 +443,5 @@ namespace Seldenor.Tests.Progression
                 PerkDatabase.Trees.Remove(key);
             }
         }
-
-        [Fact]
-        public void PrestigeIsRefusedBelowLevelOneHundred()
-        {
-            Perks.Clean();
-            TheGame.Player.GetSkills().SetSkillLevel(Skills.SkillType.Farming, 99f);
-            int count = PerkState.Current.GetPrestige("farming");
-
-            string printed = TheGame.Run("nsg.prestige farming");
-
-            Assert.Contains("Blocked: " + PerkDatabase.Tree("farming").Name + " must be at level 100 to prestige; it is at 99.", printed);
-            Assert.Equal(count, PerkState.Current.GetPrestige("farming"));
-            Assert.Equal(99f, Perks.Skill(Skills.SkillType.Farming).m_level);
-        }
-
-        [Fact]
-        public void AServerWithTheSamePerksJsonIsNotAnnounced()
-        {
-            string server = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "seldenor-server-" + Guid.NewGuid().ToString("N"));
-            Start.StartTests.RunHost(server, "quit");
-            string printed = TheGame.Run("join " + server, "wait 0.5", "nsg.fingerprint");
-            Assert.DoesNotContain("differs", printed);
-            Assert.Contains("These agree.", printed);
-        }
     }
 }

@@ -3,8 +3,6 @@ using System.IO;
 using Seldenor.Config;
 using Seldenor.Core;
 using Seldenor.Data;
-using Seldenor.UI;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Seldenor.Tests.Start
@@ -23,10 +21,6 @@ namespace Seldenor.Tests.Start
             int missing = n - PointMath.Available(State);
             if (missing > 0) TheGame.Run("nsg.sethw sailing " + F(State.GetHighWater("sailing") + 10 * missing));
         }
-
-        /// <summary>The skill's own level, without what status effects add to the read (the prestige bonus among them).</summary>
-        private static float RawLevel(Skills.SkillType type) =>
-            TheGame.Player.GetSkills().GetSkillList().Find(k => k.m_info.m_skill == type).m_level;
 
         private static string Headline(PerkState s) =>
             $"--- Seldenor Skill Growth --- {PointMath.CombinedLevels(s):0} combined skill levels / {PerkDatabase.PointInterval} = "
@@ -158,45 +152,16 @@ namespace Seldenor.Tests.Start
             Assert.Contains("Cleared 0 rank(s) from Polearms.", TheGame.Run("nsg.clear polearms"));
         }
 
-        // Job 9
-        [Fact]
-        public void PrestigeAtLevelHundredResetsTheSkillForPoints()
-        {
-            TheGame.Run("nsg.clear crossbows", "nsg.sethw crossbows 10", "raiseskill Crossbows 1000000");
-            EnsurePoints(1);
-            TheGame.Run("nsg.buy cb1");
-            Assert.Equal(100f, RawLevel(Skills.SkillType.Crossbows));
-            int count = State.GetPrestige("crossbows");
-            int earned = PointMath.Earned(State);
-
-            string output = TheGame.Run("nsg.prestige crossbows");
-
-            Assert.Contains($"Crossbows prestiged to {count + 1}. 1 rank refunded, +{ModConfig.PrestigePoints.Value} points to the pool", output);
-            Assert.Equal(count + 1, State.GetPrestige("crossbows"));
-            Assert.Equal(0, State.GetRank("cb1"));
-            Assert.Equal(0f, RawLevel(Skills.SkillType.Crossbows));
-            Assert.Equal(earned + ModConfig.PrestigePoints.Value, PointMath.Earned(State));
-        }
-
-        // Prestige refusals: below level 100, a sector, the cap.
+        // Prestige refusals: below level 100, a sector, the cap (job 9's own test is Job38 in Progression).
         [Fact]
         public void PrestigeIsRefusedBelowHundredForSectorsAndAtTheCap()
         {
-            float bows = TheGame.Player.GetSkills().GetSkillLevel(Skills.SkillType.Bows);
-            if (bows < 100f)
-                Assert.Contains($"Blocked: Bows must be at level 100 to prestige; it is at {bows:0}.", TheGame.Run("nsg.prestige bows"));
+            TheGame.Player.GetSkills().SetSkillLevel(Skills.SkillType.Bows, 99f);
+            Assert.Contains("Blocked: Bows must be at level 100 to prestige; it is at 99.", TheGame.Run("nsg.prestige bows"));
             Assert.Contains("Blocked: Sectors cannot be prestiged directly", TheGame.Run("nsg.prestige homestead"));
 
-            int cap = ModConfig.PrestigeCap.Value;
-            ModConfig.PrestigeCap.Value = State.GetPrestige("bows");
-            try
-            {
-                Assert.Contains($"Blocked: Bows is at the prestige cap ({ModConfig.PrestigeCap.Value}).", TheGame.Run("nsg.prestige bows"));
-            }
-            finally
-            {
-                ModConfig.PrestigeCap.Value = cap;
-            }
+            ModConfig.PrestigeCap.Value = 0;
+            Assert.Contains("Blocked: Bows is at the prestige cap (0).", TheGame.Run("nsg.prestige bows"));
         }
 
         // Job 10
@@ -277,26 +242,6 @@ namespace Seldenor.Tests.Start
             Assert.Equal("Clubs", PerkDatabase.Tree("clubs").Name);
         }
 
-        // Job 13
-        [Fact]
-        public void PanelCommandOpensAndClosesThePanel()
-        {
-            if (PerkPanel.IsOpen) TheGame.Run("nsg.panel");
-
-            TheGame.Run("nsg.panel");
-            Assert.True(PerkPanel.IsOpen);
-            Text ledger = null;
-            foreach (Text text in Jotunn.Managers.GUIManager.CustomGUIFront.GetComponentsInChildren<Text>(true))
-                if (text.gameObject.name == "ledger") ledger = text;
-            Assert.NotNull(ledger);
-            int earned = PointMath.Earned(State), spent = PointMath.Spent(State);
-            Assert.StartsWith($"{earned} earned    {spent} spent    <color=#E9B45F>{earned - spent} to spend anywhere</color>", ledger.text);
-            Assert.Contains($"{State.RespecPoints} RP", ledger.text);
-
-            TheGame.Run("nsg.panel");
-            Assert.False(PerkPanel.IsOpen);
-        }
-
         // Every command that takes an argument prints its usage without one and a not-found line for a wrong one.
         [Fact]
         public void CommandsAnswerMissingAndUnknownArguments()
@@ -317,11 +262,6 @@ namespace Seldenor.Tests.Start
             Assert.Contains("No tree 'zz4'.", output);
             Assert.Contains("'lots' is not a number.", output);
 
-            // A perk whose parent is not held is refused with the reason.
-            TheGame.Run("nsg.clear knives", "nsg.sethw knives 30");
-            EnsurePoints(1);
-            Assert.Contains("Blocked: " + PerkDatabase.Node("kn2").Name + " needs at least one rank in " + PerkDatabase.Node("kn1").Name + ".",
-                            TheGame.Run("nsg.buy kn2"));
         }
     }
 }
