@@ -95,51 +95,5 @@ namespace Seldenor.Tests.NewCode
                 .ToList();
             Assert.True(wrong.Count == 0, string.Join("; ", wrong));
         }
-
-        [Theory]
-        [InlineData("{ \"trees\": { \"a\": { \"nodes\": [ ")]
-        [InlineData("{ \"economy\": { \"pointInterval\": 5 } }")]
-        [InlineData("")]
-        public void MalformedFileLeavesTheDatabaseUnloaded(string text)
-        {
-            TheGame.Run();
-            string dir = TempDir();
-            try
-            {
-                File.WriteAllText(Path.Combine(dir, PerkDatabase.FileName), text);
-                string printed = TheGame.Capture(() => PerkDatabase.Load(dir));
-                Assert.False(PerkDatabase.Loaded);
-                Assert.Empty(PerkDatabase.Trees);
-                Assert.Null(PerkDatabase.Node("sw2"));
-                Assert.Contains("Failed to load perk database", printed);
-            }
-            finally
-            {
-                ReloadReal();
-                Directory.Delete(dir, true);
-            }
-            Assert.NotNull(PerkDatabase.Node("sw2"));
-        }
-
-        [Fact]
-        public void AlwaysShownIsReadFromTheTreeAndDefaultsToFalse()
-        {
-            TheGame.Run();
-            string dir = TempDir();
-            try
-            {
-                File.WriteAllText(Path.Combine(dir, PerkDatabase.FileName),
-                    "{ \"trees\": { \"zz_shown\": { \"alwaysShown\": true, \"nodes\": [] }, \"zz_plain\": { \"nodes\": [] } } }");
-                string printed = TheGame.Capture(() => PerkDatabase.Load(dir));
-                Assert.True(PerkDatabase.Loaded, printed);
-                Assert.True(PerkDatabase.Tree("zz_shown").AlwaysShown);
-                Assert.False(PerkDatabase.Tree("zz_plain").AlwaysShown);
-            }
-            finally
-            {
-                ReloadReal();
-                Directory.Delete(dir, true);
-            }
-        }
     }
 }

@@ -227,9 +227,13 @@ namespace Seldenor.Tests.Start
                 // Ours is the reloaded file's; the server's value stays what it was.
                 Assert.Contains("These DISAGREE.", output);
 
-                File.WriteAllText(path, "{ \"trees\": ");
-                Assert.Contains("Reload failed - see the BepInEx log.", TheGame.Run("nsg.reload"));
-                Assert.False(PerkDatabase.Loaded);
+                // A cut-off file, and one with no trees, load nothing.
+                foreach (string broken in new[] { "{ \"trees\": ", "{ \"economy\": { \"pointInterval\": 5 } }" })
+                {
+                    File.WriteAllText(path, broken);
+                    Assert.Contains("Reload failed - see the BepInEx log.", TheGame.Run("nsg.reload"));
+                    Assert.False(PerkDatabase.Loaded);
+                }
             }
             finally
             {
