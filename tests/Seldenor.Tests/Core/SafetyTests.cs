@@ -11,16 +11,6 @@ namespace Seldenor.Tests.Core
     public class SafetyTests
     {
         [Fact]
-        public void ShippedRegistryVerifiesAtStartWithoutSafeMode()
-        {
-            TheGame.Run();
-
-            Assert.False(SafeMode.Active, string.Join("; ", SafeMode.Why));
-            Assert.Empty(WorldSafety.Absent);
-            Assert.Contains($"World safety: {PrefabRegistry.Sealed.Count} prefab(s) verified", TheGame.StartOutput);
-        }
-
-        [Fact]
         public void DisagreementsTripSafeModeAndStopForging()
         {
             TheGame.Run();

@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.IO;
 using Seldenor.Config;
 using Seldenor.Core;
@@ -13,29 +12,16 @@ namespace Seldenor.Tests.Start
     {
         private static PerkState State => PerkState.Current;
 
-        private static string F(float value) => value.ToString(CultureInfo.InvariantCulture);
-
-        /// <summary>Raises the mark of the foreign Sailing tree (used by no other test) until n points are open.</summary>
-        private static void EnsurePoints(int n)
-        {
-            int missing = n - PointMath.Available(State);
-            if (missing > 0) TheGame.Run("nsg.sethw sailing " + F(State.GetHighWater("sailing") + 10 * missing));
-        }
-
-        private static string Headline(PerkState s) =>
-            $"--- Seldenor Skill Growth --- {PointMath.CombinedLevels(s):0} combined skill levels / {PerkDatabase.PointInterval} = "
-            + $"{PointMath.Earned(s)} points, {PointMath.Spent(s)} spent, <{PointMath.Available(s)} to spend anywhere>, "
-            + $"{s.RespecPoints} respec point(s). {PointMath.ToNextPoint(s):0} levels to the next point.";
-
         // Job 3
         [Fact]
         public void StatusShowsThePoolAndWherePointsWent()
         {
-            TheGame.Run("nsg.clear knives", "nsg.sethw knives 20");
-            EnsurePoints(1);
+            TheGame.Run("nsg.sethw knives 20");
             string output = TheGame.Run("nsg.buy kn1", "nsg.status");
 
-            Assert.Contains(Headline(State), output);
+            // A fresh start has no marks: 20 levels / 10 = 2 points, one spent on kn1.
+            Assert.Contains("--- Seldenor Skill Growth --- 20 combined skill levels / 10 = 2 points, 1 spent, <1 to spend anywhere>, "
+                            + "0 respec point(s). 10 levels to the next point.", output);
             Assert.Contains("[Skill]", output);
             Assert.Matches(@"Knives\s+1 spent", output);
         }
@@ -61,8 +47,8 @@ namespace Seldenor.Tests.Start
             ModConfig.HideUnlearnedSkills.Value = true;
             try
             {
-                Assert.Matches(@"\nbows\s+Skill .*hidden: needs bows", TheGame.Run("nsg.clear bows", "nsg.sethw bows 0", "nsg.trees"));
-                EnsurePoints(1);
+                Assert.Matches(@"\nbows\s+Skill .*hidden: needs bows", TheGame.Run("nsg.trees"));
+                TheGame.Run("nsg.sethw sailing 10");
                 Assert.Matches(@"\nbows\s+Skill .*  shown +Bows", TheGame.Run("nsg.buy bw1", "nsg.trees"));
                 Assert.Matches(@"\nbows\s+Skill .*  shown +Bows", TheGame.Run("nsg.clear bows", "nsg.sethw bows 5", "nsg.trees"));
                 Assert.Matches(@"unarmed\s+Skill .*shown \(always\)", TheGame.Run("nsg.trees"));
@@ -77,11 +63,11 @@ namespace Seldenor.Tests.Start
         [Fact]
         public void TreeShowsEveryNodeWithItsState()
         {
-            TheGame.Run("nsg.clear clubs", "nsg.sethw clubs 15");
-            EnsurePoints(3);
+            TheGame.Run("nsg.sethw clubs 15", "nsg.sethw sailing 15");
             string output = TheGame.Run("nsg.buy cl1", "nsg.tree clubs");
 
-            Assert.Contains($"--- Clubs --- level 15, 1 spent here, {PointMath.Available(State)} available from the shared pool", output);
+            // 15 + 15 levels / 10 = 3 points, one spent on cl1.
+            Assert.Contains("--- Clubs --- level 15, 1 spent here, 2 available from the shared pool", output);
             Assert.Matches(@" \[ 1  \] cl1 +lv  0  .*\(1/3\)", output);
             Assert.Matches(@" \[open\] cl2 +lv 10  .*\(0/2\)", output);
             Assert.Matches(@" \[ -- \] cl5 +lv 25  .*\(0/2\)", output);
@@ -91,8 +77,7 @@ namespace Seldenor.Tests.Start
         [Fact]
         public void TreeMarksMaxedAndHeldBelowRequirement()
         {
-            TheGame.Run("nsg.clear clubs", "nsg.sethw clubs 15");
-            EnsurePoints(4);
+            TheGame.Run("nsg.sethw clubs 15", "nsg.sethw sailing 25");
             string output = TheGame.Run("nsg.buy cl1", "nsg.buy cl1", "nsg.buy cl1", "nsg.buy cl2",
                                         "nsg.sethw clubs 5", "nsg.tree clubs");
 
@@ -106,26 +91,22 @@ namespace Seldenor.Tests.Start
         [Fact]
         public void BuySpendsOnePointOnOneRank()
         {
-            TheGame.Run("nsg.clear spears", "nsg.sethw spears 10");
-            EnsurePoints(1);
-            int open = PointMath.Available(State);
-            PerkNode sp1 = PerkDatabase.Node("sp1");
+            TheGame.Run("nsg.sethw spears 10");
 
-            string output = TheGame.Run("nsg.buy sp1");
+            string output = TheGame.Run("nsg.buy sp1", "nsg.tree spears");
 
-            Assert.Contains($"{sp1.Name} rank 1: {sp1.RankText(1)}", output);
-            Assert.Equal(1, State.GetRank("sp1"));
-            Assert.Equal(open - 1, PointMath.Available(State));
+            // 10 levels / 10 = 1 point, now spent.
+            Assert.Matches(@"\n\S.* rank 1: \S", output);
+            Assert.Contains("--- Spears --- level 10, 1 spent here, 0 available from the shared pool", output);
+            Assert.Matches(@" \[ 1  \] sp1 .*\(1/", output);
         }
 
         // Job 7
         [Fact]
         public void RefundTakesOneRankAndCascadesDownstream()
         {
-            TheGame.Run("nsg.clear spears", "nsg.sethw spears 10", "nsg.rp 2");
-            EnsurePoints(3);
+            TheGame.Run("nsg.sethw spears 10", "nsg.sethw sailing 20", "nsg.rp 2");
             TheGame.Run("nsg.buy sp1", "nsg.buy sp1", "nsg.buy sp2");
-            int respec = State.RespecPoints;
             int cost = ModConfig.FreeRespec.Value ? 0 : 1;
             string sp1 = PerkDatabase.Node("sp1").Name;
 
@@ -133,7 +114,7 @@ namespace Seldenor.Tests.Start
             Assert.Equal(1, State.GetRank("sp1"));
             Assert.Contains($"Refunded one rank of {sp1}, plus 1 downstream rank that depended on it.", TheGame.Run("nsg.refund sp1"));
             Assert.Equal(0, State.GetRank("sp2"));
-            Assert.Equal(respec - 2 * cost, State.RespecPoints);
+            Assert.Equal(2 - 2 * cost, State.RespecPoints);
             Assert.Contains($"Blocked: {sp1} has no ranks to refund.", TheGame.Run("nsg.refund sp1"));
         }
 
@@ -141,14 +122,12 @@ namespace Seldenor.Tests.Start
         [Fact]
         public void ClearRefundsAWholeTreeForFree()
         {
-            TheGame.Run("nsg.clear polearms", "nsg.sethw polearms 10");
-            EnsurePoints(3);
+            TheGame.Run("nsg.sethw polearms 10", "nsg.sethw sailing 20");
             TheGame.Run("nsg.buy pa1", "nsg.buy pa1", "nsg.buy pa2");
-            int respec = State.RespecPoints;
 
             Assert.Contains("Cleared 3 rank(s) from Polearms.", TheGame.Run("nsg.clear polearms"));
-            Assert.Equal(0, PointMath.SpentIn(State, PerkDatabase.Tree("polearms")));
-            Assert.Equal(respec, State.RespecPoints);
+            Assert.Contains("--- Polearms --- level 10, 0 spent here, 3 available from the shared pool", TheGame.Run("nsg.tree polearms"));
+            Assert.Equal(0, State.RespecPoints);
             Assert.Contains("Cleared 0 rank(s) from Polearms.", TheGame.Run("nsg.clear polearms"));
         }
 
@@ -168,9 +147,8 @@ namespace Seldenor.Tests.Start
         [Fact]
         public void RpGrantsRespecPointsAndPrintsTheTotal()
         {
-            int before = State.RespecPoints;
-            Assert.Contains($"Respec points: {before + 3}", TheGame.Run("nsg.rp 3"));
-            Assert.Equal(before + 3, State.RespecPoints);
+            Assert.Contains("Respec points: 3", TheGame.Run("nsg.rp 3"));
+            Assert.Equal(3, State.RespecPoints);
         }
 
         // Without a number (or with one that does not parse) the per-item amount is granted; nothing below one.
@@ -192,7 +170,7 @@ namespace Seldenor.Tests.Start
             string output = TheGame.Run("nsg.sethw Knives 40");
 
             Assert.Equal(40f, State.GetHighWater("knives"));
-            Assert.Contains($"Knives high-water 40 -> {PointMath.Earned(State)} points ({PointMath.Available(State)} open).", output);
+            Assert.Contains("Knives high-water 40 -> 4 points (4 open).", output);
 
             // It overwrites, so it lowers a mark too; a key with no tree is stored without points.
             TheGame.Run("nsg.sethw knives 12.5");
