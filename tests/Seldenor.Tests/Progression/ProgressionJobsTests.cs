@@ -141,32 +141,18 @@ namespace Seldenor.Tests.Progression
             Assert.InRange(extra, 0, 10);
         }
 
-        // Jobs 9 (nsg.prestige) and 38.
+        // Jobs 9 (nsg.prestige) and 38: Fishing raised to 100 (10 points), one rank taken, then prestiged on the
+        // default settings (2 points and 2 levels a prestige).
         [Fact]
         public void Job38_PrestigeResetsTheSkillAndLeavesAPermanentBonus()
         {
-            Perks.Clean();
-            PerkState state = PerkState.Current;
-            PerkTree tree = PerkDatabase.Tree("fishing");
-            Perks.Buy(tree.Nodes[0].Id);
-            TheGame.Player.GetSkills().SetSkillLevel(Skills.SkillType.Fishing, 100f);
-            int count = state.GetPrestige("fishing");
-            int earned = PointMath.Earned(state);
-            try
-            {
-                string printed = TheGame.Run("nsg.prestige fishing", "wait 0.3");
+            string printed = TheGame.Run("raiseskill Fishing 1000000", "nsg.buy fishing_s0", "nsg.prestige fishing", "wait 0.3",
+                                         "raiseskill Fishing 0", "nsg.status");
 
-                Assert.Contains($"{tree.Name} prestiged to {count + 1}. 1 rank refunded", printed);
-                Assert.Equal(0, state.GetRank(tree.Nodes[0].Id));
-                Assert.Equal(0f, Perks.Skill(Skills.SkillType.Fishing).m_level);
-                Assert.Equal(ModConfig.PrestigeEffectiveLevels.Value * (count + 1),
-                    TheGame.Player.GetSkills().GetSkillLevel(Skills.SkillType.Fishing));
-                Assert.Equal(earned + ModConfig.PrestigePoints.Value, PointMath.Earned(state));
-            }
-            finally
-            {
-                state.Prestige.Remove("fishing");
-            }
+            Assert.Contains("Fishing prestiged to 1. 1 rank refunded, +2 points to the pool, and Fishing now counts as 2 levels higher, permanently.", printed);
+            Assert.Contains("Fishing is now 2", printed);   // the skill starts over from 0, plus the bonus
+            Assert.Contains("100 combined skill levels / 10 = 12 points, 0 spent, <12 to spend anywhere>", printed);
+            Assert.Matches(@"Fishing\s+0 spent   prestige 1", printed);
         }
 
         [Fact]
