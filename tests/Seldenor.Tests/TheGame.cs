@@ -23,6 +23,13 @@ namespace Seldenor.Tests
         internal static string DataDir { get; private set; }
         internal static string StartOutput { get; private set; }
 
+        /// <summary>The fingerprint a start's log line gives ("185n/39t/hash"), in the words the commands print it.</summary>
+        internal static string Fingerprint(string startOutput)
+        {
+            var m = System.Text.RegularExpressions.Regex.Match(startOutput, @"Perk database fingerprint (\d+)n/(\d+)t/(\w+)\.");
+            return $"{m.Groups[1]} nodes across {m.Groups[2]} trees ({m.Groups[3]})";
+        }
+
         internal static void Start()
         {
             if (_started) return;

@@ -96,8 +96,7 @@ namespace Seldenor.Tests.Commands
         public void Job18_FingerprintComparesOursWithTheServers()
         {
             // Ours as the start's log line gives it: "<nodes>n/<trees>t/<hash>".
-            Match mine = Regex.Match(TheGame.StartOutput, @"Perk database fingerprint (\d+)n/(\d+)t/(\w+)\.");
-            string ours = $"{mine.Groups[1]} nodes across {mine.Groups[2]} trees ({mine.Groups[3]})";
+            string ours = TheGame.Fingerprint(TheGame.StartOutput);
 
             string output = TheGame.Run("nsg.fingerprint");
             Assert.Contains("yours:  " + ours, output);

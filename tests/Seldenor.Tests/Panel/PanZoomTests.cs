@@ -16,7 +16,7 @@ namespace Seldenor.Tests.Panel
         }
 
         [Fact]
-        public void Job58_wheel_zooms_by_1_18_a_notch_within_0_45_to_2_5_and_drag_pans_by_the_pointers_travel_and_the_rail_takes_its_wheel()
+        public void Wheel_zooms_by_1_18_a_notch_within_0_45_to_2_5_and_drag_pans_by_the_pointers_travel_and_the_rail_takes_its_wheel()
         {
             string gem = "node_" + PerkDatabase.Tree("swords").Nodes.First(n => n.Requires.Count == 0).Id;
             TheGame.Run("nsg.sethw swords 20", "press P", "click tab_swords", "click " + gem + " gem");

@@ -163,14 +163,14 @@ namespace Seldenor.Tests.Progression
             Directory.CreateDirectory(Path.Combine(server, "config", "Seldenor"));
             string ours = File.ReadAllText(Path.Combine(TheGame.DataDir, "config", "Seldenor", "perks.json"));
             File.WriteAllText(Path.Combine(server, "config", "Seldenor", "perks.json"), ours.Replace("\"maxRank\": 3", "\"maxRank\": 4"));
-            string theirs = Regex.Match(Start.StartTests.RunHost(server, "quit"), @"Perk database fingerprint (\S+)\.").Groups[1].Value;
-            Assert.NotEqual(DatabaseGuard.Mine, theirs);
+            string mine = TheGame.Fingerprint(TheGame.StartOutput), theirs = TheGame.Fingerprint(Start.StartTests.RunHost(server, "quit"));
+            Assert.NotEqual(mine, theirs);
 
             string printed = TheGame.Run("join " + server, "wait 1", "nsg.fingerprint", "wait 1");
-            Assert.Contains("The server has " + DatabaseGuard.Describe(theirs) + "; you have " + DatabaseGuard.Describe(DatabaseGuard.Mine), printed);
+            Assert.Contains("The server has " + theirs + "; you have " + mine, printed);
             Assert.Single(Regex.Matches(printed, Regex.Escape("[Center] Seldenor: your perk database differs from the server's.")));
-            Assert.Contains("yours:  " + DatabaseGuard.Describe(DatabaseGuard.Mine), printed);
-            Assert.Contains("server: " + DatabaseGuard.Describe(theirs), printed);
+            Assert.Contains("yours:  " + mine, printed);
+            Assert.Contains("server: " + theirs, printed);
         }
     }
 }
