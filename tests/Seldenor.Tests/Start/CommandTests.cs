@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using Seldenor.Config;
 using Seldenor.Core;
 using Seldenor.Data;
@@ -32,10 +33,13 @@ namespace Seldenor.Tests.Start
         {
             string output = TheGame.Run("nsg.trees");
 
-            foreach (PerkTree tree in PerkDatabase.Trees.Values)
-                Assert.Contains(string.Format("{0,-14} {1,-7} {2,2} nodes / {3,2} ranks  ", tree.Key, tree.Kind, tree.Nodes.Count, tree.TotalRanks), output);
-            PerkTree homestead = PerkDatabase.Tree("homestead");
-            Assert.Contains("Homestead  members: " + string.Join(",", homestead.Members), output);
+            // A row for each tree the start loaded, and for each it generated for a skill without one.
+            int authored = int.Parse(Regex.Match(TheGame.StartOutput, @"Perk database loaded: (\d+) trees").Groups[1].Value);
+            int generated = Regex.Matches(TheGame.StartOutput, "Generated a stub tree").Count;
+            Assert.Equal(authored + generated, Regex.Matches(output, @"\n\S+ +\w+ +\d+ nodes / +\d+ ranks  ").Count);
+            // perks.json's swords: sw1 3, sw2 3, sw3 2, sw4 3, sw11 1, sw12 1 ranks; its homestead sector's members.
+            Assert.Contains("swords         Skill    6 nodes / 13 ranks  ", output);
+            Assert.Contains("Homestead  members: cooking,brewing,husbandry,automationist,deepfry,smokemaster", output);
             Assert.Matches(@"sailing\s+Skill\s+\d+ nodes / +\d+ ranks  hidden: mod not installed", output);
         }
 
