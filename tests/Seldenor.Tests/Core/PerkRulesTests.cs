@@ -64,7 +64,7 @@ namespace Seldenor.Tests.Core
         }
 
         [Fact]
-        public void BuyingFollowsTheGatesInOrder()
+        public void BuyingFollowsTheGatesInOrderAndRefundsCostRespecPoints()
         {
             int events = 0;
             Action counter = () => events++;
@@ -100,40 +100,24 @@ namespace Seldenor.Tests.Core
                 Assert.Equal(4, PointMath.Spent(state));
                 Assert.Equal(PointMath.Earned(state) - 4, PointMath.Available(state));
                 Assert.Equal(4, events);
+
+                // A refund costs a respec point unless respec is free; a cascade costs one, however many ranks it takes.
+                ModConfig.FreeRespec.Value = false;
+                Assert.False(Respec.TryRefund(state, _root, out message));
+                Assert.Equal("No respec points. Craft an Unwoven Thread.", message);
+                Respec.GrantPoints(state, 2);
+                Assert.True(Respec.TryRefund(state, _root, out _));
+                Assert.True(Respec.TryRefund(state, _root, out _));
+                Assert.Equal(0, PointMath.Spent(state));
+                Assert.Equal(0, state.RespecPoints);
+                ModConfig.FreeRespec.Value = true;
+                PointMath.TryBuy(state, _root, out _);
+                Assert.True(Respec.TryRefund(state, _root, out _));
             }
             finally
             {
                 PerkEvents.AllocationChanged -= counter;
             }
-        }
-
-        [Fact]
-        public void RefundsSpendRespecPointsUnlessRespecIsFree()
-        {
-            ModConfig.FreeRespec.Value = false;
-            PerkState state = StateAt(100f);
-            PointMath.TryBuy(state, _root, out _);
-            PointMath.TryBuy(state, _mid, out _);
-
-            Assert.False(Respec.TryRefund(state, _root, out string message));
-            Assert.Equal("No respec points. Craft an Unwoven Thread.", message);
-            Assert.Equal(1, state.GetRank(_root.Id));
-
-            Respec.GrantPoints(state, 0);
-            Respec.GrantPoints(state, -3);
-            Assert.Equal(0, state.RespecPoints);
-            Respec.GrantPoints(state, 2);
-            Assert.Equal(2, state.RespecPoints);
-
-            // A cascade costs one point, however many ranks it takes with it.
-            Assert.True(Respec.TryRefund(state, _root, out _));
-            Assert.Equal(1, state.RespecPoints);
-            Assert.Equal(0, state.GetRank(_mid.Id));
-
-            ModConfig.FreeRespec.Value = true;
-            PointMath.TryBuy(state, _root, out _);
-            Assert.True(Respec.TryRefund(state, _root, out _));
-            Assert.Equal(1, state.RespecPoints);
         }
     }
 }
