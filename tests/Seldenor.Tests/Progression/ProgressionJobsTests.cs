@@ -141,31 +141,18 @@ namespace Seldenor.Tests.Progression
             Assert.InRange(extra, 0, 10);
         }
 
+        // Jobs 9 (nsg.prestige) and 38: Fishing raised to 100 (10 points), one rank taken, then prestiged on the
+        // default settings (2 points and 2 levels a prestige).
         [Fact]
         public void Job38_PrestigeResetsTheSkillAndLeavesAPermanentBonus()
         {
-            Tests.Combat.Fight.Clean();
-            PerkState state = PerkState.Current;
-            PerkTree tree = PerkDatabase.Tree("fishing");
-            Tests.Combat.Fight.Buy(tree.Nodes[0].Id);
-            TheGame.Player.GetSkills().SetSkillLevel(Skills.SkillType.Fishing, 100f);
-            int count = state.GetPrestige("fishing");
-            int earned = PointMath.Earned(state);
-            try
-            {
-                string printed = TheGame.Run("nsg.prestige fishing", "wait 0.3");
+            string printed = TheGame.Run("raiseskill Fishing 1000000", "nsg.buy fishing_s0", "nsg.prestige fishing", "wait 0.3",
+                                         "raiseskill Fishing 0", "nsg.status");
 
-                Assert.Contains($"{tree.Name} prestiged to {count + 1}. 1 rank refunded", printed);
-                Assert.Equal(0, state.GetRank(tree.Nodes[0].Id));
-                Assert.Equal(0f, Tests.Combat.Fight.Skill(Skills.SkillType.Fishing).m_level);
-                Assert.Equal(ModConfig.PrestigeEffectiveLevels.Value * (count + 1),
-                    TheGame.Player.GetSkills().GetSkillLevel(Skills.SkillType.Fishing));
-                Assert.Equal(earned + ModConfig.PrestigePoints.Value, PointMath.Earned(state));
-            }
-            finally
-            {
-                state.Prestige.Remove("fishing");
-            }
+            Assert.Contains("Fishing prestiged to 1. 1 rank refunded, +2 points to the pool, and Fishing now counts as 2 levels higher, permanently.", printed);
+            Assert.Contains("Fishing is now 2", printed);   // the skill starts over from 0, plus the bonus
+            Assert.Contains("100 combined skill levels / 10 = 12 points, 0 spent, <12 to spend anywhere>", printed);
+            Assert.Matches(@"Fishing\s+0 spent   prestige 1", printed);
         }
 
         [Fact]
@@ -176,14 +163,14 @@ namespace Seldenor.Tests.Progression
             Directory.CreateDirectory(Path.Combine(server, "config", "Seldenor"));
             string ours = File.ReadAllText(Path.Combine(TheGame.DataDir, "config", "Seldenor", "perks.json"));
             File.WriteAllText(Path.Combine(server, "config", "Seldenor", "perks.json"), ours.Replace("\"maxRank\": 3", "\"maxRank\": 4"));
-            string theirs = Regex.Match(Start.StartTests.RunHost(server, "quit"), @"Perk database fingerprint (\S+)\.").Groups[1].Value;
-            Assert.NotEqual(DatabaseGuard.Mine, theirs);
+            string mine = TheGame.Fingerprint(TheGame.StartOutput), theirs = TheGame.Fingerprint(Start.StartTests.RunHost(server, "quit"));
+            Assert.NotEqual(mine, theirs);
 
             string printed = TheGame.Run("join " + server, "wait 1", "nsg.fingerprint", "wait 1");
-            Assert.Contains("The server has " + DatabaseGuard.Describe(theirs) + "; you have " + DatabaseGuard.Describe(DatabaseGuard.Mine), printed);
+            Assert.Contains("The server has " + theirs + "; you have " + mine, printed);
             Assert.Single(Regex.Matches(printed, Regex.Escape("[Center] Seldenor: your perk database differs from the server's.")));
-            Assert.Contains("yours:  " + DatabaseGuard.Describe(DatabaseGuard.Mine), printed);
-            Assert.Contains("server: " + DatabaseGuard.Describe(theirs), printed);
+            Assert.Contains("yours:  " + mine, printed);
+            Assert.Contains("server: " + theirs, printed);
         }
     }
 }

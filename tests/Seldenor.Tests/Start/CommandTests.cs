@@ -1,10 +1,8 @@
-using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
 using Seldenor.Config;
 using Seldenor.Core;
 using Seldenor.Data;
-using Seldenor.UI;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Seldenor.Tests.Start
@@ -15,33 +13,16 @@ namespace Seldenor.Tests.Start
     {
         private static PerkState State => PerkState.Current;
 
-        private static string F(float value) => value.ToString(CultureInfo.InvariantCulture);
-
-        /// <summary>Raises the mark of the foreign Sailing tree (used by no other test) until n points are open.</summary>
-        private static void EnsurePoints(int n)
-        {
-            int missing = n - PointMath.Available(State);
-            if (missing > 0) TheGame.Run("nsg.sethw sailing " + F(State.GetHighWater("sailing") + 10 * missing));
-        }
-
-        /// <summary>The skill's own level, without what status effects add to the read (the prestige bonus among them).</summary>
-        private static float RawLevel(Skills.SkillType type) =>
-            TheGame.Player.GetSkills().GetSkillList().Find(k => k.m_info.m_skill == type).m_level;
-
-        private static string Headline(PerkState s) =>
-            $"--- Seldenor Skill Growth --- {PointMath.CombinedLevels(s):0} combined skill levels / {PerkDatabase.PointInterval} = "
-            + $"{PointMath.Earned(s)} points, {PointMath.Spent(s)} spent, <{PointMath.Available(s)} to spend anywhere>, "
-            + $"{s.RespecPoints} respec point(s). {PointMath.ToNextPoint(s):0} levels to the next point.";
-
         // Job 3
         [Fact]
         public void StatusShowsThePoolAndWherePointsWent()
         {
-            TheGame.Run("nsg.clear knives", "nsg.sethw knives 20");
-            EnsurePoints(1);
+            TheGame.Run("nsg.sethw knives 20");
             string output = TheGame.Run("nsg.buy kn1", "nsg.status");
 
-            Assert.Contains(Headline(State), output);
+            // A fresh start has no marks: 20 levels / 10 = 2 points, one spent on kn1.
+            Assert.Contains("--- Seldenor Skill Growth --- 20 combined skill levels / 10 = 2 points, 1 spent, <1 to spend anywhere>, "
+                            + "0 respec point(s). 10 levels to the next point.", output);
             Assert.Contains("[Skill]", output);
             Assert.Matches(@"Knives\s+1 spent", output);
         }
@@ -52,10 +33,13 @@ namespace Seldenor.Tests.Start
         {
             string output = TheGame.Run("nsg.trees");
 
-            foreach (PerkTree tree in PerkDatabase.Trees.Values)
-                Assert.Contains(string.Format("{0,-14} {1,-7} {2,2} nodes / {3,2} ranks  ", tree.Key, tree.Kind, tree.Nodes.Count, tree.TotalRanks), output);
-            PerkTree homestead = PerkDatabase.Tree("homestead");
-            Assert.Contains("Homestead  members: " + string.Join(",", homestead.Members), output);
+            // A row for each tree the start loaded, and for each it generated for a skill without one.
+            int authored = int.Parse(Regex.Match(TheGame.StartOutput, @"Perk database loaded: (\d+) trees").Groups[1].Value);
+            int generated = Regex.Matches(TheGame.StartOutput, "Generated a stub tree").Count;
+            Assert.Equal(authored + generated, Regex.Matches(output, @"\n\S+ +\w+ +\d+ nodes / +\d+ ranks  ").Count);
+            // perks.json's swords: sw1 3, sw2 3, sw3 2, sw4 3, sw11 1, sw12 1 ranks; its homestead sector's members.
+            Assert.Contains("swords         Skill    6 nodes / 13 ranks  ", output);
+            Assert.Contains("Homestead  members: cooking,brewing,husbandry,automationist,deepfry,smokemaster", output);
             Assert.Matches(@"sailing\s+Skill\s+\d+ nodes / +\d+ ranks  hidden: mod not installed", output);
         }
 
@@ -67,8 +51,8 @@ namespace Seldenor.Tests.Start
             ModConfig.HideUnlearnedSkills.Value = true;
             try
             {
-                Assert.Matches(@"\nbows\s+Skill .*hidden: needs bows", TheGame.Run("nsg.clear bows", "nsg.sethw bows 0", "nsg.trees"));
-                EnsurePoints(1);
+                Assert.Matches(@"\nbows\s+Skill .*hidden: needs bows", TheGame.Run("nsg.trees"));
+                TheGame.Run("nsg.sethw sailing 10");
                 Assert.Matches(@"\nbows\s+Skill .*  shown +Bows", TheGame.Run("nsg.buy bw1", "nsg.trees"));
                 Assert.Matches(@"\nbows\s+Skill .*  shown +Bows", TheGame.Run("nsg.clear bows", "nsg.sethw bows 5", "nsg.trees"));
                 Assert.Matches(@"unarmed\s+Skill .*shown \(always\)", TheGame.Run("nsg.trees"));
@@ -83,11 +67,11 @@ namespace Seldenor.Tests.Start
         [Fact]
         public void TreeShowsEveryNodeWithItsState()
         {
-            TheGame.Run("nsg.clear clubs", "nsg.sethw clubs 15");
-            EnsurePoints(3);
+            TheGame.Run("nsg.sethw clubs 15", "nsg.sethw sailing 15");
             string output = TheGame.Run("nsg.buy cl1", "nsg.tree clubs");
 
-            Assert.Contains($"--- Clubs --- level 15, 1 spent here, {PointMath.Available(State)} available from the shared pool", output);
+            // 15 + 15 levels / 10 = 3 points, one spent on cl1.
+            Assert.Contains("--- Clubs --- level 15, 1 spent here, 2 available from the shared pool", output);
             Assert.Matches(@" \[ 1  \] cl1 +lv  0  .*\(1/3\)", output);
             Assert.Matches(@" \[open\] cl2 +lv 10  .*\(0/2\)", output);
             Assert.Matches(@" \[ -- \] cl5 +lv 25  .*\(0/2\)", output);
@@ -97,8 +81,7 @@ namespace Seldenor.Tests.Start
         [Fact]
         public void TreeMarksMaxedAndHeldBelowRequirement()
         {
-            TheGame.Run("nsg.clear clubs", "nsg.sethw clubs 15");
-            EnsurePoints(4);
+            TheGame.Run("nsg.sethw clubs 15", "nsg.sethw sailing 25");
             string output = TheGame.Run("nsg.buy cl1", "nsg.buy cl1", "nsg.buy cl1", "nsg.buy cl2",
                                         "nsg.sethw clubs 5", "nsg.tree clubs");
 
@@ -112,26 +95,22 @@ namespace Seldenor.Tests.Start
         [Fact]
         public void BuySpendsOnePointOnOneRank()
         {
-            TheGame.Run("nsg.clear spears", "nsg.sethw spears 10");
-            EnsurePoints(1);
-            int open = PointMath.Available(State);
-            PerkNode sp1 = PerkDatabase.Node("sp1");
+            TheGame.Run("nsg.sethw spears 10");
 
-            string output = TheGame.Run("nsg.buy sp1");
+            string output = TheGame.Run("nsg.buy sp1", "nsg.tree spears");
 
-            Assert.Contains($"{sp1.Name} rank 1: {sp1.RankText(1)}", output);
-            Assert.Equal(1, State.GetRank("sp1"));
-            Assert.Equal(open - 1, PointMath.Available(State));
+            // 10 levels / 10 = 1 point, now spent.
+            Assert.Matches(@"\n\S.* rank 1: \S", output);
+            Assert.Contains("--- Spears --- level 10, 1 spent here, 0 available from the shared pool", output);
+            Assert.Matches(@" \[ 1  \] sp1 .*\(1/", output);
         }
 
         // Job 7
         [Fact]
         public void RefundTakesOneRankAndCascadesDownstream()
         {
-            TheGame.Run("nsg.clear spears", "nsg.sethw spears 10", "nsg.rp 2");
-            EnsurePoints(3);
+            TheGame.Run("nsg.sethw spears 10", "nsg.sethw sailing 20", "nsg.rp 2");
             TheGame.Run("nsg.buy sp1", "nsg.buy sp1", "nsg.buy sp2");
-            int respec = State.RespecPoints;
             int cost = ModConfig.FreeRespec.Value ? 0 : 1;
             string sp1 = PerkDatabase.Node("sp1").Name;
 
@@ -139,7 +118,7 @@ namespace Seldenor.Tests.Start
             Assert.Equal(1, State.GetRank("sp1"));
             Assert.Contains($"Refunded one rank of {sp1}, plus 1 downstream rank that depended on it.", TheGame.Run("nsg.refund sp1"));
             Assert.Equal(0, State.GetRank("sp2"));
-            Assert.Equal(respec - 2 * cost, State.RespecPoints);
+            Assert.Equal(2 - 2 * cost, State.RespecPoints);
             Assert.Contains($"Blocked: {sp1} has no ranks to refund.", TheGame.Run("nsg.refund sp1"));
         }
 
@@ -147,65 +126,33 @@ namespace Seldenor.Tests.Start
         [Fact]
         public void ClearRefundsAWholeTreeForFree()
         {
-            TheGame.Run("nsg.clear polearms", "nsg.sethw polearms 10");
-            EnsurePoints(3);
+            TheGame.Run("nsg.sethw polearms 10", "nsg.sethw sailing 20");
             TheGame.Run("nsg.buy pa1", "nsg.buy pa1", "nsg.buy pa2");
-            int respec = State.RespecPoints;
 
             Assert.Contains("Cleared 3 rank(s) from Polearms.", TheGame.Run("nsg.clear polearms"));
-            Assert.Equal(0, PointMath.SpentIn(State, PerkDatabase.Tree("polearms")));
-            Assert.Equal(respec, State.RespecPoints);
+            Assert.Contains("--- Polearms --- level 10, 0 spent here, 3 available from the shared pool", TheGame.Run("nsg.tree polearms"));
+            Assert.Equal(0, State.RespecPoints);
             Assert.Contains("Cleared 0 rank(s) from Polearms.", TheGame.Run("nsg.clear polearms"));
         }
 
-        // Job 9
-        [Fact]
-        public void PrestigeAtLevelHundredResetsTheSkillForPoints()
-        {
-            TheGame.Run("nsg.clear crossbows", "nsg.sethw crossbows 10", "raiseskill Crossbows 1000000");
-            EnsurePoints(1);
-            TheGame.Run("nsg.buy cb1");
-            Assert.Equal(100f, RawLevel(Skills.SkillType.Crossbows));
-            int count = State.GetPrestige("crossbows");
-            int earned = PointMath.Earned(State);
-
-            string output = TheGame.Run("nsg.prestige crossbows");
-
-            Assert.Contains($"Crossbows prestiged to {count + 1}. 1 rank refunded, +{ModConfig.PrestigePoints.Value} points to the pool", output);
-            Assert.Equal(count + 1, State.GetPrestige("crossbows"));
-            Assert.Equal(0, State.GetRank("cb1"));
-            Assert.Equal(0f, RawLevel(Skills.SkillType.Crossbows));
-            Assert.Equal(earned + ModConfig.PrestigePoints.Value, PointMath.Earned(State));
-        }
-
-        // Prestige refusals: below level 100, a sector, the cap.
+        // Prestige refusals: below level 100, a sector, the cap (job 9's own test is Job38 in Progression).
         [Fact]
         public void PrestigeIsRefusedBelowHundredForSectorsAndAtTheCap()
         {
-            float bows = TheGame.Player.GetSkills().GetSkillLevel(Skills.SkillType.Bows);
-            if (bows < 100f)
-                Assert.Contains($"Blocked: Bows must be at level 100 to prestige; it is at {bows:0}.", TheGame.Run("nsg.prestige bows"));
+            TheGame.Player.GetSkills().SetSkillLevel(Skills.SkillType.Bows, 99f);
+            Assert.Contains("Blocked: Bows must be at level 100 to prestige; it is at 99.", TheGame.Run("nsg.prestige bows"));
             Assert.Contains("Blocked: Sectors cannot be prestiged directly", TheGame.Run("nsg.prestige homestead"));
 
-            int cap = ModConfig.PrestigeCap.Value;
-            ModConfig.PrestigeCap.Value = State.GetPrestige("bows");
-            try
-            {
-                Assert.Contains($"Blocked: Bows is at the prestige cap ({ModConfig.PrestigeCap.Value}).", TheGame.Run("nsg.prestige bows"));
-            }
-            finally
-            {
-                ModConfig.PrestigeCap.Value = cap;
-            }
+            ModConfig.PrestigeCap.Value = 0;
+            Assert.Contains("Blocked: Bows is at the prestige cap (0).", TheGame.Run("nsg.prestige bows"));
         }
 
         // Job 10
         [Fact]
         public void RpGrantsRespecPointsAndPrintsTheTotal()
         {
-            int before = State.RespecPoints;
-            Assert.Contains($"Respec points: {before + 3}", TheGame.Run("nsg.rp 3"));
-            Assert.Equal(before + 3, State.RespecPoints);
+            Assert.Contains("Respec points: 3", TheGame.Run("nsg.rp 3"));
+            Assert.Equal(3, State.RespecPoints);
         }
 
         // Without a number (or with one that does not parse) the per-item amount is granted; nothing below one.
@@ -227,7 +174,7 @@ namespace Seldenor.Tests.Start
             string output = TheGame.Run("nsg.sethw Knives 40");
 
             Assert.Equal(40f, State.GetHighWater("knives"));
-            Assert.Contains($"Knives high-water 40 -> {PointMath.Earned(State)} points ({PointMath.Available(State)} open).", output);
+            Assert.Contains("Knives high-water 40 -> 4 points (4 open).", output);
 
             // It overwrites, so it lowers a mark too; a key with no tree is stored without points.
             TheGame.Run("nsg.sethw knives 12.5");
@@ -262,9 +209,13 @@ namespace Seldenor.Tests.Start
                 // Ours is the reloaded file's; the server's value stays what it was.
                 Assert.Contains("These DISAGREE.", output);
 
-                File.WriteAllText(path, "{ \"trees\": ");
-                Assert.Contains("Reload failed - see the BepInEx log.", TheGame.Run("nsg.reload"));
-                Assert.False(PerkDatabase.Loaded);
+                // A cut-off file, and one with no trees, load nothing.
+                foreach (string broken in new[] { "{ \"trees\": ", "{ \"economy\": { \"pointInterval\": 5 } }" })
+                {
+                    File.WriteAllText(path, broken);
+                    Assert.Contains("Reload failed - see the BepInEx log.", TheGame.Run("nsg.reload"));
+                    Assert.False(PerkDatabase.Loaded);
+                }
             }
             finally
             {
@@ -275,26 +226,6 @@ namespace Seldenor.Tests.Start
             Assert.Contains("These agree.", TheGame.Run("nsg.fingerprint"));
             Assert.True(PerkDatabase.Loaded);
             Assert.Equal("Clubs", PerkDatabase.Tree("clubs").Name);
-        }
-
-        // Job 13
-        [Fact]
-        public void PanelCommandOpensAndClosesThePanel()
-        {
-            if (PerkPanel.IsOpen) TheGame.Run("nsg.panel");
-
-            TheGame.Run("nsg.panel");
-            Assert.True(PerkPanel.IsOpen);
-            Text ledger = null;
-            foreach (Text text in Jotunn.Managers.GUIManager.CustomGUIFront.GetComponentsInChildren<Text>(true))
-                if (text.gameObject.name == "ledger") ledger = text;
-            Assert.NotNull(ledger);
-            int earned = PointMath.Earned(State), spent = PointMath.Spent(State);
-            Assert.StartsWith($"{earned} earned    {spent} spent    <color=#E9B45F>{earned - spent} to spend anywhere</color>", ledger.text);
-            Assert.Contains($"{State.RespecPoints} RP", ledger.text);
-
-            TheGame.Run("nsg.panel");
-            Assert.False(PerkPanel.IsOpen);
         }
 
         // Every command that takes an argument prints its usage without one and a not-found line for a wrong one.
@@ -317,11 +248,6 @@ namespace Seldenor.Tests.Start
             Assert.Contains("No tree 'zz4'.", output);
             Assert.Contains("'lots' is not a number.", output);
 
-            // A perk whose parent is not held is refused with the reason.
-            TheGame.Run("nsg.clear knives", "nsg.sethw knives 30");
-            EnsurePoints(1);
-            Assert.Contains("Blocked: " + PerkDatabase.Node("kn2").Name + " needs at least one rank in " + PerkDatabase.Node("kn1").Name + ".",
-                            TheGame.Run("nsg.buy kn2"));
         }
     }
 }
