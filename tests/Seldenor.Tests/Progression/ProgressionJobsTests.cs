@@ -101,13 +101,7 @@ namespace Seldenor.Tests.Progression
             Tests.Combat.Fight.Buy("kn1");
             EffectSpec onKill = PerkDatabase.Node("kn1").Effects.First(e => e.Trigger == TriggerKind.Kill);
             Player p = TheGame.Player;
-            var sword = p.GetInventory().GetAllItems().LastOrDefault(i => i.m_shared.m_name == "SwordBronze");
-            if (sword == null)
-            {
-                TheGame.Run("spawn SwordBronze");
-                sword = p.GetInventory().GetAllItems().Last(i => i.m_shared.m_name == "SwordBronze");
-            }
-            Assert.True(p.EquipItem(sword));
+            Assert.Contains("Equipped: SwordBronze", TheGame.Run("spawn SwordBronze", "equip SwordBronze"));
             p.SetHealth(20f);
 
             TheGame.Run("spawn Boar");
