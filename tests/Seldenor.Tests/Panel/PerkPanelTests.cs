@@ -18,7 +18,7 @@ namespace Seldenor.Tests.Panel
             int.Parse(Regex.Match(text, @"(\d+) " + Regex.Escape(before)).Groups[1].Value);
 
         [Fact]
-        public void Job58_key_opens_panel_tree_shows_nodes_and_take_perk_buys_an_open_node_not_a_locked_one()
+        public void Job58_key_opens_panel_tree_shows_nodes_take_perk_buys_an_open_node_not_a_locked_one_and_prestige_acts_at_100()
         {
             PerkTree tree = PerkDatabase.Tree("swords");
             PerkNode first = tree.Nodes.First(n => n.Requires.Count == 0);
@@ -41,6 +41,15 @@ namespace Seldenor.Tests.Panel
             screen = Now();
             Assert.Equal("1/" + first.MaxRank, screen.Text("node_" + first.Id, "rank"));
             Assert.StartsWith("4 earned    1 spent    3 to spend anywhere", screen.Text("header", "ledger"));
+
+            // PRESTIGE is off below level 100; at 100 (raised with the panel shut) it acts: the skill starts over from 0,
+            // plus its permanent 2 levels.
+            Assert.False(screen.On("prestige"));
+            TheGame.Run("press Escape", "raiseskill Swords 1000000", "press P");
+            Assert.True(Now().On("prestige"));
+            TheGame.Run("click prestige");
+            Assert.Equal("Swords  ✦1", Now().Text("stagehead", "title"));
+            Assert.Contains("Swords is now 2", TheGame.Run("raiseskill Swords 0"));
 
             Assert.Equal("Nothing on the screen.", TheGame.Run("press Escape", "screen").Trim());
         }
