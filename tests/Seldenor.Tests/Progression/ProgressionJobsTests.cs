@@ -88,9 +88,8 @@ namespace Seldenor.Tests.Progression
             before = p.GetHealth();
             TheGame.Run("wait 1");
 
-            float value = Tests.Combat.Fight.Value("ck2", EffectKind.HealthRegenPct);
-            Assert.True(value > 0f);
-            Assert.Equal(plain * (1f + value / 100f), p.GetHealth() - before, 3);
+            // Hearty's first rank: +5% health regen.
+            Assert.Equal(plain * 1.05f, p.GetHealth() - before, 3);
             p.SetHealth(p.GetMaxHealth());
         }
 
@@ -99,7 +98,6 @@ namespace Seldenor.Tests.Progression
         {
             Tests.Combat.Fight.Clean();
             Tests.Combat.Fight.Buy("kn1");
-            EffectSpec onKill = PerkDatabase.Node("kn1").Effects.First(e => e.Trigger == TriggerKind.Kill);
             Player p = TheGame.Player;
             Assert.Contains("Equipped: SwordBronze", TheGame.Run("spawn SwordBronze", "equip SwordBronze"));
             p.SetHealth(20f);
@@ -109,8 +107,8 @@ namespace Seldenor.Tests.Progression
             string printed = TheGame.Run("hit Boar");
 
             Assert.Contains("Boar died", printed);
-            Assert.Equal(TriggerPayload.HealthPct, onKill.Payload);
-            Assert.Equal(20f + p.GetMaxHealth() * onKill.ValueAt(1) / 100f, p.GetHealth(), 3);
+            // Quick Blade: a kill heals 5% of the maximum.
+            Assert.Equal(20f + p.GetMaxHealth() * 0.05f, p.GetHealth(), 3);
             p.SetHealth(p.GetMaxHealth());
         }
 
@@ -120,8 +118,7 @@ namespace Seldenor.Tests.Progression
             Tests.Combat.Fight.Clean();
             Tests.Combat.Fight.Buy("lt11");
             Tests.Combat.Fight.Buy("lt11");
-            float chance = Tests.Combat.Fight.Value("lt11", EffectKind.YieldTreePct, 2);
-            Assert.Equal(chance, EffectAggregator.Pct(EffectKind.YieldTreePct));
+            Assert.Equal(20f, EffectAggregator.Pct(EffectKind.YieldTreePct)); // Good Timber's second rank
             TheGame.Player.GetSkills().SetSkillLevel(Skills.SkillType.Axes, 0f);
             TheGame.Run("spawn Battleaxe", "equip Battleaxe", "spawn Beech1"); // 60 chop fells the 60-health beech
             int granted = Yields.GrantedThisSession;
