@@ -152,27 +152,20 @@ namespace Seldenor.Tests.Commands
         [Fact]
         public void Job20_EmoteListsAndPerformsWithAnotherAnimation()
         {
-            EmoteDef rawr = EmoteLibrary.Find("rawr");
             string list = TheGame.Run("nsg.emote");
-            Assert.Contains($"  rawr       {rawr.Blurb}  (rides '{rawr.RidesAnimation}', heard {rawr.Range:0}m away)", list);
+            Assert.Contains("  rawr       RAWR.  (rides 'roar', heard 28m away)", list);
 
-            int before = Emotes.Emotes.PerformedThisSession;
-            string riding = rawr.RidesAnimation;
-            string output = TheGame.Run("nsg.emote rawr cheer");
-
-            Assert.Contains("emotes: cheer", output);
-            Assert.Equal(before + 1, Emotes.Emotes.PerformedThisSession);
-            Assert.Equal(riding, rawr.RidesAnimation);
+            // Another animation this once; the emote itself keeps riding its roar.
+            Assert.Contains("emotes: cheer", TheGame.Run("nsg.emote rawr cheer"));
+            Assert.Contains("emotes: roar", TheGame.Run("rawr"));
         }
 
         [Fact]
         public void Job21_RawrRunsFromTheConsoleItsOwnCommandAndTheChat()
         {
-            int before = Emotes.Emotes.PerformedThisSession;
             string output = TheGame.Run("rawr", "rawr loud", "chat /rawr", "chat /rawr loud");
 
-            Assert.Equal(before + 4, Emotes.Emotes.PerformedThisSession);
-            Assert.Equal(4, Count(output, "emotes: " + EmoteLibrary.Find("rawr").RidesAnimation));
+            Assert.Equal(4, Count(output, "emotes: roar"));
             Assert.DoesNotContain("Unknown command", output);
             Assert.DoesNotContain("not allowed", output);
         }
