@@ -232,8 +232,7 @@ namespace Host
         /// <summary>Uses an inventory item as the game's inventory screen does: equips it, or unequips it when worn.</summary>
         private static void Equip(string[] words)
         {
-            var item = words.Length < 2 ? null : LocalPlayer.GetInventory().GetAllItems().Find(i => i.m_dropPrefab != null
-                && string.Equals(i.m_dropPrefab.name, words[1], StringComparison.OrdinalIgnoreCase));
+            var item = words.Length < 2 ? null : ItemNamed(LocalPlayer.GetInventory(), words[1]);
             if (item == null)
             {
                 System.Console.WriteLine(words.Length < 2 ? "Usage: equip <item>" : "No '" + words[1] + "' in the inventory.");
@@ -249,6 +248,13 @@ namespace Host
             }
             var worn = LocalPlayer.GetInventory().GetAllItems().FindAll(i => i.m_equipped).ConvertAll(i => i.m_dropPrefab.name);
             System.Console.WriteLine("Equipped: " + (worn.Count == 0 ? "nothing" : string.Join(", ", worn)));
+        }
+
+        /// <summary>The first item in the inventory whose prefab has that name (any case), or null.</summary>
+        private static ItemDrop.ItemData ItemNamed(Inventory inventory, string name)
+        {
+            return inventory.GetAllItems().Find(i => i.m_dropPrefab != null
+                && string.Equals(i.m_dropPrefab.name, name, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>Opens the inventory screen, or closes it when open (the game's Tab).</summary>
@@ -272,8 +278,7 @@ namespace Host
                 System.Console.WriteLine("The inventory is not open.");
                 return;
             }
-            var item = words.Length < 2 ? null : LocalPlayer.GetInventory().GetAllItems().Find(i => i.m_dropPrefab != null
-                && string.Equals(i.m_dropPrefab.name, words[1], StringComparison.OrdinalIgnoreCase));
+            var item = words.Length < 2 ? null : ItemNamed(LocalPlayer.GetInventory(), words[1]);
             if (item == null)
             {
                 System.Console.WriteLine(words.Length < 2 ? "Usage: point <item>" : "No '" + words[1] + "' in the inventory.");
@@ -306,8 +311,7 @@ namespace Host
             if (words.Length > 1)
             {
                 int count = words.Length > 2 ? int.Parse(words[2], Inv) : 1;
-                var item = from.GetAllItems().Find(i => i.m_dropPrefab != null
-                    && string.Equals(i.m_dropPrefab.name, words[1], StringComparison.OrdinalIgnoreCase));
+                var item = ItemNamed(from, words[1]);
                 if (item == null || from.CountItems(item.m_shared.m_name) < count)
                 {
                     System.Console.WriteLine("Not " + count + " x '" + words[1] + "' in the inventory.");
@@ -813,8 +817,7 @@ namespace Host
         /// <summary>The inventory item named by the line's second word, or null with a line saying why.</summary>
         private static ItemDrop.ItemData FindItem(string[] words)
         {
-            var item = words.Length < 2 ? null : LocalPlayer.GetInventory().GetAllItems().Find(i => i.m_dropPrefab != null
-                && string.Equals(i.m_dropPrefab.name, words[1], StringComparison.OrdinalIgnoreCase));
+            var item = words.Length < 2 ? null : ItemNamed(LocalPlayer.GetInventory(), words[1]);
             if (item == null)
             {
                 System.Console.WriteLine(words.Length < 2 ? "Usage: " + words[0] + " <item>" : "No '" + words[1] + "' in the inventory.");
