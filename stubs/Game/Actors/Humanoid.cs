@@ -240,6 +240,23 @@ public class Humanoid : Character
         }
     }
 
+    // A swing of that attack: its stamina is spent and its animation plays; false, with the game's message, when
+    // there is not stamina enough.
+    private bool Swing(Attack pattern)
+    {
+        Attack attack = new Attack(this);
+        attack.m_attackStamina = pattern.m_attackStamina;
+        float stamina = attack.GetAttackStamina();
+        if (!HaveStamina(stamina))
+        {
+            Message(MessageHud.MessageType.Center, "Not enough stamina");
+            return false;
+        }
+        UseStamina(stamina);
+        m_zanim.SetTrigger(pattern.m_attackAnimation);
+        return true;
+    }
+
     // One swing with the weapon in hand at the target (null: a miss). Bows, and projectile attacks such as a
     // thrown spear, loose a projectile; a weapon with an ammo type spends one of that ammo, which adds its damage.
     public bool StartAttack(Character target, bool secondaryAttack = false)
@@ -253,16 +270,10 @@ public class Humanoid : Character
             Message(MessageHud.MessageType.Center, "No ammo");
             return false;
         }
-        Attack attack = new Attack(this);
-        attack.m_attackStamina = pattern.m_attackStamina;
-        float stamina = attack.GetAttackStamina();
-        if (!HaveStamina(stamina))
+        if (!Swing(pattern))
         {
-            Message(MessageHud.MessageType.Center, "Not enough stamina");
             return false;
         }
-        UseStamina(stamina);
-        m_zanim.SetTrigger(pattern.m_attackAnimation);
         if (target == null)
         {
             return true;
@@ -306,16 +317,10 @@ public class Humanoid : Character
     public bool Strike(IDestructible target)
     {
         ItemDrop.ItemData weapon = GetCurrentWeapon();
-        Attack attack = new Attack(this);
-        attack.m_attackStamina = weapon.m_shared.m_attack.m_attackStamina;
-        float stamina = attack.GetAttackStamina();
-        if (!HaveStamina(stamina))
+        if (!Swing(weapon.m_shared.m_attack))
         {
-            Message(MessageHud.MessageType.Center, "Not enough stamina");
             return false;
         }
-        UseStamina(stamina);
-        m_zanim.SetTrigger(weapon.m_shared.m_attack.m_attackAnimation);
         HitData hit = new HitData();
         hit.m_damage = weapon.GetDamage(weapon.m_quality, 1f);
         hit.m_damage.Modify(1f + GetSkillLevel(weapon.m_shared.m_skillType) / 100f);
