@@ -295,8 +295,7 @@ namespace Host
             Container nearest = null;
             foreach (var c in UnityEngine.Object.FindObjectsOfType<Container>())
             {
-                if (nearest == null || Vector3.Distance(c.transform.position, LocalPlayer.transform.position)
-                    < Vector3.Distance(nearest.transform.position, LocalPlayer.transform.position))
+                if (Closer(c, nearest))
                 {
                     nearest = c;
                 }
@@ -549,8 +548,7 @@ namespace Host
                 {
                     continue;
                 }
-                if (nearest == null || Vector3.Distance(c.transform.position, LocalPlayer.transform.position)
-                    < Vector3.Distance(nearest.transform.position, LocalPlayer.transform.position))
+                if (Closer(c, nearest))
                 {
                     nearest = c;
                 }
