@@ -2,10 +2,12 @@
  * The prefab test: a Bakery Counter built with the hammer and a Raspberry Pie crafted at it, both
  * cloned from things the game ships (Content.BakeryCounterSource and Content.BakeryPieSource) and
  * each costing one of the configured item. Arm registers Build with ForgePatches; Build does
- * nothing unless Content.Bakery is on, and a prefab already forged is not touched again, so repeat
- * passes add nothing twice. nsg.bakery reads the result.
+ * nothing unless Content.Bakery is on, and a prefab already forged is not made again, so repeat
+ * passes add nothing twice; a pie made before its counter gets its recipe in the first pass that
+ * has the counter. nsg.bakery reads the result.
  */
 using System;
+using System.Linq;
 using UnityEngine;
 using Log = Seldenor.Util.Log;
 using ModConfig = Seldenor.Config.ModConfig;
@@ -32,7 +34,7 @@ namespace Seldenor.Content
                 // Costs resolve against this mod's clones first, then the game's prefabs.
                 Func<string, GameObject> real = n => PrefabForge.Find(n) ?? find(n);
                 if (!PrefabForge.Has(CounterName)) MakeCounter(find, real);
-                if (!PrefabForge.Has(PieName)) MakePie(find, real);
+                if (!PrefabForge.AllRecipes.Any(r => r.name == "Recipe_" + PieName)) MakePie(find, real);
             }
             catch (Exception ex)
             {

@@ -30,9 +30,15 @@ namespace Seldenor.Core
             Log.Info("Perk database fingerprint " + _mine + ".");
         }
 
-        /// <summary>After a reload: ours is the reloaded database's, and the server's value stays the server's.</summary>
+        /// <summary>After a reload: ours is the reloaded database's. A server or a lone player publishes it as at the
+        /// start; a client that joined a server keeps the server's value.</summary>
         internal static void Rearm()
         {
+            if (ZNet.instance == null || ZNet.instance.IsServer())
+            {
+                Arm();
+                return;
+            }
             _mine = PerkDatabase.Fingerprint;
         }
 

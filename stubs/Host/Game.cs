@@ -1093,6 +1093,7 @@ namespace Host
                 System.Console.WriteLine(words.Length < 2 ? "Usage: join <data folder of a server>" : "No server has run on '" + words[1] + "'.");
                 return;
             }
+            ZNet.instance.m_isServer = false;
             int synced = SynchronizationManager.ApplyServerConfig(Path.GetFullPath(config));
             System.Console.WriteLine("Joined the server on " + words[1] + ": " + synced + " setting(s) synced.");
         }

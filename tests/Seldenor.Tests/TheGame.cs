@@ -46,7 +46,7 @@ namespace Seldenor.Tests
         /// Puts the shared game back as it was just after the start, so no test finds what another left:
         /// the panel shut, no creature, other player or placed piece in the world (hit and casts take the nearest one),
         /// bare hands and an empty inventory, the perk record (ranks, marks, prestige, styles, respec points),
-        /// skill levels and the plug-in's settings as they were, the player home, whole, unblocking, standing,
+        /// skill levels and the plug-in's settings as they were, no server joined, the player home, whole, unblocking, standing,
         /// without status effects, power or ability cooldowns, and any attack string or kata lapsed.
         /// </summary>
         internal static void Clean()
@@ -146,6 +146,7 @@ namespace Seldenor.Tests
 
                 foreach (StatusEffect se in p.GetSEMan().GetStatusEffects().ToList())
                     if (se.name != Seldenor.Effects.SE_Seldenor.EffectName) p.GetSEMan().RemoveStatusEffect(se.NameHash(), true);
+                ZNet.instance.m_isServer = true;
                 p.m_guardianPower = _power;
                 p.m_guardianPowerCooldown = 0f;
                 Seldenor.Martial.AbilityInput.Reset();

@@ -1,4 +1,4 @@
-// Stand-in for the game's network layer used in single player: ZNet (world time), ZNetView, ZDO and ZDOVars.
+// Stand-in for the game's network layer used in single player: ZNet (world time, and whether this process is the server), ZNetView, ZDO and ZDOVars.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -6,6 +6,9 @@ using UnityEngine;
 public class ZNet : MonoBehaviour
 {
     public static ZNet instance;
+
+    // Host hook: false once this process has joined another's server.
+    public bool m_isServer = true;
 
     private static readonly DateTime s_epoch = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
@@ -18,6 +21,11 @@ public class ZNet : MonoBehaviour
     public DateTime GetTime()
     {
         return s_epoch.AddSeconds(Time.time);
+    }
+
+    public bool IsServer()
+    {
+        return m_isServer;
     }
 }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Seldenor.Config;
 using Seldenor.Content;
 using Seldenor.Kitchen;
@@ -376,35 +377,23 @@ namespace Seldenor.Tests.Content
         // ---------------------------------------------------------------- 56 Bakery
 
         [Fact]
-        public void Job56_BakeryCounterAndRaspberryPieOnceTurnedOn()
+        public void Job56_BakeryOnAtTheStartGivesThePieItsRecipeAtTheCounter()
         {
-            TheGame.Run();
-            bool was = ModConfig.BakeryEnabled.Value;
-            int recipes;
+            string dir = Path.Combine(Path.GetTempPath(), "seldenor-bakery-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "config"));
+            File.WriteAllText(Path.Combine(dir, "config", "brasarex.seldenor.cfg"), "[Content]\nBakery = true\n");
             try
             {
-                ModConfig.BakeryEnabled.Value = true;
-                Db.UpdateRegisters();
-                recipes = Db.m_recipes.Count;
-                Db.UpdateRegisters();
+                string output = Start.StartTests.RunHost(dir, "spawn nsg_bakery_counter", "spawn Raspberry 2", "craft nsg_raspberry_pie", "quit");
+                // The main menu's pass makes the pie before the counter; the world's pass gives it its recipe, once.
+                Assert.Single(Regex.Matches(output, Regex.Escape("Bakery: made 'nsg_raspberry_pie' from 'QueensJam', crafted at the counter.")));
+                Assert.Contains("[TopLeft] Crafted Raspberry Pie x1", output);
+                Assert.Matches(@"Crafted nsg_raspberry_pie at nsg_bakery_counter\(Clone\) [\d.]+ m away: -1 Raspberry, \+1 nsg_raspberry_pie", output);
             }
             finally
             {
-                ModConfig.BakeryEnabled.Value = was;
+                Directory.Delete(dir, true);
             }
-            Assert.Equal(recipes, Db.m_recipes.Count);
-
-            GameObject counter = PrefabForge.Find(Bakery.CounterName);
-            Assert.Equal(Bakery.CounterDisplay, counter.GetComponent<CraftingStation>().m_name);
-            Assert.Contains(counter, PrefabForge.PiecesFor(PrefabForge.Hammer));
-            Assert.Equal((ModConfig.BakeryCounterCost.Value, 1),
-                counter.GetComponent<Piece>().m_resources.Select(r => (r.m_resItem.gameObject.name, r.m_amount)).Single());
-
-            Recipe pie = RecipeFor(Bakery.PieName);
-            Assert.Equal(Bakery.PieDisplay, Shared(Bakery.PieName).m_name);
-            Assert.Same(counter.GetComponent<CraftingStation>(), pie.m_craftingStation);
-            Assert.Equal((ModConfig.BakeryPieCost.Value, 1),
-                pie.m_resources.Select(r => (r.m_resItem.gameObject.name, r.m_amount)).Single());
         }
     }
 }

@@ -147,17 +147,36 @@ namespace Seldenor.Tests.Progression
         }
 
         [Fact]
-        public void Job39_JoiningAServerWithAnotherPerksJsonAnnouncesTheMismatchOnce()
+        public void Job39_AReloadAloneAgreesWithItselfAndJoiningAServerWithAnotherPerksJsonAnnouncesTheMismatchOnce()
         {
+            // Alone, the process is its own server: a reloaded file is what the server has.
+            string path = Path.Combine(TheGame.DataDir, "config", "Seldenor", "perks.json");
+            string ours = File.ReadAllText(path), mine = TheGame.Fingerprint(TheGame.StartOutput), edited;
+            try
+            {
+                File.WriteAllText(path, ours.Replace("\"values\": [10, 20, 30], \"skill\": \"knives\"", "\"values\": [11, 20, 30], \"skill\": \"knives\""));
+                string alone = TheGame.Run("nsg.reload", "wait 1", "nsg.fingerprint");
+                edited = TheGame.Fingerprint(alone);
+                Assert.NotEqual(mine, edited);
+                Assert.DoesNotContain("differs from the server's", alone);
+                Assert.Contains("server: " + edited, alone);
+                Assert.Contains("These agree.", alone);
+            }
+            finally
+            {
+                File.WriteAllText(path, ours);
+                TheGame.Run("nsg.reload");
+            }
+
             // The server's owner changed a number in perks.json and started it once.
             string server = Path.Combine(Path.GetTempPath(), "seldenor-server-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(server, "config", "Seldenor"));
-            string ours = File.ReadAllText(Path.Combine(TheGame.DataDir, "config", "Seldenor", "perks.json"));
             File.WriteAllText(Path.Combine(server, "config", "Seldenor", "perks.json"), ours.Replace("\"maxRank\": 3", "\"maxRank\": 4"));
-            string mine = TheGame.Fingerprint(TheGame.StartOutput), theirs = TheGame.Fingerprint(Start.StartTests.RunHost(server, "quit"));
+            string theirs = TheGame.Fingerprint(Start.StartTests.RunHost(server, "quit"));
             Assert.NotEqual(mine, theirs);
 
-            string printed = TheGame.Run("join " + server, "wait 1", "nsg.fingerprint", "wait 1");
+            // A joined client's reload keeps the server's value, so the mismatch stands (and is announced once).
+            string printed = TheGame.Run("join " + server, "wait 1", "nsg.reload", "wait 1", "nsg.fingerprint", "wait 1");
             Assert.Contains("The server has " + theirs + "; you have " + mine, printed);
             Assert.Single(Regex.Matches(printed, Regex.Escape("[Center] Seldenor: your perk database differs from the server's.")));
             Assert.Contains("yours:  " + mine, printed);

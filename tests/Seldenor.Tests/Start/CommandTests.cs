@@ -206,8 +206,6 @@ namespace Seldenor.Tests.Start
                 // As a fresh start has them: the generated trees, and the pool they count toward.
                 Assert.Contains(status, output);
                 Assert.Contains("--- Pickaxes ---", output);
-                // Ours is the reloaded file's; the server's value stays what it was.
-                Assert.Contains("These DISAGREE.", output);
 
                 // A cut-off file, and one with no trees, load nothing.
                 foreach (string broken in new[] { "{ \"trees\": ", "{ \"economy\": { \"pointInterval\": 5 } }" })
@@ -222,7 +220,6 @@ namespace Seldenor.Tests.Start
                 File.WriteAllText(path, original);
                 TheGame.Run("nsg.reload");
             }
-            // The same file as the server's again: the guard's advice clears the mismatch.
             Assert.Contains("These agree.", TheGame.Run("nsg.fingerprint"));
             Assert.True(PerkDatabase.Loaded);
             Assert.Equal("Clubs", PerkDatabase.Tree("clubs").Name);
