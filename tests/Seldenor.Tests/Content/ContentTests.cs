@@ -327,19 +327,9 @@ namespace Seldenor.Tests.Content
         [Fact]
         public void Job55_PiesTurnedOnAtTheStartCanBeHadAndTheCounterBuilt()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "seldenor-pies-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(dir, "config"));
-            File.WriteAllText(Path.Combine(dir, "config", "brasarex.seldenor.cfg"), "[Content]\nPies = true\n");
-            try
-            {
-                string output = Start.StartTests.RunHost(dir, "spawn NSG_Pie_CookedMeat_Carrot", "spawn " + PieCounter.Name, "quit");
-                Assert.Contains("Added 1 x NSG_Pie_CookedMeat_Carrot to the inventory.", output);
-                Assert.Contains("Placed " + PieCounter.Name + ".", output);
-            }
-            finally
-            {
-                Directory.Delete(dir, true);
-            }
+            string output = StartWith("Pies = true", "spawn NSG_Pie_CookedMeat_Carrot", "spawn " + PieCounter.Name, "quit");
+            Assert.Contains("Added 1 x NSG_Pie_CookedMeat_Carrot to the inventory.", output);
+            Assert.Contains("Placed " + PieCounter.Name + ".", output);
         }
 
         [Fact]
@@ -379,16 +369,22 @@ namespace Seldenor.Tests.Content
         [Fact]
         public void Job56_BakeryOnAtTheStartGivesThePieItsRecipeAtTheCounter()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "seldenor-bakery-" + Guid.NewGuid().ToString("N"));
+            string output = StartWith("Bakery = true", "spawn nsg_bakery_counter", "spawn Raspberry 2", "craft nsg_raspberry_pie", "quit");
+            // The main menu's pass makes the pie before the counter; the world's pass gives it its recipe, once.
+            Assert.Single(Regex.Matches(output, Regex.Escape("Bakery: made 'nsg_raspberry_pie' from 'QueensJam', crafted at the counter.")));
+            Assert.Contains("[TopLeft] Crafted Raspberry Pie x1", output);
+            Assert.Matches(@"Crafted nsg_raspberry_pie at nsg_bakery_counter\(Clone\) [\d.]+ m away: -1 Raspberry, \+1 nsg_raspberry_pie", output);
+        }
+
+        /// <summary>A host start on a new data folder whose config has this [Content] setting; what it printed.</summary>
+        private static string StartWith(string setting, params string[] lines)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "seldenor-content-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(dir, "config"));
-            File.WriteAllText(Path.Combine(dir, "config", "brasarex.seldenor.cfg"), "[Content]\nBakery = true\n");
+            File.WriteAllText(Path.Combine(dir, "config", "brasarex.seldenor.cfg"), "[Content]\n" + setting + "\n");
             try
             {
-                string output = Start.StartTests.RunHost(dir, "spawn nsg_bakery_counter", "spawn Raspberry 2", "craft nsg_raspberry_pie", "quit");
-                // The main menu's pass makes the pie before the counter; the world's pass gives it its recipe, once.
-                Assert.Single(Regex.Matches(output, Regex.Escape("Bakery: made 'nsg_raspberry_pie' from 'QueensJam', crafted at the counter.")));
-                Assert.Contains("[TopLeft] Crafted Raspberry Pie x1", output);
-                Assert.Matches(@"Crafted nsg_raspberry_pie at nsg_bakery_counter\(Clone\) [\d.]+ m away: -1 Raspberry, \+1 nsg_raspberry_pie", output);
+                return Start.StartTests.RunHost(dir, lines);
             }
             finally
             {
