@@ -58,7 +58,7 @@ namespace Seldenor.Brawler
             if (player.InAttack()) return false;
             if (!player.HaveStamina(StaminaPerUse))
             {
-                player.Message(MessageHud.MessageType.Center, "$msg_encumbered");
+                player.Message(MessageHud.MessageType.Center, "Not enough stamina");
                 return false;
             }
 

@@ -64,13 +64,13 @@ namespace Seldenor.Brawler
         }
 
         /// <summary>
-        /// Checks in the same order as IsProtected; its hotbar check does not read the config.
+        /// Checks in the same order as IsProtected, with the same hotbar setting.
         /// </summary>
         internal static string Reason(ItemDrop.ItemData item)
         {
             if (item == null) return "nothing there";
             if (item.m_equipped) return "equipped";
-            if (InHotbar(item)) return "on the hotbar";
+            if (InHotbar(item) && (ModConfig.BrawlerSpareHotbar?.Value ?? true)) return "on the hotbar";
             if (HasFavouriteFlag(item)) return "favourited";
             return "available";
         }

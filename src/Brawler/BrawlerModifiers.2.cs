@@ -103,7 +103,7 @@ namespace Seldenor.Brawler
             Vector3 pos = player.transform.position;
             foreach (Character c in all)
             {
-                if (c == null || c == player || c.IsPlayer() || c.IsDead()) continue;
+                if (c == null || c == player || c.IsPlayer() || c.IsTamed() || c.IsDead()) continue;
                 if ((c.transform.position - pos).sqrMagnitude <= radius * radius)
                     count += 1;
             }

@@ -131,7 +131,8 @@ namespace Seldenor.Brawler
             foreach (var character in all)
             {
                 if (character == null || character == player) { continue; }
-                if (character.IsPlayer() || character.IsDead()) { continue; }
+                // Tamed creatures are friends, not a crowd.
+                if (character.IsPlayer() || character.IsTamed() || character.IsDead()) { continue; }
                 if ((character.transform.position - origin).sqrMagnitude <= radius * radius)
                 {
                     count++;

@@ -21,7 +21,7 @@ namespace Seldenor.Combat
     /// <para>
     /// With the inventory open, the item under the cursor goes into the left hand when the
     /// key is pressed, and a second press on the same item takes it off again. A shield or a
-    /// torch always may; a one-handed weapon needs the Dual Wield perk. Nothing happens while
+    /// torch always may, unless it is already in the main hand; a one-handed weapon needs the Dual Wield perk. Nothing happens while
     /// the console, a text input or the chat has the keyboard.
     /// </para></summary>
     internal static class OffhandPicker
@@ -105,6 +105,8 @@ namespace Seldenor.Combat
         private static bool Allowed(Player player, ItemDrop.ItemData item, out string why)
         {
             why = string.Empty;
+            // The item already in the main hand cannot be in both hands.
+            if (ReferenceEquals(item, player.GetCurrentWeapon())) { why = "That is already in your main hand"; return false; }
             var type = item.m_shared.m_itemType;
 
             if (type == ItemDrop.ItemData.ItemType.Shield || type == ItemDrop.ItemData.ItemType.Torch)

@@ -36,7 +36,7 @@ namespace Seldenor.Commands
             Print(Guard.ParryWindowAvailable ? "  parry      armed" : "  parry      OFF     " +
                 "window widening disabled itself; other block perks fine");
 
-            Report("triggers", TriggerCount(), TriggerCount(), "chop a tree, land a parry, tap a fermenter");
+            Report("triggers", TriggerRuntime.TriggeredPerkCount, TriggerCount(), "chop a tree, land a parry, tap a fermenter");
             Report("splash", Splash.ClauseCount, Splash.HitsThisSession, "hit something with a crowd behind it");
             Report("afflict", Afflictions.ClauseCount, Afflictions.AppliedThisSession, "land a knife hit with Venom Work");
             Report("yields", -1, Progression.Yields.GrantedThisSession, "mine a vein with Rich Seam");

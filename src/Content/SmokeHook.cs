@@ -3,10 +3,11 @@
  * jerky through Jerky.Build, and the smoke hook piece that runs Jerky's chains. Arm registers
  * Build with ForgePatches. All steps share one try, so a throw in one step skips the steps after
  * it. RefreshChains goes last because it reads the hook back from PrefabForge. HookBuilt and
- * SteelBuilt report what finished, and both flags are restored on repeat passes by the
- * PrefabForge.Has checks.
+ * SteelBuilt report what finished; on repeat passes the hook's flag is restored by its
+ * PrefabForge.Has check, and the steel's once its recipe is in PrefabForge.
  */
 using System;
+using System.Linq;
 using Jotunn.Configs;
 using Seldenor.Config;
 using Seldenor.Kitchen;
@@ -59,9 +60,9 @@ namespace Seldenor.Content
 
         private static void BuildSteel(Func<string, GameObject> find)
         {
-            // A steel forged on an earlier pass only restores the flag, and no recipe is added
-            // again here.
-            if (PrefabForge.Has(SteelName)) { SteelBuilt = true; return; }
+            // A steel whose recipe an earlier pass added only restores the flag, and no recipe is
+            // added again here; one made without a recipe gets it on a later pass.
+            if (PrefabForge.AllRecipes.Any(r => r.name == "Recipe_nsg_nordic_steel")) { SteelBuilt = true; return; }
 
             GameObject iron = find("Iron");
             if (iron == null)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 
 namespace Seldenor.Data;
@@ -80,7 +81,7 @@ internal static class DatabaseFingerprint
                 .Append(effect.AppliesToAllSkills ? 0 : (int)effect.Skill).Append(',');
             foreach (float v in effect.Values)
             {
-                text.Append(v).Append('.');
+                text.Append(v.ToString(CultureInfo.InvariantCulture)).Append('.');
             }
             text.Append(';');
         }
@@ -89,7 +90,7 @@ internal static class DatabaseFingerprint
             text.Append('h').Append((int)m.When).Append(',').Append((int)m.Field).Append(',');
             foreach (float v in m.Values)
             {
-                text.Append(v).Append('.');
+                text.Append(v.ToString(CultureInfo.InvariantCulture)).Append('.');
             }
             text.Append(';');
         }
@@ -98,11 +99,11 @@ internal static class DatabaseFingerprint
             text.Append('s').Append((int)splash.When).Append(',').Append(splash.Every).Append(',');
             foreach (float v in splash.Values)
             {
-                text.Append(v).Append('.');
+                text.Append(v.ToString(CultureInfo.InvariantCulture)).Append('.');
             }
             foreach (float r in splash.Radius)
             {
-                text.Append(r).Append('.');
+                text.Append(r.ToString(CultureInfo.InvariantCulture)).Append('.');
             }
             text.Append(';');
         }
@@ -111,7 +112,7 @@ internal static class DatabaseFingerprint
             text.Append('a').Append(affliction.EffectName).Append(',');
             foreach (float c in affliction.Chance)
             {
-                text.Append(c).Append('.');
+                text.Append(c.ToString(CultureInfo.InvariantCulture)).Append('.');
             }
             text.Append(';');
         }

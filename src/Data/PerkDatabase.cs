@@ -170,7 +170,7 @@ namespace Seldenor.Data
             object economy = Json.Get(root, "economy");
             if (economy != null)
             {
-                PointInterval = Math.Max(1, Json.Int(economy, "pointInterval", 10));
+                PointInterval = Math.Max(1, Json.Int(economy, "pointInterval", 5));
                 object cov = Json.Get(economy, "coverage");
                 if (cov != null)
                 {
@@ -352,6 +352,13 @@ namespace Seldenor.Data
                 }
 
                 Trees[key] = tree;
+            }
+
+            // A fork or style declared before its parent follows that parent's skill too.
+            foreach (PerkTree tree in Trees.Values)
+            {
+                PerkTree parent = Tree(tree.Kind == TreeKind.Fork ? tree.ForkFor : tree.Kind == TreeKind.Style ? tree.StyleFor : null);
+                if (parent != null) tree.SkillType = parent.SkillType;
             }
 
             ValidateReferences();

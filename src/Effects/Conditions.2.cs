@@ -98,13 +98,13 @@ namespace Seldenor.Effects
                 return false;
             }
 
-            return spec.Condition2 == ConditionKind.None
+            return spec.Condition2 == ConditionKind.Always
                    || One(spec.Condition2, spec.Condition2Value, spec, player);
         }
 
         private static bool One(ConditionKind kind, float value, EffectSpec spec, Player player)
         {
-            if (kind == ConditionKind.None)
+            if (kind == ConditionKind.Always)
             {
                 return true;
             }
@@ -319,11 +319,11 @@ namespace Seldenor.Effects
 
         /// <summary>
         /// One pass over the characters, recounted when stale rather than every
-        /// frame, or at once if a larger radius is asked for than the one scanned.
+        /// frame, or at once if another radius is asked for than the one scanned.
         /// </summary>
         private static void ScanIfStale(Player player, float radius)
         {
-            if (_proximityAge < ProximityInterval && radius <= _scannedRadius)
+            if (_proximityAge < ProximityInterval && radius == _scannedRadius)
             {
                 return;
             }

@@ -247,14 +247,14 @@ namespace Seldenor.Effects
         private static int _alliesNear;
 
         /// <summary>
-        /// Rescan the characters around the player when the last scan is stale or was narrower.
+        /// Rescan the characters around the player when the last scan is stale or had another radius.
         /// Players and tamed creatures count as allies; every other living character as an enemy.
         /// </summary>
         private static void ScanIfStale(Player player, float radius)
         {
-            // Example: a 12 m result younger than 0.5 seconds serves any radius up to 12, so an 8
-            // m query reuses the 12 m counts, while a 20 m query rescans at once.
-            if (_proximityAge < ProximityInterval && radius <= _scannedRadius) { return; }
+            // Example: a 12 m result younger than 0.5 seconds serves another 12 m query, while an
+            // 8 m or a 20 m query rescans at once.
+            if (_proximityAge < ProximityInterval && radius == _scannedRadius) { return; }
 
             _proximityAge = 0f;
             _scannedRadius = radius;

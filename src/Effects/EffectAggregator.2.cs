@@ -475,6 +475,13 @@ namespace Seldenor.Effects
                 spec.Skill = skill;
                 spec.AppliesToAllSkills = false;
             }
+            else if (!string.Equals(skillName, "any", StringComparison.OrdinalIgnoreCase))
+            {
+                Log.Warn("Perk '" + nodeId + "' effect '" + kind + "' names unknown skill '" + skillName + "'. Treated as pending.");
+                spec.Kind = EffectKind.Pending;
+                spec.Note = "unknown skill";
+                return spec;
+            }
 
             object condition = Json.Get(raw, "condition");
             if (condition != null)

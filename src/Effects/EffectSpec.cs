@@ -370,12 +370,19 @@ namespace Seldenor.Effects
             string skillName = Json.Str(raw, "skill", "any");
             Skills resolved;
             // Only a name other than "any" that SkillKeys resolves narrows the effect to one
-            // skill.
+            // skill; a name it cannot resolve leaves the effect pending rather than on every skill.
             if (!string.Equals(skillName, "any", StringComparison.OrdinalIgnoreCase)
                 && SkillKeys.TryResolve(skillName, out resolved))
             {
                 spec.Skill = resolved;
                 spec.AppliesToAllSkills = false;
+            }
+            else if (!string.Equals(skillName, "any", StringComparison.OrdinalIgnoreCase))
+            {
+                Log.Warn($"Perk '{nodeId}' effect '{kindName}' names unknown skill '{skillName}'. Treated as pending.");
+                spec.Kind = EffectKind.Pending;
+                spec.Note = $"unknown skill '{skillName}'";
+                return spec;
             }
 
             // An optional display name for this effect (e.g. "Torchbearer").

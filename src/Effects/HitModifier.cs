@@ -58,7 +58,8 @@ namespace Seldenor.Effects
             { "stagger", HitField.Stagger },
             { "knockback", HitField.Knockback },
             { "lifesteal", HitField.Lifesteal },
-            { "unblockable", HitField.Unblockable }
+            { "unblockable", HitField.Unblockable },
+            { "backstab", HitField.Backstab }
         };
 
         internal static bool TryParseField(string name, out HitField field)
@@ -167,6 +168,7 @@ namespace Seldenor.Effects
             float knockbackPct = 0f;
             float lifestealPct = 0f;
             float unblockablePct = 0f;
+            float backstabPct = 0f;
             foreach (KeyValuePair<string, List<HitModifier>> entry in ByNode)
             {
                 int rank = state.GetRank(entry.Key);
@@ -191,6 +193,9 @@ namespace Seldenor.Effects
                         case HitField.Unblockable:
                             unblockablePct += delta;
                             break;
+                        case HitField.Backstab:
+                            backstabPct += delta;
+                            break;
                         default:
                             damagePct += delta;
                             break;
@@ -206,6 +211,8 @@ namespace Seldenor.Effects
                 hit.m_damage.Modify(multiplier < 0f ? 0f : multiplier);
             }
             if (staggerPct != 0f) { hit.m_staggerMultiplier = Scale(hit.m_staggerMultiplier, staggerPct); }
+            // Only a real backstab (above the neutral 1x) is rescaled.
+            if (backstabPct != 0f && hit.m_backstabBonus > 1f) { hit.m_backstabBonus = Scale(hit.m_backstabBonus, backstabPct); }
             if (knockbackPct != 0f) { hit.m_pushForce = Scale(hit.m_pushForce, knockbackPct); }
             if (lifestealPct != 0f)
             {

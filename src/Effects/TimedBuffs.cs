@@ -1,6 +1,6 @@
 /*
  * Keeps trigger-granted buffs as lists of expiry times, one list per grant key. Grant adds a stack
- * and evicts the oldest one at the cap. Contribute feeds each live grant's summed value to the
+ * and evicts the oldest ones at the cap. Contribute feeds each live grant's summed value to the
  * aggregator's sink, while StacksOf, LiveBuffCount and Describe report on the grants. Every reader
  * first prunes expired times against Time.time. ClearNode and Clear withdraw grants outright.
  */
@@ -75,11 +75,11 @@ internal static class TimedBuffs
         // Expired stacks are pruned before the cap check so they do not count against it.
         Prune(stack, now);
 
-        // At the cap the oldest stack gives way rather than being refused.
-        if (stack.Expiries.Count >= stack.MaxStacks)
+        // At the cap the oldest stacks give way rather than the grant being refused.
+        while (stack.Expiries.Count >= stack.MaxStacks)
         {
             // Example: with a cap of 3 and three live stacks, a fourth grant drops the
-            // first-granted stack and leaves three.
+            // first-granted stack and leaves three; a cap lowered to 1 drops all three.
             stack.Expiries.RemoveAt(0);
         }
 

@@ -40,6 +40,8 @@ namespace Seldenor.Effects
                 { "power_used", TriggerKind.PowerUsed },
                 { "brewed", TriggerKind.Brewed },
                 { "drank", TriggerKind.Drank },
+                { "tamed", TriggerKind.Tamed },
+                { "bred", TriggerKind.Bred },
             };
 
         private static readonly Dictionary<string, TriggerPayload> Payloads

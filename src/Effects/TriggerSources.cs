@@ -41,11 +41,11 @@ namespace Seldenor.Effects
             new[] { typeof(HitData), typeof(Character) })]
         private static class BlockPatch
         {
-            // Fires Blocked for each BlockAttack call on the local player, then also Parried when
-            // the timed-block test passes, so a Parried always comes after its Blocked.
-            private static void Postfix(Humanoid __instance, HitData hit)
+            // Fires Blocked for each BlockAttack on the local player that the game let through, then
+            // also Parried when the timed-block test passes, so a Parried always comes after its Blocked.
+            private static void Postfix(Humanoid __instance, HitData hit, bool __result)
             {
-                if (!IsLocal(__instance) || hit == null) return;
+                if (!IsLocal(__instance) || hit == null || !__result) return;
 
                 TriggerBus.Fire(TriggerKind.Blocked);
 

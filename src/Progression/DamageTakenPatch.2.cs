@@ -45,9 +45,9 @@ namespace Seldenor.Progression
             // If the worn pieces add up to no armour, neither skill rises.
             if (bodyArmor <= 0f) return;
 
-            // Damage is above zero here, so this equals the body armour value. For example, 20
-            // armour against 15 damage gives min(20, 35) = 20.
-            var absorbed = Mathf.Min(bodyArmor, damage + bodyArmor);
+            // The hit's damage, capped at the body armour. For example, 20 armour against 15
+            // damage gives min(20, 15) = 15.
+            var absorbed = Mathf.Min(bodyArmor, damage);
             var gainArmor = SkillCurves.ArmorGain(absorbed);
             if (gainArmor > 0f)
             {

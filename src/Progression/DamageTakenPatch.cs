@@ -60,9 +60,9 @@ namespace Seldenor.Progression
             }
 
             // What the armour absorbed, capped at the armour itself.
-            var absorbed = Mathf.Min(armor, damage + armor);
-            // For example, with 25 armour the absorbed amount is 25, and ArmorGain gives the
-            // square root of 25 times 0.12, or 0.6.
+            var absorbed = Mathf.Min(armor, damage);
+            // For example, with 25 armour a 5-damage hit counts 5 absorbed, and ArmorGain gives the
+            // square root of 5 times 0.12, or about 0.27; a 30-damage hit counts 25, or 0.6.
             var gain2 = SkillCurves.ArmorGain(absorbed);
             if (gain2 > 0f)
             {

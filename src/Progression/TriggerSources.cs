@@ -28,9 +28,10 @@ namespace Seldenor.Progression
         [HarmonyPatch(typeof(Humanoid), nameof(Humanoid.BlockAttack), new[] { typeof(HitData), typeof(Character) })]
         private static class BlockPatch
         {
-            private static void Postfix(Humanoid __instance, HitData hit)
+            private static void Postfix(Humanoid __instance, HitData hit, bool __result)
             {
-                if (!IsLocal(__instance) || hit == null)
+                // A block the game refused (no stamina, nothing to block with) is no block.
+                if (!IsLocal(__instance) || hit == null || !__result)
                 {
                     return;
                 }

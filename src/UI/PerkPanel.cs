@@ -57,6 +57,8 @@ namespace Seldenor.UI
 
         private static void Destroy()
         {
+            // An open page gives the cursor and the player back before it goes.
+            if (IsOpen) GUIManager.BlockInput(false);
             if (_root != null) Object.Destroy(_root);
             _root = null;
             _rootRect = null;
@@ -325,7 +327,7 @@ namespace Seldenor.UI
             else
                 _treeFormula.text =
                     $"high-water {level:0} / interval {PerkDatabase.PointInterval}" +
-                    $"  →  {earned} points";
+                    $"  →  {Mathf.FloorToInt(level / PerkDatabase.PointInterval)} points";
 
             var showPrestige = Prestige.CanPrestige(state, _current, out var whyNot);
             _prestige.interactable = showPrestige;

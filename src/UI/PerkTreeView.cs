@@ -484,8 +484,8 @@ namespace Seldenor.UI
                     // Hit area is wider than the drawn line.
                     UiFactory.HitLine(_edges, a, b, EdgeHitThickness)
                         .onClick.AddListener(() => Travel(fromId, toId));
-                    // Connectors between two taken nodes are drawn 4 units thick.
-                    UiFactory.Connector(_edges, a, b, fromRank > 0 && toRank > 0 ? 4f : MaxZoom, line);
+                    // Connectors between two taken nodes are drawn 4 units thick, the rest 2.5.
+                    UiFactory.Connector(_edges, a, b, fromRank > 0 && toRank > 0 ? 4f : 2.5f, line);
                 }
             }
         }

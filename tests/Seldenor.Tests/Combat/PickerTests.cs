@@ -46,6 +46,10 @@ namespace Seldenor.Tests.Combat
 
                 Assert.Contains("[Center] KnifeCopper off hand", TheGame.Run("wait 1", "press L"));
                 Assert.False(knife.m_equipped);
+
+                // The sword in the main hand stays there alone.
+                Assert.Contains("[Center] That is already in your main hand", TheGame.Run("point SwordBronze", "press L"));
+                Assert.Null(HarmonyLib.Traverse.Create(TheGame.Player).Field<ItemDrop.ItemData>("m_leftItem").Value);
                 Assert.Contains("Point at something in your inventory first", TheGame.Run("inventory", "press L"));
             }
             finally

@@ -103,6 +103,13 @@ namespace Seldenor.Tests.Commands
             Assert.Contains("server: " + ours, output);
             Assert.Contains("These agree.", output);
 
+            // The same database read where numbers are written with a decimal comma.
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { output = TheGame.Run("nsg.reload", "nsg.fingerprint"); }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+            Assert.Contains("yours:  " + ours, output);
+
             // Servers whose settings hold another fingerprint, and none.
             string[] servers = new[] { "0n/0t/deadbeef", "" }.Select(f =>
             {

@@ -41,6 +41,9 @@ namespace Seldenor.Tests.Panel
             screen = Now();
             Assert.Equal("1/" + first.MaxRank, screen.Text("node_" + first.Id, "rank"));
             Assert.StartsWith("4 earned    1 spent    3 to spend anywhere", screen.Text("header", "ledger"));
+            // The tree's formula gives its own points, not those the other trees earned too.
+            TheGame.Run("nsg.sethw axes 30", "click tab_swords");
+            Assert.Equal("high-water 40 / interval 10  →  4 points", Now().Text("stagehead", "formula"));
 
             // PRESTIGE is off below level 100; at 100 (raised with the panel shut) it acts: the skill starts over from 0,
             // plus its permanent 2 levels.

@@ -123,6 +123,11 @@ namespace Seldenor.Tests.Progression
             TheGame.Run("struck Boar");
             Assert.Equal(SkillCurves.ArmorGain(8f), Xp(CustomSkills.Armor), 4);
             Assert.Equal(0f, Xp(CustomSkills.Unarmored));
+            // A deer's 5 lands as 5 * 100 / 108, less than the armour: only that much counts.
+            Zero(CustomSkills.Armor);
+            Spawn("Deer");
+            TheGame.Run("struck Deer");
+            Assert.Equal(SkillCurves.ArmorGain(5f * 100f / 108f), Xp(CustomSkills.Armor), 4);
             Tests.Combat.Fight.Clean();
 
             // A parry with a shield: Shield rises by the blow that got through, the troll's 60 less 20 * 1.5.
@@ -242,6 +247,29 @@ namespace Seldenor.Tests.Progression
             Zero(Skills.SkillType.Cooking);
             TheGame.Run("raiseskill Cooking 0.5");
             Assert.Equal(0.5f * (1f + Tests.Combat.Fight.Value("ck1", EffectKind.XpRatePct) / 100f), Tests.Combat.Fight.Skill(Skills.SkillType.Cooking).m_accumulator, 4);
+
+            // Nearby enemies are counted within each clause's own radius: Battle Voice's 10 m after a 20 m clause.
+            string path = System.IO.Path.Combine(Plugin.ConfigDirectory, "perks.json");
+            string original = System.IO.File.ReadAllText(path);
+            try
+            {
+                System.IO.File.WriteAllText(path, original.Replace("\"effects\": [{\"kind\": \"damage_pct\", \"values\": [2, 4], \"condition\": {\"when\": \"enemies_nearby\", \"radius\": 10",
+                    "\"effects\": [{\"kind\": \"carry_weight_flat\", \"values\": [1], \"condition\": {\"when\": \"enemies_nearby\", \"radius\": 20, \"scale\": true}}, "
+                    + "{\"kind\": \"damage_pct\", \"values\": [2, 4], \"condition\": {\"when\": \"enemies_nearby\", \"radius\": 10"));
+                TheGame.Run("nsg.reload");
+                Tests.Combat.Fight.Clean();
+                Tests.Combat.Fight.Buy("wf1");
+                foreach (float metres in new[] { 8f, 11f, 14f, 17f })
+                    Spawn("Boar").transform.position = p.transform.position + p.transform.forward * metres;
+                TheGame.Run("wait 0.3");
+                Assert.Equal(304f, Figure("carry [0-9.]+/"), 2);
+                Assert.Equal(1f + Tests.Combat.Fight.Value("wf1", EffectKind.DamagePct) / 100f, EffectAggregator.DamageMultiplier(Skills.SkillType.Unarmed), 4);
+            }
+            finally
+            {
+                System.IO.File.WriteAllText(path, original);
+                TheGame.Run("nsg.reload");
+            }
         }
 
         [Fact]
@@ -304,6 +332,17 @@ namespace Seldenor.Tests.Progression
                 EffectSpec spec = PerkDatabase.Node(b.node).Effects.First(e => e.Trigger == b.on);
                 Assert.True(Math.Abs(before + spec.ValueAt(1) - b.read()) < 0.01f, b.node + ": " + before + " -> " + b.read());
             }
+
+            // A guard raised with no stamina left blocks nothing, and pays nothing.
+            TheGame.Clean();
+            Tests.Combat.Fight.Buy("bl5");
+            TheGame.Run("wait 0.3");
+            float unblocked = EffectAggregator.DamageMultiplier(Skills.SkillType.Axes);
+            Hold("ShieldWood"); Spawn("Boar");
+            p.UseStamina(p.GetStamina());
+            TheGame.Run("block", "struck Boar", "block off", "wait 0.3");
+            Assert.Equal(unblocked, EffectAggregator.DamageMultiplier(Skills.SkillType.Axes), 4);
+            TheGame.Clean();
 
             // Restores: fell, mine, power, brew, tame; the set-up lines run first, and a swing's stamina is spent.
             string[] none = new string[0];
