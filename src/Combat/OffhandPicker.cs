@@ -21,8 +21,9 @@ namespace Seldenor.Combat
     /// <para>
     /// With the inventory open, the item under the cursor goes into the left hand when the
     /// key is pressed, and a second press on the same item takes it off again. A shield or a
-    /// torch always may, unless it is already in the main hand; a one-handed weapon needs the Dual Wield perk. Nothing happens while
-    /// the console, a text input or the chat has the keyboard.
+    /// torch always may, unless it is already in the main hand; a one-handed weapon needs the
+    /// Dual Wield perk. Nothing happens while the console, a text input or the chat has the
+    /// keyboard.
     /// </para></summary>
     internal static class OffhandPicker
     {
