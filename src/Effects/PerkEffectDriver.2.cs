@@ -47,7 +47,7 @@ namespace Seldenor.Effects
             _timer = 0f;
         }
 
-        internal static void Tick(Player __instance)
+        internal static void Tick(Player player)
         {
             if (_prototype == null)
             {
@@ -67,7 +67,7 @@ namespace Seldenor.Effects
                 return;
             }
 
-            SEMan man = __instance.GetSEMan();
+            SEMan man = player.GetSEMan();
             if (man == null) { return; }
             StatusEffect existing = man.GetStatusEffect(_nameHash);
             if (existing == null)
@@ -76,14 +76,14 @@ namespace Seldenor.Effects
                 Log.Debug("Perk status effect attached.");
             }
 
-            Conditions.Tick(__instance, elapsed);
-            AuraBroadcast.Tick(__instance, elapsed);
-            AuraReceiver.Tick(__instance, elapsed);
-            GuardianPowers.Tick(__instance, elapsed);
-            EffectAggregator.Rebuild(state, __instance);
+            Conditions.Tick(player, elapsed);
+            AuraBroadcast.Tick(player, elapsed);
+            AuraReceiver.Tick(player, elapsed);
+            GuardianPowers.Tick(player, elapsed);
+            EffectAggregator.Rebuild(state, player);
             DatabaseGuard.Check();
             Emotes.Emotes.Tick(TickInterval);
-            PerkHandlerRegistry.Tick(__instance, state, elapsed);
+            PerkHandlerRegistry.Tick(player, state, elapsed);
         }
 
         /// <summary>Called when the player changes (load, respawn).</summary>

@@ -56,7 +56,7 @@ internal static class PerkEffectDriver
         _timer = 0f;
     }
 
-    internal static void Tick(Player __instance)
+    internal static void Tick(Player player)
     {
         // Nothing runs until Init has created the prototype.
         if (_prototype == null)
@@ -83,7 +83,7 @@ internal static class PerkEffectDriver
             return;
         }
 
-        SEMan sem = __instance.GetSEMan();
+        SEMan sem = player.GetSEMan();
         if (sem == null)
         {
             return;
@@ -99,19 +99,19 @@ internal static class PerkEffectDriver
 
         // Condition, aura and guardian power state is advanced before EffectAggregator.Rebuild
         // runs in the same step.
-        Conditions.Tick(__instance, elapsed);
-        Auras.AuraBroadcast.Tick(__instance, elapsed);
-        Auras.AuraReceiver.Tick(__instance, elapsed);
-        Progression.GuardianPowers.Tick(__instance, elapsed);
+        Conditions.Tick(player, elapsed);
+        Auras.AuraBroadcast.Tick(player, elapsed);
+        Auras.AuraReceiver.Tick(player, elapsed);
+        Progression.GuardianPowers.Tick(player, elapsed);
 
-        EffectAggregator.Rebuild(state, __instance);
+        EffectAggregator.Rebuild(state, player);
 
         DatabaseGuard.Check();
 
         // Emotes receives the fixed interval rather than the measured elapsed time.
         Emotes.Emotes.Tick(TickInterval);
 
-        PerkHandlerRegistry.Tick(__instance, state, elapsed);
+        PerkHandlerRegistry.Tick(player, state, elapsed);
     }
 
     internal static void OnCharacterChanged()
