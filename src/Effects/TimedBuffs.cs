@@ -218,11 +218,11 @@ internal static class TimedBuffs
             }
 
             // Seconds left on the most recently granted stack.
-            float awake = stack.Expiries[stack.Expiries.Count - 1] - now;
+            float remaining = stack.Expiries[stack.Expiries.Count - 1] - now;
             // The +0.#;-0.# format shows a sign and at most one decimal, for example +15 or -2.5.
             yield return $"{entry.Key}: {stack.Kind} "
                 + $"{stack.PerStack * stack.Expiries.Count:+0.#;-0.#} "
-                + $"({stack.Expiries.Count}/{stack.MaxStacks} stacks, {awake:0.0}s)";
+                + $"({stack.Expiries.Count}/{stack.MaxStacks} stacks, {remaining:0.0}s)";
         }
     }
 }
