@@ -12,8 +12,8 @@ internal sealed class JawWorkHandler : PerkHandler
 
     internal override void OnHit(Character target, HitData hit, int rank)
     {
-        float push = rank >= 3 ? 0.6f : rank == 2 ? 0.4f : 0.2f;
+        float stagger = rank >= 3 ? 0.6f : rank == 2 ? 0.4f : 0.2f;
 
-        hit.m_staggerMultiplier += push;
+        hit.m_staggerMultiplier += stagger;
     }
 }
