@@ -35,25 +35,25 @@ namespace Seldenor.Effects.Handlers
             // SW-12 Nine Cuts: every ninth sword hit drains the bleed.
             PerkHandlerRegistry.Register(new NineCutsHandler());
 
-            // BA-4 Three Count: the third blow rings the target.
+            // UW-2 Three Count: every third punch hits harder.
             PerkHandlerRegistry.Register(new ThreeCountHandler());
 
-            // BA-8 Jaw Work: chip crits open a gap down through the armour.
+            // UW-5 Jaw Work: punches stagger more.
             PerkHandlerRegistry.Register(new JawWorkHandler());
 
-            // BA-11 The Bone Setter: the sixth strike left on a target heals.
+            // UW-7 The Bone Setter: a share of the target's armour is added to the punch.
             PerkHandlerRegistry.Register(new BoneSetterHandler());
 
-            // SP-2 Follow-Through: a hit which staggers the foe strikes again.
+            // UW-10 Follow-Through: the fourth punch of a run hits harder.
             PerkHandlerRegistry.Register(new FollowThroughHandler());
 
-            // SP-12 Executioner: the strike which opens the target kills it.
+            // AX-9 Executioner: axe hits on a staggering target deal more.
             PerkHandlerRegistry.Register(new ExecutionerHandler());
 
-            // AX-11 Venom Work: the bleed sickens above a lower health floor.
+            // KN-5 Venom Work: every knife hit poisons the target.
             PerkHandlerRegistry.Register(new VenomWorkHandler());
 
-            // BA-12 Shockwave: the seventh solid mace hit throws the crowd.
+            // CL-5 Shockwave: part of the blow lands on characters near the target.
             PerkHandlerRegistry.Register(new ShockwaveHandler());
         }
     }
