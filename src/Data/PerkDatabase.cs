@@ -407,8 +407,8 @@ namespace Seldenor.Data
                 return null;
             }
 
-            List<object> raws = Json.Arr(Json.Get(raw, "values"));
-            if (raws == null || raws.Count == 0)
+            List<object> values = Json.Arr(Json.Get(raw, "values"));
+            if (values == null || values.Count == 0)
             {
                 Log.Warn("Perk '" + nodeId + "' has an onHit entry with no values. Ignored.");
                 return null;
@@ -420,11 +420,11 @@ namespace Seldenor.Data
                 NodeId = nodeId,
                 ConditionValue = Json.Num(raw, "percent", 0f),
                 ConditionText = Json.Str(raw, "name", ""),
-                Values = new float[raws.Count]
+                Values = new float[values.Count]
             };
-            for (int i = 0; i < raws.Count; i++)
+            for (int i = 0; i < values.Count; i++)
             {
-                m.Values[i] = raws[i] is double ? (float)(double)raws[i] : 0f;
+                m.Values[i] = values[i] is double ? (float)(double)values[i] : 0f;
             }
 
             string skill = Json.Str(raw, "skill", "any");
