@@ -216,10 +216,10 @@ namespace Seldenor.Data
                     if (tree.Members.Count == 0)
                     {
                         // Members may also live in the file's sectors block.
-                        object so;
-                        if (sectors.TryGetValue(key, out so))
+                        object sector;
+                        if (sectors.TryGetValue(key, out sector))
                         {
-                            tree.Members = Json.StrList(so, "members");
+                            tree.Members = Json.StrList(sector, "members");
                         }
                     }
                 }
