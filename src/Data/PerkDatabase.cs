@@ -148,8 +148,7 @@ namespace Seldenor.Data
 
         private static string ReadEmbedded()
         {
-            var asm = Assembly.GetExecutingAssembly();
-            using (Stream s = asm.GetManifestResourceStream(EmbeddedName))
+            using (Stream s = Assembly.GetExecutingAssembly().GetManifestResourceStream(EmbeddedName))
             {
                 if (s == null)
                 {
