@@ -347,9 +347,9 @@ namespace Seldenor.Config
         {
             if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(fragments)) return false;
             foreach (string raw in fragments.Split(',')) {
-                string f = raw.Trim();
-                if (f.Length == 0) continue;                                    // blank never matches
-                if (name.IndexOf(f, StringComparison.OrdinalIgnoreCase) >= 0) return true;
+                string fragment = raw.Trim();
+                if (fragment.Length == 0) continue;                             // blank never matches
+                if (name.IndexOf(fragment, StringComparison.OrdinalIgnoreCase) >= 0) return true;
             }
             return false;
         }
@@ -370,8 +370,8 @@ namespace Seldenor.Config
             var list = new System.Collections.Generic.List<string>(parts.Length);
             foreach (string part in parts)
             {
-                string t = part.Trim();
-                if (t.Length > 0) list.Add(t);
+                string fragment = part.Trim();
+                if (fragment.Length > 0) list.Add(fragment);
             }
             _intoxicantCache = list.ToArray();
             return _intoxicantCache;
