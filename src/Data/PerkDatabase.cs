@@ -148,8 +148,7 @@ namespace Seldenor.Data
 
         private static string ReadEmbedded()
         {
-            var asm = Assembly.GetExecutingAssembly();
-            using (Stream s = asm.GetManifestResourceStream(EmbeddedName))
+            using (Stream s = Assembly.GetExecutingAssembly().GetManifestResourceStream(EmbeddedName))
             {
                 if (s == null)
                 {
@@ -216,10 +215,10 @@ namespace Seldenor.Data
                     if (tree.Members.Count == 0)
                     {
                         // Members may also live in the file's sectors block.
-                        object so;
-                        if (sectors.TryGetValue(key, out so))
+                        object sector;
+                        if (sectors.TryGetValue(key, out sector))
                         {
-                            tree.Members = Json.StrList(so, "members");
+                            tree.Members = Json.StrList(sector, "members");
                         }
                     }
                 }
@@ -407,8 +406,8 @@ namespace Seldenor.Data
                 return null;
             }
 
-            List<object> raws = Json.Arr(Json.Get(raw, "values"));
-            if (raws == null || raws.Count == 0)
+            List<object> values = Json.Arr(Json.Get(raw, "values"));
+            if (values == null || values.Count == 0)
             {
                 Log.Warn("Perk '" + nodeId + "' has an onHit entry with no values. Ignored.");
                 return null;
@@ -420,11 +419,11 @@ namespace Seldenor.Data
                 NodeId = nodeId,
                 ConditionValue = Json.Num(raw, "percent", 0f),
                 ConditionText = Json.Str(raw, "name", ""),
-                Values = new float[raws.Count]
+                Values = new float[values.Count]
             };
-            for (int i = 0; i < raws.Count; i++)
+            for (int i = 0; i < values.Count; i++)
             {
-                m.Values[i] = raws[i] is double ? (float)(double)raws[i] : 0f;
+                m.Values[i] = values[i] is double ? (float)(double)values[i] : 0f;
             }
 
             string skill = Json.Str(raw, "skill", "any");
