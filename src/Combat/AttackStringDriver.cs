@@ -92,7 +92,7 @@ namespace Seldenor.Combat
             if (rank <= 0) return 0f;
 
             // A position is 1-3 within its group, and the third of each group is the finisher.
-            if ((position - 1) % 3 + 1 != 3) return 0f;
+            if ((position - 1) % AttackString.Length + 1 != AttackString.Length) return 0f;
 
             // Position 6 maps to (6 - 1) % 3 + 1 = 3 and gets a bonus; position 4 maps to 1 and
             // gets 0. C# keeps the sign of a remainder, so position 0 or below never maps to 3.
