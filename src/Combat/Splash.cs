@@ -135,12 +135,12 @@ namespace Seldenor.Combat
             List<Character> all = Character.GetAllCharacters();
             if (all == null) return;
 
-            int hit = 0;
+            int thrown = 0;
             foreach (Character c in all)
             {
                 // Stops the whole throw once the cap is reached, so later characters in the list
                 // are not checked.
-                if (hit >= MaxTargetsPerSplash) return;
+                if (thrown >= MaxTargetsPerSplash) return;
                 // The primary, the attacker, dead characters, players and anything the AI does not
                 // count as an enemy of the attacker are all skipped.
                 if (c == null || c == primary || c == attacker) continue;
@@ -174,7 +174,7 @@ namespace Seldenor.Combat
                     hd.m_staggerMultiplier = s < 0f ? 0f : s;
                 }
                 c.Damage(hd);
-                hit++;
+                thrown++;
                 HitsThisSession++;
             }
         }
