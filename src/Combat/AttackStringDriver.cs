@@ -137,7 +137,7 @@ namespace Seldenor.Combat
             Skills.SkillType skill = SkillOfCurrentWeapon(player);
             // A bare hand, or a weapon without shared data, yields skill 0 and leaves the cost
             // alone.
-            if (skill == 0) return;
+            if (skill == Skills.SkillType.None) return;
 
             // The swing being charged lands at Current + 1.
             var link = AttackString.LinkAt(ComboCounter.Current + 1,
@@ -152,7 +152,7 @@ namespace Seldenor.Combat
         private static Skills.SkillType SkillOfCurrentWeapon(Player player)
         {
             var weapon = player.GetCurrentWeapon();
-            return weapon != null && weapon.m_shared != null ? weapon.m_shared.m_skillType : 0;
+            return weapon != null && weapon.m_shared != null ? weapon.m_shared.m_skillType : Skills.SkillType.None;
         }
 
         /// <summary>

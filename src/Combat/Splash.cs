@@ -95,7 +95,7 @@ namespace Seldenor.Combat
                 foreach (SplashSpec spec in kv.Value)
                 {
                     // 0 (none) matches every hit.
-                    if (spec.Skill != 0 && spec.Skill != hit.m_skill) continue;
+                    if (spec.Skill != Skills.SkillType.None && spec.Skill != hit.m_skill) continue;
                     if (HitConditions.Factor(new HitModifier { When = spec.When,
                                                                ConditionValue = spec.ConditionValue,
                                                                ConditionText = spec.ConditionText },
