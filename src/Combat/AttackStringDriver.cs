@@ -130,8 +130,7 @@ namespace Seldenor.Combat
             var player = Player.m_localPlayer;
             if (player == null) return;
 
-            var inst = new Traverse(__instance);
-            Character owner = inst.Field<Character>("m_character").Value;
+            Character owner = new Traverse(__instance).Field<Character>("m_character").Value;
             if (owner == null || owner != player) return;
 
             Skills.SkillType skill = SkillOfCurrentWeapon(player);
