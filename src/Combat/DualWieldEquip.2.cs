@@ -30,8 +30,8 @@ internal static class DualWieldEquip
         if (item.m_shared.m_itemType != ItemDrop.ItemData.ItemType.OneHandedWeapon) return;
         if (Core.PerkState.Current.GetRank("dw1") <= 0) return;
 
-        var t = Traverse.Create(player);
-        Traverse left = t.Field("m_leftItem");
+        var traverse = Traverse.Create(player);
+        Traverse left = traverse.Field("m_leftItem");
         if (!left.FieldExists()) { Disable("Humanoid.m_leftItem is not where it used to be"); return; }
         if (left.GetValue<ItemDrop.ItemData>() != null) return;
 
@@ -42,7 +42,7 @@ internal static class DualWieldEquip
         second.m_equipped = true;
         left.SetValue(second);
 
-        Traverse setup = t.Method("SetupEquipment");
+        Traverse setup = traverse.Method("SetupEquipment");
         if (!setup.MethodExists()) { left.SetValue(null); second.m_equipped = false; Disable("Humanoid.SetupEquipment is not where it used to be"); return; }
 
         setup.GetValue();

@@ -46,8 +46,8 @@ namespace Seldenor.Combat
             if (item.m_shared.m_itemType != ItemDrop.ItemData.ItemType.OneHandedWeapon) return;
             if (PerkState.Current.GetRank("dw1") <= 0) return;
 
-            var t = new Traverse(player);
-            var left = t.Field("m_leftItem");
+            var traverse = new Traverse(player);
+            var left = traverse.Field("m_leftItem");
             if (!left.FieldExists()) { Disable("Humanoid.m_leftItem is not where it used to be"); return; }
             if (left.GetValue<ItemDrop.ItemData>() != null) return; // something is already in the left hand
 
@@ -60,7 +60,7 @@ namespace Seldenor.Combat
             displaced.m_equipped = true;
             left.SetValue(displaced);
 
-            var setup = t.Method("SetupEquipment");
+            var setup = traverse.Method("SetupEquipment");
             if (!setup.MethodExists())
             {
                 left.SetValue(null);

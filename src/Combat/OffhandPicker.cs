@@ -73,8 +73,8 @@ namespace Seldenor.Combat
         /// </summary>
         private static void Toggle(Player player, ItemDrop.ItemData item)
         {
-            var t = new Traverse(player);
-            var left = t.Field("m_leftItem");
+            var traverse = new Traverse(player);
+            var left = traverse.Field("m_leftItem");
             if (!left.FieldExists()) { Disable("Humanoid.m_leftItem is not where it used to be"); return; }
 
             var current = left.GetValue<ItemDrop.ItemData>();
@@ -86,7 +86,7 @@ namespace Seldenor.Combat
                 item.m_equipped = false;
                 // putBack is null, so even if SetupEquipment is missing, the hand stays empty and
                 // the item stays unequipped.
-                Refresh(player, t, item, null);
+                Refresh(player, traverse, item, null);
                 player.Message(MessageHud.MessageType.Center, item.m_shared.m_name + " off hand");
                 return;
             }
@@ -99,7 +99,7 @@ namespace Seldenor.Combat
             if (old != null) old.m_equipped = false;
             item.m_equipped = true;
             left.SetValue(item);
-            if (!Refresh(player, t, item, old)) return;
+            if (!Refresh(player, traverse, item, old)) return;
             player.Message(MessageHud.MessageType.Center, item.m_shared.m_name + " in hand");
         }
 
