@@ -126,13 +126,13 @@ namespace Seldenor.Martial
                 return;
             }
 
-            KataStep strike = KataRunner.Advance(player, ability);
+            KataStep step = KataRunner.Advance(player, ability);
             // A null step resolves nothing and stores no cooldown.
-            if (strike == null) return;
+            if (step == null) return;
 
             // The cooldown is stored only when KataRunner reports no active kata after the strike,
             // and it is counted from that moment.
-            MartialStrike.Resolve(player, ability, strike);
+            MartialStrike.Resolve(player, ability, step);
 
             // The cooldown starts when the ABILITY ends, not when the key is
             // pressed.
