@@ -92,7 +92,7 @@ namespace Seldenor.Combat
             if (rank <= 0) return 0f;
 
             // A position is 1-3 within its group, and the third of each group is the finisher.
-            if ((position - 1) % 3 + 1 != 3) return 0f;
+            if ((position - 1) % AttackString.Length + 1 != AttackString.Length) return 0f;
 
             // Position 6 maps to (6 - 1) % 3 + 1 = 3 and gets a bonus; position 4 maps to 1 and
             // gets 0. C# keeps the sign of a remainder, so position 0 or below never maps to 3.
@@ -130,14 +130,13 @@ namespace Seldenor.Combat
             var player = Player.m_localPlayer;
             if (player == null) return;
 
-            var inst = new Traverse(__instance);
-            Character owner = inst.Field<Character>("m_character").Value;
+            Character owner = new Traverse(__instance).Field<Character>("m_character").Value;
             if (owner == null || owner != player) return;
 
             Skills.SkillType skill = SkillOfCurrentWeapon(player);
             // A bare hand, or a weapon without shared data, yields skill 0 and leaves the cost
             // alone.
-            if (skill == 0) return;
+            if (skill == Skills.SkillType.None) return;
 
             // The swing being charged lands at Current + 1.
             var link = AttackString.LinkAt(ComboCounter.Current + 1,
@@ -152,7 +151,7 @@ namespace Seldenor.Combat
         private static Skills.SkillType SkillOfCurrentWeapon(Player player)
         {
             var weapon = player.GetCurrentWeapon();
-            return weapon != null && weapon.m_shared != null ? weapon.m_shared.m_skillType : 0;
+            return weapon != null && weapon.m_shared != null ? weapon.m_shared.m_skillType : Skills.SkillType.None;
         }
 
         /// <summary>
