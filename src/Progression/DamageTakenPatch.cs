@@ -63,11 +63,11 @@ namespace Seldenor.Progression
             var absorbed = Mathf.Min(armor, damage);
             // For example, with 25 armour a 5-damage hit counts 5 absorbed, and ArmorGain gives the
             // square root of 5 times 0.12, or about 0.27; a 30-damage hit counts 25, or 0.6.
-            var gain2 = SkillCurves.ArmorGain(absorbed);
-            if (gain2 > 0f)
+            var armorGain = SkillCurves.ArmorGain(absorbed);
+            if (armorGain > 0f)
             {
-                __instance.RaiseSkill(CustomSkills.Armor, gain2);
-                Seldenor.Util.Log.Debug($"Armor +{gain2:0.00} from {absorbed:0.0} absorbed.");
+                __instance.RaiseSkill(CustomSkills.Armor, armorGain);
+                Seldenor.Util.Log.Debug($"Armor +{armorGain:0.00} from {absorbed:0.0} absorbed.");
             }
         }
 
