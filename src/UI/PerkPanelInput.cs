@@ -23,7 +23,7 @@ namespace Seldenor.UI
         /// Esc closes the panel instead of opening the pause menu, and the hotkey toggle is held off
         /// whenever the console, a text input or the chat has focus.
         /// </summary>
-        internal static void Tick(Player __instance)
+        internal static void Tick(Player player)
         {
             if (Hotkey == null) return;   // Bind has not run yet.
 
