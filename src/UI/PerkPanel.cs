@@ -170,19 +170,19 @@ namespace Seldenor.UI
             // The rail: every tree, as a strip of tabs under the header.
             var railHost = UiFactory.Rect("railhost", _rootRect,
                 new Vector2(0f, 1f), new Vector2(1f, 1f),
-                new Vector2(0f, -HeaderHeight - 58f), new Vector2(0f, -HeaderHeight));
+                new Vector2(0f, -HeaderHeight - SkillRail.RailHeight), new Vector2(0f, -HeaderHeight));
             _rail = new SkillRail(railHost);
             _rail.TreeSelected += ShowTree;
 
             // The family bar: the trees related to the selected one, between the rail and the tree area.
             var subHost = UiFactory.Rect("subrailhost", _rootRect,
                 new Vector2(0f, 1f), new Vector2(1f, 1f),
-                new Vector2(0f, -HeaderHeight - 58f - TreeSubRail.SubRailHeight), new Vector2(0f, -HeaderHeight - 58f));
+                new Vector2(0f, -HeaderHeight - SkillRail.RailHeight - TreeSubRail.SubRailHeight), new Vector2(0f, -HeaderHeight - SkillRail.RailHeight));
             _subRail = new TreeSubRail(subHost);
             _subRail.TreeSelected += tree => { if (!_rail.TrySelect(tree.Key)) ShowTree(tree); };
 
             var body = UiFactory.Rect("body", _rootRect, Vector2.zero, Vector2.one,
-                new Vector2(0f, 0f), new Vector2(0f, -HeaderHeight - 58f - TreeSubRail.SubRailHeight));
+                new Vector2(0f, 0f), new Vector2(0f, -HeaderHeight - SkillRail.RailHeight - TreeSubRail.SubRailHeight));
 
             // Empty state, shown in place of the graph when nothing has been levelled yet.
             _empty = UiFactory.Label("empty", body,
