@@ -319,9 +319,9 @@ namespace Seldenor.UI
             }
             else if (_current.RidesAnotherSkill)
             {
-                var base_ = PerkDatabase.Tree(_current.RidesKey);
+                var baseTree = PerkDatabase.Tree(_current.RidesKey);
                 _treeFormula.text =
-                    $"follows {base_?.Name ?? _current.RidesKey} " +
+                    $"follows {baseTree?.Name ?? _current.RidesKey} " +
                     $"at level {level:0}  ·  earns no points of its own";
             }
             else
