@@ -120,8 +120,8 @@ namespace Seldenor.UI
                 var names = new System.Collections.Generic.List<string>();
                 foreach (var id in _node.Requires)
                 {
-                    var p = tree.Node(id);
-                    if (p != null) names.Add(p.Name);
+                    var required = tree.Node(id);
+                    if (required != null) names.Add(required.Name);
                 }
                 if (names.Count > 0) meta.Append("   after ").Append(string.Join(", ", names.ToArray()));
             }
