@@ -474,18 +474,18 @@ namespace Seldenor.UI
                                : fromRank > 0               ? Palette.Frost
                                :                              Palette.Line;
 
-                    Vector2 a = Place(from);
-                    Vector2 b = Place(node);
+                    Vector2 fromPoint = Place(from);
+                    Vector2 toPoint = Place(node);
                     // Copied into per-edge locals so each click area's closure keeps its own pair
                     // of Ids.
                     string fromId = requirement;
                     string toId = node.Id;
 
                     // Hit area is wider than the drawn line.
-                    UiFactory.HitLine(_edges, a, b, EdgeHitThickness)
+                    UiFactory.HitLine(_edges, fromPoint, toPoint, EdgeHitThickness)
                         .onClick.AddListener(() => Travel(fromId, toId));
                     // Connectors between two taken nodes are drawn 4 units thick, the rest 2.5.
-                    UiFactory.Connector(_edges, a, b, fromRank > 0 && toRank > 0 ? 4f : 2.5f, line);
+                    UiFactory.Connector(_edges, fromPoint, toPoint, fromRank > 0 && toRank > 0 ? 4f : 2.5f, line);
                 }
             }
         }
