@@ -236,10 +236,10 @@ namespace Seldenor.UI
             // RectangleContainsScreenPoint needs a null camera for a screen-space overlay canvas.
             // Other render modes use the canvas's world camera. If no canvas is found, null is
             // used as well.
-            Camera overlayCamera = canvas != null && canvas.renderMode != RenderMode.ScreenSpaceOverlay
+            Camera camera = canvas != null && canvas.renderMode != RenderMode.ScreenSpaceOverlay
                 ? canvas.worldCamera
                 : null;
-            return RectTransformUtility.RectangleContainsScreenPoint(rt, screen, overlayCamera);
+            return RectTransformUtility.RectangleContainsScreenPoint(rt, screen, camera);
         }
 
         /// <summary>Destroys every child of a container, leaving the container itself.</summary>
