@@ -38,8 +38,8 @@ namespace Seldenor.Progression
 
             // The local player serves both as the possible victim and as the attacker whose hits
             // are processed. With no local player, nothing is done.
-            var attacker = Player.m_localPlayer;
-            if (attacker == null)
+            var player = Player.m_localPlayer;
+            if (player == null)
             {
                 return;
             }
@@ -52,7 +52,7 @@ namespace Seldenor.Progression
                 return;
             }
 
-            if (__instance == attacker)
+            if (__instance == player)
             {
                 // When ForgiveShortFall returns true, the hit goes to the game without the
                 // incoming modifiers or riders.
@@ -60,7 +60,7 @@ namespace Seldenor.Progression
                 {
                     return;
                 }
-                IncomingDamage.Apply(attacker, hit);
+                IncomingDamage.Apply(player, hit);
 
                 // The riders see the hit after Apply has changed it.
                 StrikeRiders.Incoming(hit);
@@ -71,7 +71,7 @@ namespace Seldenor.Progression
 
             // Only hits the local player dealt go further. Hits from any other attacker return
             // here.
-            if (hit.GetAttacker() != attacker)
+            if (hit.GetAttacker() != player)
             {
                 return;
             }
@@ -87,7 +87,7 @@ namespace Seldenor.Progression
             var combo = ComboCounter.Advance(hit.m_skill);
 
             StyleDirector.Apply(__instance, hit);
-            AttackStringDriver.Apply(attacker, hit, combo);
+            AttackStringDriver.Apply(player, hit, combo);
             // Third Cut (kn6): a percent bonus on the finisher of each knife string.
             float finisher = hit.m_skill == Skills.SkillType.Knives ? AttackStringDriver.BonusForNode("kn6", combo) : 0f;
             if (finisher > 0f) hit.m_damage.Modify(1f + finisher / 100f);
@@ -96,7 +96,7 @@ namespace Seldenor.Progression
             // riders come after all modifiers.
             var total = HitModifierDriver.Apply(__instance, hit, state);
             StrikeRiders.Outgoing(hit, total);
-            GripTraining.OnHit(attacker, hit);
+            GripTraining.OnHit(player, hit);
 
             TriggerBus.Fire(TriggerKind.Hit, new TriggerContext { Target = __instance, Hit = hit, Skill = hit.m_skill });
             // The damage has not been applied yet, so this reads the target's stagger state from
@@ -107,15 +107,15 @@ namespace Seldenor.Progression
             }
 
             // Uses the total damage as the handlers above have modified it.
-            TorchAndShieldSkills.OnHitWith(attacker, attacker.GetCurrentWeapon(), hit.GetTotalDamage());
-            OffhandStrike.OnMainHandHit(attacker, __instance, hit);
+            TorchAndShieldSkills.OnHitWith(player, player.GetCurrentWeapon(), hit.GetTotalDamage());
+            OffhandStrike.OnMainHandHit(player, __instance, hit);
 
             Afflictions.FromHit(__instance, hit, state);
 
             PerkHandlerRegistry.Hit(__instance, hit, state);
 
             // Splash comes last, after every other handler has had the hit.
-            Splash.FromHit(attacker, __instance, hit, state);
+            Splash.FromHit(player, __instance, hit, state);
         }
     }
 }
