@@ -27,7 +27,7 @@ namespace Seldenor.Brawler
                 "Ready the next inventory item for brawling.");
         }
 
-        internal static void Tick(Player __instance)
+        internal static void Tick(Player player)
         {
             if (SwingKey == null) return;
             if (UI.PerkPanel.IsOpen) return;
@@ -36,7 +36,7 @@ namespace Seldenor.Brawler
 
             if (CycleKey.Value.IsDown())
             {
-                BrawlerHand.Cycle(__instance);
+                BrawlerHand.Cycle(player);
                 return;
             }
 
@@ -44,15 +44,15 @@ namespace Seldenor.Brawler
             bool thrown = ThrowKey.Value.IsDown();
             if (!swing && !thrown) return;
 
-            ItemDrop.ItemData item = BrawlerHand.Readied(__instance);
+            ItemDrop.ItemData item = BrawlerHand.Readied(player);
             if (item == null)
             {
-                __instance.Message(MessageHud.MessageType.Center, "Nothing to hand");
+                player.Message(MessageHud.MessageType.Center, "Nothing to hand");
                 return;
             }
 
-            if (swing) BrawlerAttack.Swing(__instance, item);
-            else BrawlerAttack.Throw(__instance, item);
+            if (swing) BrawlerAttack.Swing(player, item);
+            else BrawlerAttack.Throw(player, item);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Seldenor.Brawler
                 "Ready the next item. Only needed with the inventory closed - with it open, whatever the mouse is over is the readied item.");
         }
 
-        internal static void Tick(Player __instance)
+        internal static void Tick(Player player)
         {
             if (SwingKey == null) { return; }
             // No key acts while the perk panel, console, a text prompt or chat has focus, so
@@ -40,7 +40,7 @@ namespace Seldenor.Brawler
             var chat = Chat.instance;
             if (chat != null && chat.HasFocus()) { return; }
 
-            if (CycleKey.Value.IsDown()) { BrawlerHand.Cycle(__instance); return; }
+            if (CycleKey.Value.IsDown()) { BrawlerHand.Cycle(player); return; }
 
             var wantsSwing = SwingKey.Value.IsDown();
             var wantsThrow = ThrowKey.Value.IsDown();
@@ -48,16 +48,16 @@ namespace Seldenor.Brawler
 
             // Readied can be null when nothing is chosen; the player is then told how to pick an
             // item instead.
-            var item = BrawlerHand.Readied(__instance);
+            var item = BrawlerHand.Readied(player);
             if (item == null)
             {
-                __instance.Message(MessageHud.MessageType.Center,
+                player.Message(MessageHud.MessageType.Center,
                     $"Nothing to hand - point at something in your inventory, or press {CycleKey.Value.MainKey} to cycle");
                 return;
             }
 
-            if (wantsSwing) { BrawlerAttack.Swing(__instance, item); }
-            else { BrawlerAttack.Throw(__instance, item); }
+            if (wantsSwing) { BrawlerAttack.Swing(player, item); }
+            else { BrawlerAttack.Throw(player, item); }
         }
     }
 }
