@@ -175,19 +175,19 @@ namespace Seldenor.Brawler
             }
 
             // The break chance comes from the item, the Brawler skill level and a perk multiplier.
-            float baseChance = ItemWear.BaseBreakChance(item,
+            float breakChance = ItemWear.BaseBreakChance(item,
                 player.GetSkills().GetSkillLevel(CustomSkills.Brawler)) *
                                BrawlerModifiers.BreakChanceMultiplier();
             // A thrown item always takes a full use of wear; a swing passes the break chance.
-            ItemWear.Use(player, item, thrown ? 1f : baseChance);
+            ItemWear.Use(player, item, thrown ? 1f : breakChance);
 
             if (!thrown || !ItemWear.CanBreak(item)) return;
             // The drop chance is the same break chance, held to 0..1; only one clone of a single
             // unit is dropped, slightly above the point.
-            if (Random.value > Mathf.Clamp01(baseChance)) return;
-            ItemDrop.ItemData roll = item.Clone();
-            roll.m_stack = 1;
-            ItemDrop.DropItem(roll, 1, point + Vector3.up * 0.3f, Quaternion.identity);
+            if (Random.value > Mathf.Clamp01(breakChance)) return;
+            ItemDrop.ItemData dropped = item.Clone();
+            dropped.m_stack = 1;
+            ItemDrop.DropItem(dropped, 1, point + Vector3.up * 0.3f, Quaternion.identity);
         }
 
     }
