@@ -146,8 +146,7 @@ namespace Seldenor.Brawler
 
             target.Damage(hit);
 
-            string heldName = item.m_shared.m_name;
-            Log.Debug($"Improvised hit with {heldName} for {profile.Total:0.0}.");
+            Log.Debug($"Improvised hit with {item.m_shared.m_name} for {profile.Total:0.0}.");
             // The kill is read from the target's state right after Damage, and Consume uses it.
             return target.IsDead();
         }
