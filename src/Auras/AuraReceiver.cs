@@ -22,10 +22,10 @@ namespace Seldenor.Auras
         // the last received set.
         internal static IEnumerable<string> Describe()
         {
-            foreach (var kind in Received)
+            foreach (var entry in Received)
             {
                 // Shows the unsigned total, so a Guard total of 17 reads "Shield Wall: 17%".
-                yield return $"{Auras.NameOf(kind.Key)}: {kind.Value:0.#}%";
+                yield return $"{Auras.NameOf(entry.Key)}: {entry.Value:0.#}%";
             }
         }
 
