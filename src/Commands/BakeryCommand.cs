@@ -62,15 +62,15 @@ namespace Seldenor.Commands
             Output.Print("  2. registration");
             // Both prefabs are looked up in ZNetScene, and the pie object fetched here is the one
             // the recipe scan compares against.
-            GameObject counter = scene == null ? null : scene.GetPrefab("nsg_bakery_counter");
-            GameObject pie = scene == null ? null : scene.GetPrefab("nsg_raspberry_pie");
+            GameObject counter = scene == null ? null : scene.GetPrefab(Content.Bakery.CounterName);
+            GameObject pie = scene == null ? null : scene.GetPrefab(Content.Bakery.PieName);
             Output.Print("     ZNetScene knows nsg_bakery_counter   " + Found(counter != null));
             Output.Print("     ZNetScene knows nsg_raspberry_pie    " + Found(pie != null));
             Output.Print("     ObjectDB knows  nsg_raspberry_pie    "
-                + Found(db != null && db.GetItemPrefab("nsg_raspberry_pie") != null));
+                + Found(db != null && db.GetItemPrefab(Content.Bakery.PieName) != null));
 
             Output.Print("  3. reachable");
-            GameObject hammer = db == null ? null : db.GetItemPrefab("Hammer");
+            GameObject hammer = db == null ? null : db.GetItemPrefab(Content.PrefabForge.Hammer);
             ItemDrop drop = hammer == null ? null : hammer.GetComponent<ItemDrop>();
             // Any null link in the chain Hammer, ItemDrop, item data, shared data leaves table
             // null, and the hammer line then prints NO.
