@@ -85,11 +85,11 @@ namespace Seldenor.Commands
             bool craftable = false;
             if (recipes != null)
             {
-                foreach (Recipe r in recipes)
+                foreach (Recipe recipe in recipes)
                 {
                     // A recipe counts only if its output item's GameObject is the same object as
                     // the pie prefab fetched from ZNetScene above.
-                    if (r != null && r.m_item != null && r.m_item.gameObject == pie)
+                    if (recipe != null && recipe.m_item != null && recipe.m_item.gameObject == pie)
                     {
                         craftable = true;
                     }
