@@ -22,10 +22,10 @@ internal sealed class StyleCommand : ConsoleCommand
                 float level = player != null && Util.SkillKeys.TryResolve(skill, out var type)
                     ? player.GetSkills().GetSkillLevel(type) : 0f;
 
-                StyleProfile p = StyleProfile.For(style, level);
-                string shape = p.HasSplash
-                    ? $"{p.PrimaryDamage:0.00}x primary, {p.SplashShare:0.00}x to {p.SplashRadius:0.0}m"
-                    : $"{p.PrimaryDamage:0.00}x primary, no splash";
+                StyleProfile profile = StyleProfile.For(style, level);
+                string shape = profile.HasSplash
+                    ? $"{profile.PrimaryDamage:0.00}x primary, {profile.SplashShare:0.00}x to {profile.SplashRadius:0.0}m"
+                    : $"{profile.PrimaryDamage:0.00}x primary, no splash";
 
                 Console.instance?.Print($"  {skill,-11} {style,-9} lv{level,3:0}   {shape}");
             }

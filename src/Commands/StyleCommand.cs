@@ -36,10 +36,10 @@ namespace Seldenor.Commands
 
                     // The profile depends on both style and level, which is why the listing shows
                     // the level beside the style.
-                    StyleProfile p = StyleProfile.For(style, level);
-                    string shape = p.HasSplash
-                        ? $"{p.PrimaryDamage:0.00}x primary, {p.SplashShare:0.00}x to {p.SplashRadius:0.0}m"
-                        : $"{p.PrimaryDamage:0.00}x primary, no splash";
+                    StyleProfile profile = StyleProfile.For(style, level);
+                    string shape = profile.HasSplash
+                        ? $"{profile.PrimaryDamage:0.00}x primary, {profile.SplashShare:0.00}x to {profile.SplashRadius:0.0}m"
+                        : $"{profile.PrimaryDamage:0.00}x primary, no splash";
 
                     Output.Print($"  {key,-11} {style,-9} lv{level,3:0}   {shape}");
                 }
