@@ -37,8 +37,8 @@ namespace Seldenor.Commands
             {
                 int tiers = 0;
                 // Each tier's prefab name is checked, and only prefabs that exist are counted.
-                foreach (StationTier t in Enum.GetValues(typeof(StationTier)))
-                    if (PrefabForge.Has(def.NameFor(t))) tiers++;
+                foreach (StationTier tier in Enum.GetValues(typeof(StationTier)))
+                    if (PrefabForge.Has(def.NameFor(tier))) tiers++;
                 Output.Print($"  {def.Display,-16} {tiers}/4 tiers   {Source(def)}");
             }
 
