@@ -39,15 +39,15 @@ namespace Seldenor.Commands
             }
 
             int shown = 0;
-            foreach (FryResult r in Fryer.Results)
+            foreach (FryResult fried in Fryer.Results)
             {
                 // Both names are lower-cased and compared ordinally, and a match on either the
                 // fried name or the source food keeps the row.
                 if (filter != null
-                    && r.DisplayName.ToLowerInvariant().IndexOf(filter, System.StringComparison.Ordinal) < 0
-                    && r.SourceName.ToLowerInvariant().IndexOf(filter, System.StringComparison.Ordinal) < 0)
+                    && fried.DisplayName.ToLowerInvariant().IndexOf(filter, System.StringComparison.Ordinal) < 0
+                    && fried.SourceName.ToLowerInvariant().IndexOf(filter, System.StringComparison.Ordinal) < 0)
                     continue;
-                Output.Print("  " + r.Describe());
+                Output.Print("  " + fried.Describe());
                 shown++;
             }
 
