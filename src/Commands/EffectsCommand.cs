@@ -30,8 +30,8 @@ namespace Seldenor.Commands
                 return;
             }
 
-            string bought = Content.PieCounter.Built ? "Pie Counter - build one to make any of these" : "NOT BUILT - no pie is craftable until the Pie Counter exists";
-            Output.Print("  made at    " + bought);
+            string madeAt = Content.PieCounter.Built ? "Pie Counter - build one to make any of these" : "NOT BUILT - no pie is craftable until the Pie Counter exists";
+            Output.Print("  made at    " + madeAt);
 
             // The filter is lowercased once here, so the closing line echoes it in lower case.
             string filter = args != null && args.Length > 0 ? args[0].ToLowerInvariant() : null;
