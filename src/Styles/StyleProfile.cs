@@ -95,10 +95,10 @@ namespace Seldenor.Styles
         {
             string key = SkillKeys.Key(skill);
 
-            AttackStyle hint = PerkState.Current.GetStyle(key);
+            AttackStyle chosen = PerkState.Current.GetStyle(key);
             // A stored override wins unless it is Balanced. Balanced means "let the style tree
             // decide".
-            if (hint != AttackStyle.Balanced) return hint;
+            if (chosen != AttackStyle.Balanced) return chosen;
 
             return StyleTrees.StyleFrom(PerkState.Current, key);
         }
