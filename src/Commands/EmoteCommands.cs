@@ -65,8 +65,7 @@ namespace Seldenor.Commands
             string saved = def.RidesAnimation;
             if (args.Length > 1) def.RidesAnimation = args[1];
 
-            bool accepted = Emotes.Emotes.Perform(player, def);
-            if (!accepted)
+            if (!Emotes.Emotes.Perform(player, def))
             {
                 Output.Print($"The game refused '{def.RidesAnimation}'. Either you are mid-swing, sitting or in the air - or that is not an emote this build has.");
                 Output.Print("Names known to be real: " + string.Join(", ", EmoteLibrary.KnownVanilla));
