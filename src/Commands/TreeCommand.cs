@@ -64,12 +64,12 @@ namespace Seldenor.Commands
 
                 // A bought node keeps applying when the tree's level is under its requirement, and
                 // this flags it; rank 1 on a lv 20 node in a level-15 tree gets the note.
-                string offline = rank > 0 && Core.PointMath.LevelFor(state, tree) < node.RequiresLevel
+                string heldBelow = rank > 0 && Core.PointMath.LevelFor(state, tree) < node.RequiresLevel
                     ? "  (held below requirement, still applying)"
                     : string.Empty;
 
                 Output.Print(string.Format(" {0} {1,-12} lv{2,3}  {3} ", tag, node.Id, node.RequiresLevel, node.Name) +
-                             string.Format("({0}/{1}){2}", rank, node.MaxRank, offline));
+                             string.Format("({0}/{1}){2}", rank, node.MaxRank, heldBelow));
             }
         }
     }
