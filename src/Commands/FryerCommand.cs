@@ -15,9 +15,9 @@ namespace Seldenor.Commands
 
         public override void Run(string[] args)
         {
-            // Planned_ stays false until the item database has loaded, so every count below would
+            // HasPlanned stays false until the item database has loaded, so every count below would
             // be meaningless before then.
-            if (!Fryer.Planned_)
+            if (!Fryer.HasPlanned)
             {
                 Output.Print("The larder has not been read yet - that happens when the item database loads. Run this in a world rather than at the main menu.");
                 return;

@@ -1,7 +1,7 @@
 /*
  * Plans fried versions of larder foods and later clones them into game items. Plan copies the
  * larder, keeps the generator's results and records a reason for every food the generator refuses.
- * Build does nothing until Plan has set Planned_; it skips names the forge already holds and
+ * Build does nothing until Plan has set HasPlanned; it skips names the forge already holds and
  * writes the planned nutrition onto each clone. Chains and For read the same planned list, so Plan
  * must run before any of them returns anything.
  */
@@ -40,7 +40,7 @@ namespace Seldenor.Kitchen
         internal static int Count => Planned.Count;
 
         /// <summary>True once the plan has run, even if it came out empty.</summary>
-        internal static bool Planned_ { get; private set; }
+        internal static bool HasPlanned { get; private set; }
 
         /// <summary>
         /// Works out which foods fry, from the larder. Reads values only - no
@@ -66,7 +66,7 @@ namespace Seldenor.Kitchen
             }
             Excluded.Sort(System.StringComparer.Ordinal);
 
-            Planned_ = true;
+            HasPlanned = true;
             Log.Info("Fryer: " + Planned.Count + " food(s) could be fried, " +
                 "" + Excluded.Count + " left out. Run nsg.fryer, or nsg.fryer skipped. " +
                 "The basin itself is still station work.");
@@ -87,7 +87,7 @@ namespace Seldenor.Kitchen
         internal static void Build(System.Func<string, GameObject> find)
         {
             // Before Plan there is nothing to build, so an early forge pass does nothing.
-            if (!Planned_) return;
+            if (!HasPlanned) return;
 
             int built = 0;
             foreach (FryResult result in Planned)
