@@ -152,16 +152,16 @@ namespace Seldenor.Kitchen
                 stripped = stripped.Substring(5);
 
             string[] words = stripped.Split('_');
-            System.Collections.Generic.List<string> out_ = new System.Collections.Generic.List<string>();
+            System.Collections.Generic.List<string> capitalised = new System.Collections.Generic.List<string>();
             foreach (string word in words)
             {
                 // Empty pieces from doubled underscores are skipped, so "$item_a__b" gives "A B".
                 if (word.Length == 0) continue;
-                out_.Add(char.ToUpperInvariant(word[0]) + word.Substring(1));
+                capitalised.Add(char.ToUpperInvariant(word[0]) + word.Substring(1));
             }
             // If no word survives, as with "$item_", the stripped text is returned, which is then
             // empty.
-            return out_.Count == 0 ? stripped : string.Join(" ", out_.ToArray());
+            return capitalised.Count == 0 ? stripped : string.Join(" ", capitalised.ToArray());
         }
 
         /// <summary>Registers <see cref="Bake"/> with the forge.</summary>
