@@ -80,11 +80,11 @@ namespace Seldenor.Kitchen
             // Ranked for the limit, then re-sorted by name below.
             plan.Sort((a, b) =>
             {
-                bool aNew = DerivedSeal.WasMadeBefore(a.PrefabName);
-                bool bNew = DerivedSeal.WasMadeBefore(b.PrefabName);
+                bool aMadeBefore = DerivedSeal.WasMadeBefore(a.PrefabName);
+                bool bMadeBefore = DerivedSeal.WasMadeBefore(b.PrefabName);
                 // Pies the seal reports as made before sort ahead of all the others, so they are
                 // the last to be cut by the limit.
-                if (aNew != bNew) return aNew ? -1 : 1;
+                if (aMadeBefore != bMadeBefore) return aMadeBefore ? -1 : 1;
 
                 // Comparing b to a gives descending order, with the highest health plus stamina
                 // first.
