@@ -192,7 +192,7 @@ namespace Seldenor.Kitchen
                 return;
             }
 
-            string stationName = ModConfig.PieStation?.Value ?? "nsg_pie_counter";
+            string stationName = ModConfig.PieStation?.Value ?? ModConfig.DefaultPieStation;
             // The station is looked for among the forge's own prefabs first, then through the
             // game's lookup.
             GameObject stationPrefab =
