@@ -31,7 +31,7 @@ namespace Seldenor.Content
                 Blurb = "Drops raw food in the top. Takes cooked food out the bottom.",
                 Source = "piece_cookingstation", Adopts = "piece_cookingstation",
                 CostItems = new[] { "Wood", "Stone" }, CostAmounts = new[] { 20, 10 },
-                SkillId = "brasarex.seldenor.automationist", SecondsPerCycle = 420f,
+                SkillId = CustomSkills.AutomationistId, SecondsPerCycle = 420f,
             },
             new AutoStationDef
             {
@@ -39,7 +39,7 @@ namespace Seldenor.Content
                 Blurb = "A cauldron that does not need you standing over it.",
                 Source = "piece_cauldron", Adopts = "piece_cauldron",
                 CostItems = new[] { "Iron", "Wood" }, CostAmounts = new[] { 8, 20 },
-                SkillId = "brasarex.seldenor.automationist", SecondsPerCycle = 600f,
+                SkillId = CustomSkills.AutomationistId, SecondsPerCycle = 600f,
                 Width = 8, Height = 4,
             },
             new AutoStationDef
@@ -48,7 +48,7 @@ namespace Seldenor.Content
                 Blurb = "Barrels, on a rack, unattended. Everything ferments eventually.",
                 Source = "fermenter", Adopts = "fermenter",
                 CostItems = new[] { "Bronze", "FineWood" }, CostAmounts = new[] { 6, 20 },
-                SkillId = "brasarex.seldenor.brewing", SecondsPerCycle = 900f,
+                SkillId = CustomSkills.BrewingId, SecondsPerCycle = 900f,
             },
 
             // The four we build ourselves.
@@ -60,7 +60,7 @@ namespace Seldenor.Content
                 Source = "piece_chest_wood", Adopts = null,
                 DerivedChains = HydroponicChains,
                 CostItems = new[] { "Iron", "Stone", "Wood" }, CostAmounts = new[] { 10, 20, 20 },
-                SkillId = "brasarex.seldenor.automationist", SecondsPerCycle = 1200f,
+                SkillId = CustomSkills.AutomationistId, SecondsPerCycle = 1200f,
                 Width = 6, Height = 6,
             },
             // Derived rather than written out: the fryer's own chains.
@@ -71,7 +71,7 @@ namespace Seldenor.Content
                 Source = "piece_cauldron", Adopts = null,
                 DerivedChains = Seldenor.Kitchen.Fryer.Chains,
                 CostItems = new[] { "Bronze", "Stone" }, CostAmounts = new[] { 4, 10 },
-                SkillId = "brasarex.seldenor.deepfry", SecondsPerCycle = 300f,
+                SkillId = CustomSkills.DeepFryId, SecondsPerCycle = 300f,
                 Width = 6, Height = 4,
             },
             new AutoStationDef
@@ -84,7 +84,7 @@ namespace Seldenor.Content
                     new ConversionDef { From = "FishingBait", To = "FishRaw", Note = "bait becomes fish, slowly" },
                 },
                 CostItems = new[] { "FineWood", "LeatherScraps" }, CostAmounts = new[] { 20, 10 },
-                SkillId = "brasarex.seldenor.automationist", SecondsPerCycle = 900f,
+                SkillId = CustomSkills.AutomationistId, SecondsPerCycle = 900f,
             },
             new AutoStationDef
             {
@@ -97,7 +97,7 @@ namespace Seldenor.Content
                     new ConversionDef { From = "Turnip", To = "LeatherScraps", Note = "fed vegetables, returns hide" },
                 },
                 CostItems = new[] { "Wood", "LeatherScraps" }, CostAmounts = new[] { 30, 15 },
-                SkillId = "brasarex.seldenor.husbandry", SecondsPerCycle = 900f,
+                SkillId = CustomSkills.HusbandryId, SecondsPerCycle = 900f,
             },
         };
 

@@ -160,7 +160,7 @@ namespace Seldenor.Content
             auto.Tier = StationTier.Stone;
             auto.SecondsPerCycle = SmokeSeconds;
             auto.InputRows = 1;
-            auto.SkillId = "brasarex.seldenor.smokemaster";
+            auto.SkillId = Progression.CustomSkills.SmokemasterId;
 
             // Set even if the Piece component was missing, because the prefab exists.
             HookBuilt = true;
