@@ -188,7 +188,7 @@ namespace Seldenor.Content
 
             var sapling = PrefabForge.MakePiece(
                 saplingDonor, crop.SaplingName,
-                false, "Cultivator");
+                false, PrefabForge.Cultivator);
             if (sapling == null)
             {
                 return;

@@ -160,7 +160,7 @@ namespace Seldenor.Content
         // A build piece, listed under the tool it is built with - `tool` is
         // "Hammer" (the plain one) by default.
         internal static UnityEngine.GameObject MakePiece(UnityEngine.GameObject source, string name, bool derived,
-            string tool = "Hammer")
+            string tool = Hammer)
         {
             GameObject made = Make(source, name, derived);
             if (made == null)

@@ -90,7 +90,7 @@ namespace Seldenor.Content
 
             // A null clone returns without a refusal, so the name ends up in neither Built nor
             // Refused.
-            GameObject go = PrefabForge.MakePiece(source, name, false, "Hammer");
+            GameObject go = PrefabForge.MakePiece(source, name, false, PrefabForge.Hammer);
             if (go == null) return;
 
             // An incomplete cost leaves the piece dressed but not in Built, so a later Build call
