@@ -187,7 +187,7 @@ namespace Seldenor.Content
                 case StationTier.Stone:       return "Stone";
                 case StationTier.Bronze:      return "Bronze";
                 case StationTier.Iron:        return "Iron";
-                case StationTier.NordicSteel: return "nsg_nordic_steel";
+                case StationTier.NordicSteel: return SmokeHook.SteelName;
                 // No metal for a tier outside these four.
                 default:                      return null;
             }
