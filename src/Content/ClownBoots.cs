@@ -157,9 +157,9 @@ namespace Seldenor.Content
             // breaking anything.
             try
             {
-                var character   = HarmonyLib.Traverse.Create(ai);
-                var setTarget   = character.Method("SetTarget", new[] { typeof(Character) });
-                var setAlerted  = character.Method("SetAlerted", new[] { typeof(bool) });
+                var monsterAi   = HarmonyLib.Traverse.Create(ai);
+                var setTarget   = monsterAi.Method("SetTarget", new[] { typeof(Character) });
+                var setAlerted  = monsterAi.Method("SetAlerted", new[] { typeof(bool) });
 
                 if (!setTarget.MethodExists())
                 {
