@@ -150,7 +150,7 @@ namespace Seldenor.Content
         {
             // Cost multiplier is one more than the tier's value: a tier valued 2 turns a listed
             // amount of 4 into 12 and the metal into 15.
-            int m = 1 + (int)tier;
+            int multiplier = 1 + (int)tier;
             var list = new List<Piece.Requirement>();
             complete = true;
 
@@ -160,7 +160,7 @@ namespace Seldenor.Content
             for (int i = 0; i < def.CostItems.Length; i++)
             {
                 // An ingredient with no matching amount counts as 1 before scaling.
-                int amt = (i < def.CostAmounts.Length ? def.CostAmounts[i] : 1) * m;
+                int amt = (i < def.CostAmounts.Length ? def.CostAmounts[i] : 1) * multiplier;
                 Piece.Requirement[] made = PrefabForge.Cost(all, def.CostItems[i], amt);
                 // Only the first requirement Cost returns is used; an empty result marks the cost
                 // incomplete.
@@ -170,7 +170,7 @@ namespace Seldenor.Content
             string metal = MetalFor(tier);
             if (metal != null)
             {
-                Piece.Requirement[] made = PrefabForge.Cost(all, metal, 5 * m);
+                Piece.Requirement[] made = PrefabForge.Cost(all, metal, 5 * multiplier);
                 // Only metals with the mod's nsg_ prefix make the cost incomplete; a missing
                 // vanilla metal is simply left out.
                 if (made.Length != 0) list.Add(made[0]);
