@@ -121,8 +121,8 @@ namespace Seldenor.Content
             }
 
             // Every donor by its own name, and every refusal names which.
-            var ingredient = find(crop.ItemSource);
-            if (ingredient == null)
+            var itemDonor = find(crop.ItemSource);
+            if (itemDonor == null)
             {
                 Refuse(crop, crop.ItemSource);
                 return;
@@ -130,7 +130,7 @@ namespace Seldenor.Content
 
             // When the forge returns null, the crop is left out of both Built and Refused, so the
             // next Build pass tries it again.
-            var item = PrefabForge.MakeItem(ingredient, crop.ItemName, derived: false);
+            var item = PrefabForge.MakeItem(itemDonor, crop.ItemName, derived: false);
             if (item == null)
             {
                 return;
