@@ -52,7 +52,7 @@ namespace Seldenor.Content
             // A null or unknown tool yields an empty array rather than null, so callers can always
             // enumerate the result.
             return tool != null && PiecesByTool.TryGetValue(tool, out list)
-                ? (IEnumerable<UnityEngine.GameObject>)list : new UnityEngine.GameObject[0];
+                ? list : new UnityEngine.GameObject[0];
         }
 
         internal static IEnumerable<Recipe> AllRecipes { get { return Recipes; } }
