@@ -20,7 +20,7 @@ namespace Seldenor.Core;
 /// </summary>
 internal sealed class PerkState
 {
-    private const AttackStyle Styles_Default = AttackStyle.Balanced;
+    private const AttackStyle DefaultStyle = AttackStyle.Balanced;
 
     // ---------------------------------------------------------------------
     // The ratchet records. Keys are skill keys for skills and sector keys
