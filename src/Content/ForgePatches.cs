@@ -84,20 +84,20 @@ namespace Seldenor.Content
                 try
                 {
                     // Index of the scene's prefabs by name, for donor lookups.
-                    var built = new Dictionary<string, GameObject>(StringComparer.Ordinal);
+                    var byName = new Dictionary<string, GameObject>(StringComparer.Ordinal);
                     // The first prefab with a given name wins, and later duplicates and null
                     // entries are skipped, so lookups are deterministic.
                     foreach (var go in __instance.m_prefabs)
                     {
-                        if (go != null && !built.ContainsKey(go.name))
+                        if (go != null && !byName.ContainsKey(go.name))
                         {
-                            built[go.name] = go;
+                            byName[go.name] = go;
                         }
                     }
 
                     // Unknown names return null rather than throwing, which lets each builder
                     // refuse one piece of content and carry on.
-                    RunBuilders(n => built.TryGetValue(n, out var hit) ? hit : null);
+                    RunBuilders(n => byName.TryGetValue(n, out var hit) ? hit : null);
 
                     var added = 0;
                     // A forged prefab already in the list is skipped, so repeated Awakes append
