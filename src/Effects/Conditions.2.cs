@@ -21,8 +21,8 @@ namespace Seldenor.Effects
         // effect gives its own radius.
         private const float DefaultRadius = 12f;
 
-        private static float _stillSince;
-        private static float _runningSince;
+        private static float _stillFor;
+        private static float _runningFor;
         private static Vector3 _lastPosition;
         private static float _proximityAge;
         private static int _enemiesNear;
@@ -44,17 +44,17 @@ namespace Seldenor.Effects
             Vector3 here = player.transform.position;
             if ((here - _lastPosition).sqrMagnitude < 0.0004f)
             {
-                _stillSince += dt;
+                _stillFor += dt;
             }
             else
             {
-                _stillSince = 0f;
+                _stillFor = 0f;
             }
 
             _lastPosition = here;
 
             bool running = player.IsRunning();
-            _runningSince = running ? _runningSince + dt : 0f;
+            _runningFor = running ? _runningFor + dt : 0f;
 
             _proximityAge += dt;
         }
@@ -156,9 +156,9 @@ namespace Seldenor.Effects
                 case ConditionKind.EitrAbove:
                     return player.GetEitrPercentage() * 100f > value;
                 case ConditionKind.StandingStill:
-                    return _stillSince >= Mathf.Max(0.1f, value);
+                    return _stillFor >= Mathf.Max(0.1f, value);
                 case ConditionKind.Running:
-                    return _runningSince >= Mathf.Max(0f, value);
+                    return _runningFor >= Mathf.Max(0f, value);
                 case ConditionKind.Crouching:
                     return player.IsCrouching();
                 case ConditionKind.Swimming:
@@ -376,8 +376,8 @@ namespace Seldenor.Effects
         /// <summary>Clears every clock and count, so a world never starts half-timed.</summary>
         internal static void Reset()
         {
-            _stillSince = 0f;
-            _runningSince = 0f;
+            _stillFor = 0f;
+            _runningFor = 0f;
             _proximityAge = ProximityInterval;
             _scannedRadius = 0f;
             _enemiesNear = 0;

@@ -25,11 +25,11 @@ namespace Seldenor.Effects
     {
         // ------------------------------------------------------------------ running state
 
-        private static float _stillSince;
+        private static float _stillFor;
         /// <summary>
         /// Seconds of continuous running, back to zero on any tick where the player is not running.
         /// </summary>
-        private static float _runningSince;
+        private static float _runningFor;
         private static Vector3 _lastPosition;
 
         internal static void Tick(Player player, float dt)
@@ -41,21 +41,21 @@ namespace Seldenor.Effects
             // since the last tick counts as standing still.
             if ((here - _lastPosition).sqrMagnitude < 0.0004f)
             {
-                _stillSince += dt;
+                _stillFor += dt;
             }
             else
             {
-                _stillSince = 0f;
+                _stillFor = 0f;
             }
             _lastPosition = here;
 
             if (player.IsRunning())
             {
-                _runningSince += dt;
+                _runningFor += dt;
             }
             else
             {
-                _runningSince = 0f;
+                _runningFor = 0f;
             }
 
             // Aging the cache here is what lets ScanIfStale rerun once ProximityInterval has
@@ -154,8 +154,8 @@ namespace Seldenor.Effects
                 case ConditionKind.EitrAbove:    return player.GetEitrPercentage() * 100f > value;
 
                 // ---- posture ----
-                case ConditionKind.StandingStill: return _stillSince >= Mathf.Max(0.1f, value);
-                case ConditionKind.Running:       return _runningSince >= Mathf.Max(0f, value);
+                case ConditionKind.StandingStill: return _stillFor >= Mathf.Max(0.1f, value);
+                case ConditionKind.Running:       return _runningFor >= Mathf.Max(0f, value);
                 case ConditionKind.Crouching:     return player.IsCrouching();
                 case ConditionKind.Swimming:      return player.IsSwimming();
                 case ConditionKind.Airborne:      return !player.IsOnGround();
@@ -370,8 +370,8 @@ namespace Seldenor.Effects
         {
             // _lastPosition is not cleared, so the first tick after a reset compares against the
             // last position seen.
-            _stillSince = 0f;
-            _runningSince = 0f;
+            _stillFor = 0f;
+            _runningFor = 0f;
             _proximityAge = ProximityInterval;   // next query rescans from scratch
             _scannedRadius = 0f;
             _enemiesNear = 0;
